@@ -1,0 +1,36 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Data;
+using Avalonia.Markup.Xaml;
+
+namespace CYSARIX
+{
+    public class SettingsResearch : UserControl
+    {
+        /// <summary>
+        /// Defaults to 65. The property grid binds its caption column here two-way, so resizing
+        /// that column writes back.
+        /// </summary>
+        public static readonly StyledProperty<double> WidthLabelProperty =
+            AvaloniaProperty.Register<SettingsResearch, double>(nameof(WidthLabel), 65d, false, BindingMode.OneWay);
+
+        public double WidthLabel
+        {
+            get => GetValue(WidthLabelProperty);
+            set => SetValue(WidthLabelProperty, value);
+        }
+
+        public SettingsResearch()
+        {
+            InitializeComponent(true);
+        }
+
+        public void InitializeComponent(bool loadXaml = true)
+        {
+            if (loadXaml)
+            {
+                AvaloniaXamlLoader.Load(this);
+            }
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Threading;
+using CYSARIX.ManagersAppData;
+using CYSARIX.Search;
+using CYSARIX.Waiting;
+using AlmeRa;
+using ParnasAudio;
+using ParnasBaseControls;
+using ParnasCharts;
+using ParnasData;
+using ParnasPeripheralDevices;
+
+namespace CYSARIX.Tabs;
+
+public partial class TabAutoResearchFSTEK : UserControl
+{
+    /// <summary>
+    /// Sets no DataContext; the owner must supply one exposing AutoResearchFSTEK and Analysers.
+    /// </summary>
+    public TabAutoResearchFSTEK()
+    {
+        InitializeComponent();
+    }
+}
