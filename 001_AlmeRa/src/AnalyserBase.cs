@@ -132,29 +132,29 @@ namespace AlmeRa
 
         #region Единица измерения
         [ObservableProperty] private bool isAvailableUnitMeasure = true;
-        [ObservableProperty] private Tuple<PelvizaBaseControls.TypeUnitMeasure, string> unitMeasure = PelvizaBaseControls.TupleUnitMeasure.dB_mW;
-        [ObservableProperty] private List<Tuple<PelvizaBaseControls.TypeUnitMeasure, string>> unitMeasureList = new()
+        [ObservableProperty] private Tuple<ParnasBaseControls.TypeUnitMeasure, string> unitMeasure = ParnasBaseControls.TupleUnitMeasure.dB_mW;
+        [ObservableProperty] private List<Tuple<ParnasBaseControls.TypeUnitMeasure, string>> unitMeasureList = new()
         {
-            PelvizaBaseControls.TupleUnitMeasure.dB_mW,
-            PelvizaBaseControls.TupleUnitMeasure.mW,
-            PelvizaBaseControls.TupleUnitMeasure.dB_mkV,
-            PelvizaBaseControls.TupleUnitMeasure.mkV,
-            PelvizaBaseControls.TupleUnitMeasure.dB_mV,
-            PelvizaBaseControls.TupleUnitMeasure.mV,
+            ParnasBaseControls.TupleUnitMeasure.dB_mW,
+            ParnasBaseControls.TupleUnitMeasure.mW,
+            ParnasBaseControls.TupleUnitMeasure.dB_mkV,
+            ParnasBaseControls.TupleUnitMeasure.mkV,
+            ParnasBaseControls.TupleUnitMeasure.dB_mV,
+            ParnasBaseControls.TupleUnitMeasure.mV,
         };
         #endregion
 
         #region Единица измерения демодуляции
         [ObservableProperty] private bool isAvailableUnitMeasureDemodulation = true;
-        [ObservableProperty] private Tuple<PelvizaBaseControls.TypeUnitMeasure, string> unitMeasureDemodulation = PelvizaBaseControls.TupleUnitMeasure.dB_mW;
-        [ObservableProperty] private List<Tuple<PelvizaBaseControls.TypeUnitMeasure, string>> unitMeasureDemodulationList = new()
+        [ObservableProperty] private Tuple<ParnasBaseControls.TypeUnitMeasure, string> unitMeasureDemodulation = ParnasBaseControls.TupleUnitMeasure.dB_mW;
+        [ObservableProperty] private List<Tuple<ParnasBaseControls.TypeUnitMeasure, string>> unitMeasureDemodulationList = new()
         {
-            PelvizaBaseControls.TupleUnitMeasure.dB_mW,
-            PelvizaBaseControls.TupleUnitMeasure.mW,
-            PelvizaBaseControls.TupleUnitMeasure.dB_mkV,
-            PelvizaBaseControls.TupleUnitMeasure.mkV,
-            PelvizaBaseControls.TupleUnitMeasure.dB_mV,
-            PelvizaBaseControls.TupleUnitMeasure.mV,
+            ParnasBaseControls.TupleUnitMeasure.dB_mW,
+            ParnasBaseControls.TupleUnitMeasure.mW,
+            ParnasBaseControls.TupleUnitMeasure.dB_mkV,
+            ParnasBaseControls.TupleUnitMeasure.mkV,
+            ParnasBaseControls.TupleUnitMeasure.dB_mV,
+            ParnasBaseControls.TupleUnitMeasure.mV,
         };
         #endregion
 
@@ -241,10 +241,10 @@ namespace AlmeRa
         {
             switch (UnitMeasure.Item1)
             {
-                case PelvizaBaseControls.TypeUnitMeasure.dB_mW:
-                case PelvizaBaseControls.TypeUnitMeasure.dB_mkV:
-                case PelvizaBaseControls.TypeUnitMeasure.dB_mV:
-                case PelvizaBaseControls.TypeUnitMeasure.dBc:
+                case ParnasBaseControls.TypeUnitMeasure.dB_mW:
+                case ParnasBaseControls.TypeUnitMeasure.dB_mkV:
+                case ParnasBaseControls.TypeUnitMeasure.dB_mV:
+                case ParnasBaseControls.TypeUnitMeasure.dBc:
                     return true;
                 default:
                     return false;
@@ -557,7 +557,7 @@ namespace AlmeRa
             await Task.Delay(10); // Ждем 10 мс
             // The unit is captured once, so a change made during the read cannot mix units within
             // one spectrum.
-            PelvizaBaseControls.TypeUnitMeasure unitMeasure = UnitMeasure.Item1;
+            ParnasBaseControls.TypeUnitMeasure unitMeasure = UnitMeasure.Item1;
             double[] values = Array.Empty<double>();
             double[] spectrum_dBm_ = Array.Empty<double>();
             // The error is reset on every pass. It reflects only the latest spectrum.
@@ -587,7 +587,7 @@ namespace AlmeRa
                         values = new double[spectrum_dBm_.Length];
                         for (int i = 0; i < spectrum_dBm_.Length; i++)
                         {
-                            values[i] = PelvizaBaseControls.ConverterUnitsMeasure.Convert(spectrum_dBm_[i], PelvizaBaseControls.TypeUnitMeasure.dB_mW, unitMeasure);
+                            values[i] = ParnasBaseControls.ConverterUnitsMeasure.Convert(spectrum_dBm_[i], ParnasBaseControls.TypeUnitMeasure.dB_mW, unitMeasure);
                         }
                     }
                     else
@@ -607,7 +607,7 @@ namespace AlmeRa
                         values = new double[spectrum_dBm_.Length];
                         for (int i = 0; i < spectrum_dBm_.Length; i++)
                         {
-                            values[i] = PelvizaBaseControls.ConverterUnitsMeasure.Convert(spectrum_dBm_[i], PelvizaBaseControls.TypeUnitMeasure.dB_mW, unitMeasure);
+                            values[i] = ParnasBaseControls.ConverterUnitsMeasure.Convert(spectrum_dBm_[i], ParnasBaseControls.TypeUnitMeasure.dB_mW, unitMeasure);
                         }
 
                         // Negative infinity in the dBm spectrum is taken as overflow. This check
@@ -821,7 +821,7 @@ namespace AlmeRa
         /// A unit change goes through the full update path, although the dBm to unit conversion
         /// happens per pass in GetDataAsync.
         /// </summary>
-        partial void OnUnitMeasureChanged(Tuple<PelvizaBaseControls.TypeUnitMeasure, string> oldValue, Tuple<PelvizaBaseControls.TypeUnitMeasure, string> newValue)
+        partial void OnUnitMeasureChanged(Tuple<ParnasBaseControls.TypeUnitMeasure, string> oldValue, Tuple<ParnasBaseControls.TypeUnitMeasure, string> newValue)
         {
             if (oldValue != newValue)
             {
@@ -829,7 +829,7 @@ namespace AlmeRa
             }
         }
 
-        partial void OnUnitMeasureDemodulationChanged(Tuple<PelvizaBaseControls.TypeUnitMeasure, string> oldValue, Tuple<PelvizaBaseControls.TypeUnitMeasure, string> newValue)
+        partial void OnUnitMeasureDemodulationChanged(Tuple<ParnasBaseControls.TypeUnitMeasure, string> oldValue, Tuple<ParnasBaseControls.TypeUnitMeasure, string> newValue)
         {
             if (oldValue != newValue)
             {
@@ -896,19 +896,6 @@ namespace AlmeRa
             }
         }
         #endregion
-    }
-
-    /// <summary>
-    /// Data from the analyzer
-    /// </summary>
-    /// <param name="Spectrum_dBm">Spectrum in dBm</param>
-    public record struct SweepData(double[] Spectrum_dBm)
-    {
-        /// <summary>
-        /// The spectrum is in dBm. GetDataAsync converts it from dB_mW, and in IQ mode treats
-        /// negative infinity as overflow.
-        /// </summary>
-        public double[] Spectrum_dBm { get; set; } = Spectrum_dBm;
     }
 
     /// <summary>

@@ -148,8 +148,8 @@ public partial class AnalyserViewModel : ObservableObject
 
             // Combines SA44 and SA124 limits: the overall range runs from the SA44 minimum to the
             // SA124 maximum, while centre, start and stop stay within SA124 limits.
-            case TypeAnalyser.PELVIZA_EHO_12E:
-                IsAvailableOutPelvizaEHO = true;
+            case TypeAnalyser.PARNAS_EHO_12E:
+                IsAvailableOutParnasEHO = true;
                 FrequencyMinimum = sa_api.SA44_MIN_FREQ;
                 FrequencyMaximum = sa_api.SA124_MAX_FREQ;
                 CentralFrequency = 6.5e+9;

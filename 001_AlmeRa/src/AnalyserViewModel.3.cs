@@ -9,8 +9,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using MathNet.Numerics;
 using AlmeRa.SpectrumAnalyzerSimulator;
-using PelvizaBaseControls;
-using static AlmeRa.Analyser;
+using ParnasBaseControls;
 
 namespace AlmeRa
 {
@@ -415,7 +414,7 @@ namespace AlmeRa
                     else RefClock = TupleRefClockAnalyser.Disable;
 
                     break;
-                case TypeAnalyser.PELVIZA_EHO_12E:
+                case TypeAnalyser.PARNAS_EHO_12E:
                 case TypeAnalyser.SA124B:
                 case TypeAnalyser.SA44B:
                     // The first clamp uses the range that was in effect before this call. For EHO
@@ -447,17 +446,17 @@ namespace AlmeRa
                     // SpanMaximum is taken from the range before any EHO output switch, which
                     // happens in the next block.
                     SpanMaximum = FrequencyMaximum - FrequencyMinimum;
-                    if (Type == TypeAnalyser.PELVIZA_EHO_12E)
+                    if (Type == TypeAnalyser.PARNAS_EHO_12E)
                     {
-                        if (IsAutoSelectionOutPelvizaEHO)
+                        if (IsAutoSelectionOutParnasEHO)
                         {
                             // In auto mode the output is chosen by the center frequency. Above the
                             // crossover the VCHO output is used, otherwise VCHN/VCHP. Either way
                             // the range spans the lowest SA44 frequency to the highest SA124
                             // frequency, and only 0 and 10 dB attenuation are offered.
-                            if (CentralFrequency > FrequencyVCHOToVCHNPelvizaEHO) 
-                                OutPelvizaEHO = TupleOutPelvizaEHO.VCHO;
-                            else OutPelvizaEHO = TupleOutPelvizaEHO.VCHN_VCHP;
+                            if (CentralFrequency > FrequencyVCHOToVCHNParnasEHO) 
+                                OutParnasEHO = TupleOutParnasEHO.VCHO;
+                            else OutParnasEHO = TupleOutParnasEHO.VCHN_VCHP;
                             FrequencyMinimum = sa_api.SA44_MIN_FREQ;
                             FrequencyMaximum = sa_api.SA124_MAX_FREQ;
                             AttenuatorList = new List<Tuple<TypeAttenuatorAnalyser, string>> {
@@ -467,10 +466,10 @@ namespace AlmeRa
                         }
                         else
                         {
-                            // In manual mode OutPelvizaEHO carries the analyser type behind the
+                            // In manual mode OutParnasEHO carries the analyser type behind the
                             // chosen output, so the range and the attenuation list follow that
                             // model.
-                            switch (OutPelvizaEHO.Item1)
+                            switch (OutParnasEHO.Item1)
                             {
                                 case TypeAnalyser.SA124B:
 
@@ -509,7 +508,7 @@ namespace AlmeRa
 
                         // The EHO shares one code path for both outputs; switching the handle
                         // makes the calls below reach the device behind the selected output.
-                        switch(OutPelvizaEHO.Item1)
+                        switch(OutParnasEHO.Item1)
                         {
                             case TypeAnalyser.SA124B:
                                 sh_handle = sh_handle_124;
@@ -571,7 +570,7 @@ namespace AlmeRa
                         int attenuator = sa_api.SA_AUTO_ATTEN;
                         if (IsAutoAttenuator == false)
                         {
-                            if ((this.Type == TypeAnalyser.PELVIZA_EHO_12E && OutPelvizaEHO.Item1 == TypeAnalyser.SA124B) || Type == TypeAnalyser.SA124B)
+                            if ((this.Type == TypeAnalyser.PARNAS_EHO_12E && OutParnasEHO.Item1 == TypeAnalyser.SA124B) || Type == TypeAnalyser.SA124B)
                             {
                                 switch (AttenuatorFromList.Item1)
                                 {
@@ -585,7 +584,7 @@ namespace AlmeRa
                                         attenuator = 3; break;
                                 }
                             }
-                            else if ((this.Type == TypeAnalyser.PELVIZA_EHO_12E && OutPelvizaEHO.Item1 == TypeAnalyser.SA44B) || Type == TypeAnalyser.SA44B)
+                            else if ((this.Type == TypeAnalyser.PARNAS_EHO_12E && OutParnasEHO.Item1 == TypeAnalyser.SA44B) || Type == TypeAnalyser.SA44B)
                             {
                                 switch (AttenuatorFromList.Item1)
                                 {
@@ -636,7 +635,7 @@ namespace AlmeRa
                                 {
 
                                     RBW = SignalHound.GetRBWAuto(CentralFrequency, Span,
-                                        Type == TypeAnalyser.PELVIZA_EHO_12E ? TypeAnalyser.SA124B
+                                        Type == TypeAnalyser.PARNAS_EHO_12E ? TypeAnalyser.SA124B
                                         : Type);
                                 }
                                 // RBW and VBW are clamped to the limits set above. An RBW above
@@ -725,12 +724,12 @@ namespace AlmeRa
                                 SamplingRate = rawSampleRate;
                                 RealSpan = SamplingRate;
                                 if(RealSpan < Span) Span = RealSpan;
-                                if ((Type == TypeAnalyser.PELVIZA_EHO_12E && OutPelvizaEHO.Item1 == TypeAnalyser.SA124B) || Type == TypeAnalyser.SA124B)
+                                if ((Type == TypeAnalyser.PARNAS_EHO_12E && OutParnasEHO.Item1 == TypeAnalyser.SA124B) || Type == TypeAnalyser.SA124B)
                                 {
                                     double value = SignalHound.GetMaximumBandwidth(decimation, TypeAnalyser.SA124B);
                                     if (Span > value) Span = value;
                                 }
-                                else if ((Type == TypeAnalyser.PELVIZA_EHO_12E && OutPelvizaEHO.Item1 == TypeAnalyser.SA44B) || Type == TypeAnalyser.SA44B)
+                                else if ((Type == TypeAnalyser.PARNAS_EHO_12E && OutParnasEHO.Item1 == TypeAnalyser.SA44B) || Type == TypeAnalyser.SA44B)
                                 {
                                     double value = SignalHound.GetMaximumBandwidth(decimation, TypeAnalyser.SA44B);
                                     if (Span > value) Span = value;

@@ -3,11 +3,10 @@ namespace AlmeRa
   using Avalonia;
   using Avalonia.Logging;
   using CommunityToolkit.Mvvm.ComponentModel;
-  using Eremex.Avalonia.UI.Controls.Grid.Views.TableView;
   using MathNet.Numerics;
   using MathNet.Numerics.IntegralTransforms;
-  using PelvizaBaseControls;
-  using static PelvizaBaseControls.Tools;
+  using ParnasBaseControls;
+  using static ParnasBaseControls.Tools;
   
   public partial class AnalyserViewModel : ObservableObject
   {
@@ -161,7 +160,7 @@ namespace AlmeRa
                   }
                 }
                 break;
-              case TypeAnalyser.PELVIZA_EHO_12E:
+              case TypeAnalyser.PARNAS_EHO_12E:
               case TypeAnalyser.SA124B:
               case TypeAnalyser.SA44B:
                 {
@@ -680,7 +679,7 @@ namespace AlmeRa
               }
             }
             break;
-          case TypeAnalyser.PELVIZA_EHO_12E: // анализатор Эхо12
+          case TypeAnalyser.PARNAS_EHO_12E: // анализатор Эхо12
           case TypeAnalyser.SM200B: // анализатор CM200В
           case TypeAnalyser.SA124B: // анализатор SA124B
           case TypeAnalyser.SA44B: // анализатор SA44B
@@ -695,7 +694,7 @@ namespace AlmeRa
 
                 switch (Type)
                 {
-                  case TypeAnalyser.PELVIZA_EHO_12E:
+                  case TypeAnalyser.PARNAS_EHO_12E:
                   case TypeAnalyser.SA124B:
                   case TypeAnalyser.SA44B:
                     sa_api.saQueryStreamInfo(handle, ref temp_countPoints, ref temp_startFrequency, ref samplingRate);
@@ -730,7 +729,7 @@ namespace AlmeRa
 
                 switch (Type)
                 {
-                  case TypeAnalyser.PELVIZA_EHO_12E:
+                  case TypeAnalyser.PARNAS_EHO_12E:
                   case TypeAnalyser.SA124B:
                   case TypeAnalyser.SA44B:
                     sa_api.saGetIQDataUnpacked(handle, iq_data, points, sa_api.SA_TRUE, ref returnedLen, ref triggerSample, ref temp_tookTooLong, ref temp_sampleLoss);

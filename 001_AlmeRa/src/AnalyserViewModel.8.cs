@@ -1,6 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using CommunityToolkit.Mvvm.ComponentModel;
-using PelvizaBaseControls;
+using ParnasBaseControls;
 
 namespace AlmeRa;
 
@@ -348,11 +348,11 @@ public partial class AnalyserViewModel : ObservableObject
 	/// <summary>
 	/// These three handlers call Update on every notification with no old/new comparison.
 	/// </summary>
-	partial void OnFrequencyVCHOToVCHNPelvizaEHOChanged(double value) => Update();
+	partial void OnFrequencyVCHOToVCHNParnasEHOChanged(double value) => Update();
 
-	partial void OnIsAutoSelectionOutPelvizaEHOChanged(bool value) => Update();
+	partial void OnIsAutoSelectionOutParnasEHOChanged(bool value) => Update();
 
-	partial void OnOutPelvizaEHOChanged(Tuple<TypeAnalyser, string>? value) => Update();
+	partial void OnOutParnasEHOChanged(Tuple<TypeAnalyser, string>? value) => Update();
 
 	#endregion
 }

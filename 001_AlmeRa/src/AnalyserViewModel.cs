@@ -10,7 +10,6 @@ namespace AlmeRa
 {
     using AlmeRa.SpectrumAnalyzerSimulator;
     using static AlmeRa.AnalyserViewModel;
-    using Position = ParnasBaseControls.Position;
 
     public partial class AnalyserViewModel
     : ObservableObject
@@ -28,7 +27,7 @@ namespace AlmeRa
         public double FrequencyMinimum, FrequencyMaximum;
 
         [ObservableProperty]
-        private TypeFrequencyAssignment frequencyAssignment = TypeFrequencyAssignment.CentralMarker;
+        private TypeFrequencyAssignment frequencyAssignment = TypeFrequencyAssignment.CenterSpan;
 
         [ObservableProperty]
         private bool isAutoCentralFrequency = false;
@@ -118,7 +117,7 @@ namespace AlmeRa
         private bool isAutoSelectionOutParnasEHO;
 
         [ObservableProperty]
-        private Errors lastError = Errors.NO;
+        private Errors lastError = Errors.NoError;
 
         /// <summary>
         /// This is computed on every read from UnitMeasure. No change notification is raised for

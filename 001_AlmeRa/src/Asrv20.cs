@@ -1,8 +1,8 @@
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using MathNet.Numerics.IntegralTransforms;
-using PelvizaBaseControls;
-using PelvizaBaseControls.MessageBox;
+using ParnasBaseControls;
+using ParnasBaseControls.MessageBox;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -151,8 +151,8 @@ public class Asrv20 : AnalyserBase
                 ASRV.SweepProfileIn.EnableReferenceClockOut = state;
                 ASRV.SweepProfileIn.ReferenceClockFrequency = 10_000_000.0d;
                 ASRV.SweepProfileIn.FreqAssignment = FrequencyAssignment == TypeFrequencyAssignment.CenterSpan
-                                                    ? htra_api.SWP_FreqAssignment_TypeDef.SWP_FreqAssignment_CenterSpan
-                                                    : htra_api.SWP_FreqAssignment_TypeDef.SWP_FreqAssignment_StartStop;
+                                                    ? htra_api.SWP_FreqAssignment_TypeDef.CenterSpan
+                                                    : htra_api.SWP_FreqAssignment_TypeDef.StartStop;
                 ASRV.SweepProfileIn.CenterFreq_Hz = CentralFrequency;
                 ASRV.SweepProfileIn.Span_Hz = Span;
                 ASRV.SweepProfileIn.StartFreq_Hz = StartFrequency;
@@ -433,8 +433,8 @@ public class Asrv20 : AnalyserBase
         var size = I.Length;
         IQData iQData = new()
         {
-            I = Array.ConvertAll(I, x => (double)x),
-            Q = Array.ConvertAll(Q, x => (double)x),
+            Re = Array.ConvertAll(I, x => (double)x),
+            Im = Array.ConvertAll(Q, x => (double)x),
         };
 
         // The FFT works in place, so copies are made to keep iQData.I and Q as raw samples.
@@ -443,8 +443,8 @@ public class Asrv20 : AnalyserBase
 
         for(int i = 0; i < size; i++)
         {
-            Ic[i] = iQData.I[i];
-            Qc[i] = iQData.Q[i];
+            Ic[i] = iQData.Re[i];
+            Qc[i] = iQData.Im[i];
         }
         Fourier.Forward(Ic, Qc, FourierOptions.NoScaling);
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Avalonia.Threading;
-using PelvizaBaseControls;
+using ParnasBaseControls;
 
 namespace AlmeRa
 {
@@ -166,7 +166,7 @@ namespace AlmeRa
 
 			switch (Mode.Item1)
 			{
-				case TypeModeAnalyser.SpAn:
+				case TypeModeAnalyser.Sweeping:
 
 					// Only the low edge is clamped here. The centre moves up so the span starts at
 					// FrequencyMinimum, for example a 1e6 span gets a centre of FrequencyMinimum
@@ -278,8 +278,8 @@ namespace AlmeRa
 
 					break;
 
-				case TypeModeAnalyser.IQ:
-				case TypeModeAnalyser.ZeroSpan:
+				case TypeModeAnalyser.IQStream:
+				case TypeModeAnalyser.Demodulation:
 
 					IsAvailableSpurRejection = false;
 

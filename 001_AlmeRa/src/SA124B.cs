@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using PelvizaBaseControls;
+using ParnasBaseControls;
 
 namespace AlmeRa
 {
@@ -98,7 +98,7 @@ namespace AlmeRa
 		{
 			switch (FrequencyAssignment)
 			{
-				case TypeFrequencyAssignmentAnalyser.Center_Span:
+				case TypeFrequencyAssignment.CenterSpan:
 					StartFrequency = CentralFrequency - Span / 2;
 					StopFrequency = CentralFrequency + Span / 2;
 					// After clamping to one edge, a start and stop that cross are pulled apart by

@@ -1,4 +1,4 @@
-using PelvizaBaseControls;
+using ParnasBaseControls;
 using System;
 
 namespace AlmeRa;

@@ -32,7 +32,7 @@ namespace CYSARIX
     private readonly List<Type> TypesGeneratorAutosynchronization = new List<Type>();
     private static TypeAnalyser[] TypesAnalyserAutosynchronization =
     [
-        TypeAnalyser.Parnas_EHO_12E,
+        TypeAnalyser.PARNAS_EHO_12E,
         default(TypeAnalyser)
     ];
     public override void Initialize()
@@ -50,7 +50,7 @@ namespace CYSARIX
         await MessageBoxWindow.ShowError("Ключ апаратной защиты не найден");
         // Demo mode is only offered if the search for a demo analyser succeeds and finds at least
         // one.
-        if (!await Analysers.UpdateListAnalysers([TypeAnalyser.Demo]))
+        if (!await Analysers.UpdateListAnalysers([TypeAnalyser.Simulator]))
           return false;
         if (Analysers.All.Count == 0)
           return false;
@@ -98,9 +98,9 @@ namespace CYSARIX
       // For CysaRix the search list holds one default-valued entry.
       TypeAnalyser[] types = new TypeAnalyser[1];
       if (typeProgram == TypeCysaRix.Parnas_EHO_12E)
-        types = [TypeAnalyser.Parnas_EHO_12E];
+        types = [TypeAnalyser.PARNAS_EHO_12E];
       else if(typeProgram == TypeCysaRix.Parnas_Unknown)
-        types = [TypeAnalyser.Parnas_Pemin_4,TypeAnalyser.Parnas_EHO_12E];
+        types = [TypeAnalyser.Parnas_Pemin_4,TypeAnalyser.PARNAS_EHO_12E];
       if (!await Analysers.UpdateListAnalysers(types))
         return false;
       if (Analysers.All.Count == 0)
@@ -117,7 +117,7 @@ namespace CYSARIX
           {
             switch (Analysers.All[i].Type)
             {
-              case TypeAnalyser.Parnas_EHO_12E:
+              case TypeAnalyser.PARNAS_EHO_12E:
                 typeProgram = TypeCysaRix.Parnas_EHO_12E;
                 int type;
                 // Value 3 of the key picks the method set for this family. 666 gives the two FSB

@@ -1,6 +1,5 @@
 using Avalonia.Media;
 
-using ReactiveUI;
 
 using MathNet.Numerics;
 

@@ -10,8 +10,6 @@ using ParnasBaseControls;
 using ParnasBaseControls.MessageBox;
 using ParnasCharts;
 using ParnasData;
-using ParnasPeripheralDevices.Implementation.Amplifiers.Txrlink;
-using ParnasPeripheralDevices.Mating.Transciever;
 
 namespace CYSARIX;
 
@@ -124,10 +122,10 @@ public partial class AttenuationNoisePeminViewModel : DetectionFSTEKViewModel
 	{
 		// Carrier tracking runs only at 20 kHz and above; below that the marker stays on the
 		// nominal frequency.
-		if ((IsEnableAPCH) && (Analysers.Analysers.Selected.CentralFrequency >= 20e3))
+		if ((IsEnableAPCH) && (Analysers.Selected.CentralFrequency >= 20e3))
 		{
-			CurrentFrequencyAPCH = ToolsMethodHF.Automatic_Frequency_Adjustment(Analysers.Analysers.Selected.Spectrum.ToArray(), CurrentFrequencyHF,
-				Analysers.Analysers.Selected.TraceStartFrequency, Analysers.Analysers.Selected.TraceBinSize, 10e3);
+			CurrentFrequencyAPCH = ToolsMethodHF.Automatic_Frequency_Adjustment(Analysers.Selected.Spectrum.ToArray(), CurrentFrequencyHF,
+				Analysers.Selected.TraceStartFrequency, Analysers.Selected.TraceBinSize, 10e3);
 		}
 		else CurrentFrequencyAPCH = CurrentFrequencyHF;
 		MarkerCentral.Position = CurrentFrequencyAPCH;
@@ -137,17 +135,17 @@ public partial class AttenuationNoisePeminViewModel : DetectionFSTEKViewModel
 
 	public override async Task<MethodHFViewModel.Measurement?> GetMeasurement(double frequencyHF, double frequencyLF, bool isUpdateMarkers = true)
 	{
-		if (Analysers.Analysers.Selected == null) return null;
+		if (Analysers.Selected == null) return null;
 		MethodHFViewModel.Measurement measure = new MethodHFViewModel.Measurement();
 
-		Analysers.Analysers.Selected.CentralFrequency = frequencyHF;
+		Analysers.Selected.CentralFrequency = frequencyHF;
 
 		ResetAveraging();
 		if (await GetDataAnalyser(true) == false) return null;
 
 		// The tracked frequency replaces the requested one, so the carrier reading, markers and
 		// table row all use the frequency actually found in the spectrum.
-		if ((IsEnableAPCH) && (Analysers.Analysers.Selected.CentralFrequency >= 20e3))
+		if ((IsEnableAPCH) && (Analysers.Selected.CentralFrequency >= 20e3))
 		{
 			CurrentFrequencyAPCH = ToolsMethodHF.Automatic_Frequency_Adjustment(Spectrum.ToArray(), frequencyHF,
 				TraceStartFrequency, TraceBinSize, 10e3);
@@ -161,9 +159,9 @@ public partial class AttenuationNoisePeminViewModel : DetectionFSTEKViewModel
 		int leftIndex = Tools.GetIndexByFrequency(frequencyHF - frequencyLF, TraceStartFrequency, TraceBinSize);
 		int rightIndex = Tools.GetIndexByFrequency(frequencyHF + frequencyLF, TraceStartFrequency, TraceBinSize);
 
-		double range = Math.Round(CurrentFrequencyLF / Analysers.Analysers.Selected.Resolution);
+		double range = Math.Round(CurrentFrequencyLF / Analysers.Selected.Resolution);
 
-		var isLog = Analysers.Analysers.Selected.IsLog;
+		var isLog = Analysers.Selected.IsLog;
 
 		measure.FrequencyHF = frequencyHF;
 		measure.FrequencyLF = frequencyLF;
@@ -218,21 +216,21 @@ public partial class AttenuationNoisePeminViewModel : DetectionFSTEKViewModel
 
 		TypeLocationMeasureAttenuation = TypeLocationMeasureAttenuation.ReferencePoint;
 		// установка начальных настроек для оборудования
-		if (Analysers.Analysers.Selected != null)
+		if (Analysers.Selected != null)
 		{
-			Analysers.Analysers.Selected.Mode = TupleModeAnalyser.Sweeping;
-			Analysers.Analysers.Selected.CentralFrequency = 100e6;
-			Analysers.Analysers.Selected.Span = 20 * 1e3;
-			Analysers.Analysers.Selected.RBW = 0.2 * 1e3;
-			Analysers.Analysers.Selected.IsAutoVBW = true;
-			Analysers.Analysers.Selected.UnitMeasure = ParnasBaseControls.TupleUnitMeasure.dB_mkV;
-			Analysers.Analysers.Selected.Detector = AlmeRa.TupleDetectorAnalyser.PosPeak;
-			Analysers.Analysers.Selected.Window = TupleWindowAnalyser.Blackman_Nuttall;
-			if (Analysers.Analysers.Selected.Type == AlmeRa.TypeAnalyser.EB5354T)
-				Analysers.Analysers.Selected.Window = AlmeRa.TupleWindowAnalyser.Gaussian_CISPR;
-			if (Analysers.Analysers.Selected.Type == AlmeRa.TypeAnalyser.HFH2Z2Standard)
-				Analysers.Analysers.Selected.IsAutoSelectionOutParnasEHO = true;
-			CurrentFrequencyHF = Analysers.Analysers.Selected.CentralFrequency;
+			Analysers.Selected.Mode = TupleModeAnalyser.Sweeping;
+			Analysers.Selected.CentralFrequency = 100e6;
+			Analysers.Selected.Span = 20 * 1e3;
+			Analysers.Selected.RBW = 0.2 * 1e3;
+			Analysers.Selected.IsAutoVBW = true;
+			Analysers.Selected.UnitMeasure = ParnasBaseControls.TupleUnitMeasure.dB_mkV;
+			Analysers.Selected.Detector = AlmeRa.TupleDetectorAnalyser.PosPeak;
+			Analysers.Selected.Window = TupleWindowAnalyser.Blackman_Nuttall;
+			if (Analysers.Selected.Type == AlmeRa.TypeAnalyser.EB5354T)
+				Analysers.Selected.Window = AlmeRa.TupleWindowAnalyser.Gaussian_CISPR;
+			if (Analysers.Selected.Type == AlmeRa.TypeAnalyser.HFH2Z2Standard)
+				Analysers.Selected.IsAutoSelectionOutParnasEHO = true;
+			CurrentFrequencyHF = Analysers.Selected.CentralFrequency;
 		}
 		TypeAntennaAnalyser = TypeToolMeasure.Electric;
 	}
@@ -306,7 +304,7 @@ public partial class AttenuationNoisePeminViewModel : DetectionFSTEKViewModel
 	{
 		if (IsAutoSet)
 		{
-			if (Analysers.Analysers.Selected != null) Analysers.Analysers.Selected.Span = 20 * 1e3;
+			if (Analysers.Selected != null) Analysers.Selected.Span = 20 * 1e3;
 			CurrentFrequencyHF = StartFrequencyDetection;
 			// Only the chart for the point being measured is cleared, so the other point's results
 			// stay visible during a second pass.
@@ -315,9 +313,9 @@ public partial class AttenuationNoisePeminViewModel : DetectionFSTEKViewModel
 		}
 		else
 		{
-			if (Analysers.Analysers.Selected != null)
+			if (Analysers.Selected != null)
 			{
-				PositionMarkerOnChartResult = CurrentFrequencyHF = Analysers.Analysers.Selected.CentralFrequency;
+				PositionMarkerOnChartResult = CurrentFrequencyHF = Analysers.Selected.CentralFrequency;
 			}
 		}
 	}
@@ -359,7 +357,7 @@ public partial class AttenuationNoisePeminViewModel : DetectionFSTEKViewModel
 				var measure = (MethodHFViewModel.Measurement)response;
 				DisableGeneratorLF();
 
-				var isLog = (Analysers.Analysers.Selected != null) ? Analysers.Analysers.Selected.IsLog : false;
+				var isLog = (Analysers.Selected != null) ? Analysers.Selected.IsLog : false;
 				// Levels in log units are rounded to 0.01 dB; linear values are kept unrounded.
 				ValueCarrrier = isLog ? Math.Round(measure.ValueCarrier, 2) : measure.ValueCarrier;
 
@@ -374,21 +372,21 @@ public partial class AttenuationNoisePeminViewModel : DetectionFSTEKViewModel
 	public override double GetStep(double freq)
 	{
 		double step = settingsSteps.GetStep(freq, out double rbw);
-		if (Analysers.Analysers.Selected == null) return step;
+		if (Analysers.Selected == null) return step;
 		// A positive RBW from the step table overrides auto RBW and sets the span to twice the
 		// RBW, e.g. 1 kHz RBW gives a 2 kHz span.
 		if (rbw > 0)
 		{
-			Analysers.Analysers.Selected.IsAutoRBW = false;
-			Analysers.Analysers.Selected.RBW = rbw;
-			Analysers.Analysers.Selected.Span = rbw * 2;
+			Analysers.Selected.IsAutoRBW = false;
+			Analysers.Selected.RBW = rbw;
+			Analysers.Selected.Span = rbw * 2;
 		}
 		return step;
 	}
 
 	public override void UpdateChartsAndTable(bool isAddDataCarrier = true)
 	{
-		if (Analysers.Analysers.Selected == null) return;
+		if (Analysers.Selected == null) return;
 		// Editing is flagged for the duration of the writes and cleared after all cells of the row
 		// are set.
 		Table.IsEditing = true;
@@ -417,7 +415,7 @@ public partial class AttenuationNoisePeminViewModel : DetectionFSTEKViewModel
 		Table.SetValueCell(ColumnFrequency, sample, (CurrentFrequencyHF / 1e6).ToString());
 		// RBW is stored in kHz; a second pass at the same frequency overwrites it with the RBW
 		// used last.
-		Table.SetValueCell(ColumnRBW, sample, (Analysers.Analysers.Selected.RBW / 1e3).ToString());
+		Table.SetValueCell(ColumnRBW, sample, (Analysers.Selected.RBW / 1e3).ToString());
 		if (TypeLocationMeasureAttenuation.Type == TypeLocationMeasureAttenuation.ReferencePoint.Type)
 		{
 			Table.SetValueCell(ColumnReferencePoint, sample, ValueCarrrier.ToString());

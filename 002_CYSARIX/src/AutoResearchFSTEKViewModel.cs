@@ -6,7 +6,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using MathNet.Numerics.LinearAlgebra.Double;
 using AlmeRa;
-using ParnasCharts.ViewModels;
 using ParnasData;
 using SkiaSharp;
 
@@ -276,7 +275,7 @@ namespace CYSARIX;
         return true;
     }
 
-    private void OnIsResearchChanged(bool value)
+    partial void OnIsResearchChanged(bool value)
     {
         // The detection charts are selected while detecting, and the research charts while
         // researching.

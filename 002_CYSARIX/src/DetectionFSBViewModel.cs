@@ -11,7 +11,6 @@ using ParnasPeripheralDevices;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using static ParnasData.ManagerMeasurement;
 using ParnasAudio;
 using System.Collections.ObjectModel;
 using Avalonia.Controls;
@@ -320,7 +319,7 @@ namespace CYSARIX
                 }
                 else
                 {
-                    Analysers.Selected.FrequencyAssignment = AlmeRa.TypeFrequencyAssignment.Span;
+                    Analysers.Selected.FrequencyAssignment = AlmeRa.TypeFrequencyAssignment.CenterSpan;
                     Analysers.Selected.Span = spanNew;
                     // The centre is assigned again after the span changes, so the window stays
                     // centred on the requested carrier.
@@ -329,7 +328,7 @@ namespace CYSARIX
             }
             else
             {
-                Analysers.Selected.FrequencyAssignment = AlmeRa.TypeFrequencyAssignment.Span;
+                Analysers.Selected.FrequencyAssignment = AlmeRa.TypeFrequencyAssignment.CenterSpan;
                 Analysers.Selected.CentralFrequency = frequencyHF;
             }
             // The tracked carrier frequency starts from the nominal one; it only moves if drift

@@ -15,15 +15,8 @@ using AlmeRa;
 using ParnasAudio;
 using ParnasBaseControls;
 using ParnasBaseControls.MessageBox;
-using ParnasBaseControls.XamlResource;
-using ParnasCharts.LineChartsResults;
-using ParnasCharts.LineChartsScrollBar;
 using ParnasData;
-using ParnasData.Repositories;
 using ParnasPeripheralDevices;
-using ParnasPeripheralDevices.Switch_2.Relay;
-using ReactiveUI;
-using static ParnasData.TypeCustomColumn;
 
 namespace CYSARIX;
 

@@ -3,7 +3,6 @@ using AlmeRa;
 using ParnasBaseControls;
 using ParnasCharts;
 using ParnasPeripheralDevices;
-using ParnasPeripheralDevices.PeripheralDevices;
 using System;
 using static CYSARIX.MethodHFViewModel;
 

@@ -5,6 +5,7 @@ using Eremex.AvaloniaUI.Controls;
 using System;
 using System.Collections.Generic;
 using CYSARIX.Services.ExportImport;
+using static CYSARIX.Services.ExportImport.ExtensionsAnalyzer;
 using System.Threading.Tasks;
 using AlmeRa;
 using ParnasCharts;

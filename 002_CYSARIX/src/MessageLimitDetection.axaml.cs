@@ -5,7 +5,7 @@ using Avalonia.Media;
 
 namespace CYSARIX;
 
-public class MessageLimitDetection : UserControl
+public partial class MessageLimitDetection : UserControl
 {
       // Ширина подписи параметра
 		public double WidthLabel

@@ -1055,7 +1055,7 @@ namespace CYSARIX
                     TraceStartFrequency = AlmeRa.Analysers.Selected.TraceStartFrequency;
                     TraceBinSize = AlmeRa.Analysers.Selected.TraceBinSize;
                     Resolution = AlmeRa.Analysers.Selected.Resolution;
-                    if (AlmeRa.Analysers.Selected.Mode.Item1 == TypeModeAnalyser.MeasurementReceiver)
+                    if (AlmeRa.Analysers.Selected.Mode.Item1 == TypeModeAnalyser.Demodulation)
                     {
                         SpectrumDemodulation = AlmeRa.Analysers.Selected.SpectrumDemodulationLF;
                         SpectrumDemodulation_mkV = AlmeRa.Analysers.Selected.SpectrumDemodulationLF_mkV;
@@ -1162,14 +1162,14 @@ namespace CYSARIX
                     }
                     else
                     {
-                        AlmeRa.Analysers.Selected.FrequencyAssignment = TypeFrequencyAssignment.CentralSpan;
+                        AlmeRa.Analysers.Selected.FrequencyAssignment = TypeFrequencyAssignment.CenterSpan;
                         AlmeRa.Analysers.Selected.Span = span;
                         AlmeRa.Analysers.Selected.CentralFrequency = frequencyHF;
                     }
                 }
                 else
                 {
-                    AlmeRa.Analysers.Selected.FrequencyAssignment = TypeFrequencyAssignment.CentralSpan;
+                    AlmeRa.Analysers.Selected.FrequencyAssignment = TypeFrequencyAssignment.CenterSpan;
                     AlmeRa.Analysers.Selected.CentralFrequency = frequencyHF;
                 }
             }
@@ -1181,7 +1181,7 @@ namespace CYSARIX
                 // then starts at the minimum and still covers the right sideband.
                 double span = frequencyHF + frequencyLF + 1000 - AlmeRa.Analysers.Selected.FrequencyMinimum;
                 double central = AlmeRa.Analysers.Selected.FrequencyMinimum + span / 2;
-                AlmeRa.Analysers.Selected.FrequencyAssignment = TypeFrequencyAssignment.CentralSpan;
+                AlmeRa.Analysers.Selected.FrequencyAssignment = TypeFrequencyAssignment.CenterSpan;
                 AlmeRa.Analysers.Selected.Span = span;
                 AlmeRa.Analysers.Selected.CentralFrequency = central;
             }

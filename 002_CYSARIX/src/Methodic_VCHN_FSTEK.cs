@@ -1,4 +1,4 @@
-using System;using Root.InternalViewModels;
+using System;
 
 namespace CYSARIX;
 

@@ -1,5 +1,4 @@
-using System;using Root.Enums;
-using Root.InternalViewModels;
+using System;
 
 namespace CYSARIX;
 

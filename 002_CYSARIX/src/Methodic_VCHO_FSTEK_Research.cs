@@ -1,6 +1,4 @@
 using System;
-using Root.Enums;
-using Root.InternalViewModels;
 
 namespace CYSARIX;
 

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
-using Root.Enums;
-using Root.InternalViewModels;
 
 namespace CYSARIX;
 

@@ -7,7 +7,6 @@ using ParnasAudio;
 using ParnasBaseControls;
 using ParnasPeripheralDevices;
 using CYSARIX;
-using CYSARIX.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -20,7 +19,6 @@ using System.Threading.Tasks;
 using ParnasCharts;
 using System.Diagnostics.CodeAnalysis;
 using System.Reflection.Metadata;
-using static Eremex.Avalonia.Controls.RichTextEditor.Internal.Document.Layout.Export.RtfKeywords;
 using System.Reflection.Metadata.Ecma335;
 
 #pragma warning disable CA1822 // Mark members as static

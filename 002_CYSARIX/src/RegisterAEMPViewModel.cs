@@ -322,7 +322,7 @@ namespace CYSARIX
             if (Analysers.Selected is not null)
             {
                 Analysers.Selected.Mode = TupleModeAnalyser.Sweeping;
-                Analysers.Selected.FrequencyAssignment = TypeFrequencyAssignment.CenterOvSpan;
+                Analysers.Selected.FrequencyAssignment = TypeFrequencyAssignment.CenterSpan;
                 Analysers.Selected.CentralFrequency = 1.1E+5d;
                 Analysers.Selected.Span = 2E+5d;
                 Analysers.Selected.RefLevel = -30;
@@ -576,7 +576,7 @@ namespace CYSARIX
                     // CheckSwitch.
                     double freqStart = i == 0 && Ranges[i].FreqStart < StartFrequencyDetection ? StartFrequencyDetection : Ranges[i].FreqStart;
                     double freqStop = i == Ranges.Count - 1 && Ranges[i].FreqStop > StopFrequencyDetection ? StopFrequencyDetection : Ranges[i].FreqStop;
-                    Analysers.Selected.FrequencyAssignment = TypeFrequencyAssignment.StartOvStop;
+                    Analysers.Selected.FrequencyAssignment = TypeFrequencyAssignment.StartStop;
                     Analysers.Selected.StartFrequency = freqStart;
                     Analysers.Selected.StopFrequency = freqStop;
                     await Analysers.Selected.UpdateParametersAsync();
@@ -1033,7 +1033,7 @@ namespace CYSARIX
 
                 if (Analysers.Selected is not null)
                 {
-                    Analysers.Selected.FrequencyAssignment = TypeFrequencyAssignment.StartOvStop;
+                    Analysers.Selected.FrequencyAssignment = TypeFrequencyAssignment.StartStop;
                     Analysers.Selected.StartFrequency = start;
                     Analysers.Selected.StopFrequency = stop;
                 }

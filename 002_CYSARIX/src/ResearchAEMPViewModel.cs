@@ -3,15 +3,10 @@ using Avalonia.Media;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using DynamicData;
-using Eremex.Avalonia.Controls.RichEditor.Model;
-using Eremex.Avalonia.Controls.RichEditor.Model.History;
-using Eremex.Avalonia.Controls.RichEditor.RichEditDocumentRenderModel;
-using CYSARIX.Experts;
 using AlmeRa;
 using ParnasBaseControls;
 using ParnasData;
 using ParnasPeripheralDevices;
-using ReactiveUI;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -189,7 +184,6 @@ namespace CYSARIX
                 switch ( Analysers.Selected.UnitMeasure.Item1 )
                 {
                     case TypeUnitMeasure.dB_mW:
-                    case TypeUnitMeasure.dBm:
                         Column_Carrier_Noise.SetPrefixName("P");
                         break;
                     default:

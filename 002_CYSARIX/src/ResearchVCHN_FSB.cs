@@ -3,7 +3,6 @@ using DynamicData;
 using AlmeRa;
 using ParnasBaseControls;
 using ParnasCharts;
-using ParnasPeripheralDevices.PeripheralDevices;
 using System;
 using static CYSARIX.MethodHFViewModel;
 

@@ -1,5 +1,4 @@
 using ParnasCharts;
-using ParnasCharts.Services;
 
 namespace CYSARIX
 {

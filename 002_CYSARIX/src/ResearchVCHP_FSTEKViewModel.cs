@@ -10,6 +10,7 @@ using ParnasBaseControls;
 using ParnasBaseControls.Extensions;
 using ParnasData;
 using CYSARIX.Services.ExportImport;
+using static CYSARIX.Services.ExportImport.ExtensionsAnalyzer;
 
 namespace CYSARIX
 {
@@ -249,7 +250,7 @@ namespace CYSARIX
 
             // The generator level is written only when the generator is enabled; otherwise the
             // cell gets 0.
-            TableResult.SetValueCell(Column_GEN, rowIndex, IsEnable_GEN ? App.ManagerGenerators.Selected?.Level ?? 0.0d : 0);
+            TableResult.SetValueCell(Column_GEN, rowIndex, GeneratorHFInfo.IsSelected ? App.ManagerGenerators.Selected?.Level ?? 0.0d : 0);
 
             ChartResultResearchValueSignalNoise.Add(CurrentFrequencyLF, ValueSignalAndNoise);
             ChartResultResearchValueNoise.Add(CurrentFrequencyLF, ValueNoise);

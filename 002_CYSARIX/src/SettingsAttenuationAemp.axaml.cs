@@ -16,4 +16,12 @@ public partial class SettingsAttenuationAemp : UserControl
     {
         InitializeComponent();
     }
+
+    public static readonly StyledProperty<double> WidthLabelProperty =
+        AvaloniaProperty.Register<SettingsAttenuationAemp, double>(nameof(WidthLabel), defaultValue: 65);
+    public double WidthLabel
+    {
+        get => GetValue(WidthLabelProperty);
+        set => SetValue(WidthLabelProperty, value);
+    }
 }

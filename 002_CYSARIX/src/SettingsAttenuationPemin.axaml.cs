@@ -12,10 +12,10 @@ public partial class SettingsAttenuationPemin : UserControl
     /// the new width back here; defaults to 65.
     /// </summary>
     public static readonly StyledProperty<double> WidthLabelProperty =
-        AvaloniaProperty.Register<SettingsAEMP, double>(nameof(WidthLabel), 65);
+        AvaloniaProperty.Register<SettingsAttenuationPemin, double>(nameof(WidthLabel), 65);
 
     public static readonly StyledProperty<double> WidthSetValueProperty =
-        AvaloniaProperty.Register<SettingsAEMP, double>(nameof(WidthSetValue), 200);
+        AvaloniaProperty.Register<SettingsAttenuationPemin, double>(nameof(WidthSetValue), 200);
 
 
     #endregion

@@ -2,10 +2,8 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Media;
 
-using ReactiveUI;
 
 
-using AlmeRa.CorDetector;
 
 namespace CYSARIX;
 

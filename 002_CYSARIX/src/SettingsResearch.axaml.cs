@@ -5,7 +5,7 @@ using Avalonia.Markup.Xaml;
 
 namespace CYSARIX
 {
-    public class SettingsResearch : UserControl
+    public partial class SettingsResearch : UserControl
     {
         /// <summary>
         /// Defaults to 65. The property grid binds its caption column here two-way, so resizing
@@ -23,14 +23,6 @@ namespace CYSARIX
         public SettingsResearch()
         {
             InitializeComponent(true);
-        }
-
-        public void InitializeComponent(bool loadXaml = true)
-        {
-            if (loadXaml)
-            {
-                AvaloniaXamlLoader.Load(this);
-            }
         }
     }
 }

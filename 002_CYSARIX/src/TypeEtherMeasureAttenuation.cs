@@ -1,8 +1,6 @@
 using Avalonia.Controls;
 using Eremex.AvaloniaUI.Controls.Common;
 using Eremex.AvaloniaUI.Controls.Editors;
-using Eremex.AvaloniaUI.Controls.Tables;
-using Eremex.AvaloniaUI.Controls.Tables.Grid;
 using MathNet.Numerics.Distributions;
 using MathNet.Numerics.LinearAlgebra.Complex;
 using MathNet.Numerics.Statistics;
@@ -10,8 +8,6 @@ using MathNet.Numerics.Statistics.Mcmc;
 using AlmeRa;
 using ParnasBaseControls;
 using ParnasCharts;
-using ParnasData.Reference.Essence;
-using ReactiveUI;
 using System;
 using System.Reflection.PortableExecutable;
 using System.Runtime;

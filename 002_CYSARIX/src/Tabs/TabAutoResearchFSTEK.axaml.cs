@@ -1,9 +1,6 @@
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Threading;
-using CYSARIX.ManagersAppData;
-using CYSARIX.Search;
-using CYSARIX.Waiting;
 using AlmeRa;
 using ParnasAudio;
 using ParnasBaseControls;

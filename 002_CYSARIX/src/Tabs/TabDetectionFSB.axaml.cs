@@ -6,7 +6,6 @@ using Avalonia.Input;
 using Avalonia.Media;
 using Avalonia.Markup.Xaml;
 using Eremex.AvaloniaUI.Controls.Bars;
-using Eremex.AvaloniaUI.Controls.Bars.Items;
 using Eremex.AvaloniaUI.Controls.Editors;
 using Eremex.AvaloniaUI.Icons;
 using AlmeRa;
@@ -15,8 +14,6 @@ using ParnasBaseControls;
 using ParnasCharts;
 using ParnasData;
 using ParnasPeripheralDevices;
-using CYSARIX.Models;
-using ReactiveUI;
 
 namespace CYSARIX.Tabs
 {

@@ -1,3 +1,4 @@
+using Avalonia;
 using Avalonia.Collections;
 using System;
 using System.Collections.Generic;
@@ -17,24 +18,18 @@ using Avalonia.Controls;
 using Avalonia.VisualTree;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using ReactiveUI;
 using ParnasData;
-using CYSARIX.ViewModels.MethodsHF;
 using ParnasBaseControls.MessageBox;
 using ParnasBaseControls.Extensions;
 using System.Diagnostics;
-using CYSARIX.Controls.AppMain;
-using NMD_DATA;
-using HFAEMP350;
 using ParnasAudio;
-using ParnasPeripheralDevices.Devices;
 
 namespace CYSARIX.ViewModels
 {
     public partial class MainViewModel : ObservableObject
     {
-        private double WidthPanelLeft => 300;
-        private double WidthPanelRight => 300;
+        public double WidthPanelLeft => 300;
+        public double WidthPanelRight => 300;
 
         [ObservableProperty]
         private double widthLabelPanelLeft = 70;
@@ -440,7 +435,7 @@ namespace CYSARIX.ViewModels
 
                     // The result is rounded to a whole number of megahertz. For example, 1 499 600
                     // 000 becomes 1 500 000 000.
-                    Analysers.Selected.CentralFrequency = Math.Round((Analysers.Selected.FrequencyMinimum + Analysers.Selected.FrequencyMaximum / 2) / 1000000) * 1000000;
+                    Analysers.Selected.CentralFrequency = Math.Round(((Analysers.Selected.FrequencyMinimum + Analysers.Selected.FrequencyMaximum) / 2) / 1000000) * 1000000;
 
                     // FSW analysers always start at 1 GHz, which replaces the computed centre.
                     if (Analysers.Selected.Type == TypeAnalyser.FSW)
@@ -874,7 +869,7 @@ namespace CYSARIX.ViewModels
                 Analysers.Selected.Mode = TupleModeAnalyser.Sweeping;
                 Analysers.Selected.Span = 1000000;
 
-                Analysers.Selected.CentralFrequency = Math.Round((Analysers.Selected.FrequencyMinimum + Analysers.Selected.FrequencyMaximum / 2) / 1000000) * 1000000;
+                Analysers.Selected.CentralFrequency = Math.Round(((Analysers.Selected.FrequencyMinimum + Analysers.Selected.FrequencyMaximum) / 2) / 1000000) * 1000000;
 
                 if (Analysers.Selected.Type == TypeAnalyser.FSW)
                 {

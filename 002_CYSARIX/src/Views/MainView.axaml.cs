@@ -8,17 +8,9 @@ using Avalonia.Input;
 using Avalonia.Interactivity;
 using CYSARIX;
 using CYSARIX.Tabs;
-using CYSARIX.Tabs.TabAttenuationPeminFSTEK;
-using CYSARIX.Tabs.TabAutoResearchAEMP;
-using CYSARIX.Tabs.TabDetectionAEMP;
-using CYSARIX.Tabs.TabDetectionFSTEK;
-using CYSARIX.Tabs.TabResearchAEMP;
-using CYSARIX.Tabs.TabResearchFSB;
-using CYSARIX.Tabs.TabResearchFSTEK;
 using CYSARIX.ViewModels;
 using AlmeRa;
 using ParnasBaseControls.MessageBox;
-using ReactiveUI;
 namespace CYSARIX.Views
 {
     public partial class MainView : UserControl
@@ -52,116 +44,116 @@ namespace CYSARIX.Views
 
             // +++ Установка делегатов для перехода между вкладками 'Обнаружение' и 'Распознавание' для всех комплексов +++
             // ФСТЭК ВЧО
-            if (Views.DetectionVCHO_FSTEK.ViewModel != null && Views.ResearchVCHO_FSTEK.ViewModel != null)
+            if (DetectionVCHO_FSTEK.ViewModel != null && ResearchVCHO_FSTEK.ViewModel != null)
             {
                 // Each handoff is wired only when both view models exist; otherwise ToResearch
                 // stays unassigned.
-                Views.DetectionVCHO_FSTEK.ViewModel.ToResearch = async () =>
+                DetectionVCHO_FSTEK.ViewModel.ToResearch = async () =>
                 {
                     // The data is read before the tab switch, and it is passed on only after the
                     // research tab is selected.
-                    List<double> data = Views.DetectionVCHO_FSTEK.ViewModel.DataToResearch;
+                    List<double> data = DetectionVCHO_FSTEK.ViewModel.DataToResearch;
 
                     await MainViewModel.Instance.HideAllTabs();
                     await MainViewModel.Instance.TabFstekVchoResearchSelected();
 
-                    Views.ResearchVCHO_FSTEK.ViewModel.SetDataDetection(data);
+                    ResearchVCHO_FSTEK.ViewModel.SetDataDetection(data);
                 };
             }
             //ФСТЭК ВЧН
-            if (Views.DetectionVCHN_FSTEK.ViewModel != null && Views.ResearchVCHN_FSTEK.ViewModel != null)
+            if (DetectionVCHN_FSTEK.ViewModel != null && ResearchVCHN_FSTEK.ViewModel != null)
             {
-                Views.DetectionVCHN_FSTEK.ViewModel.ToResearch = async () =>
+                DetectionVCHN_FSTEK.ViewModel.ToResearch = async () =>
                 {
-                    var data = Views.DetectionVCHN_FSTEK.ViewModel.DataToResearch;
+                    var data = DetectionVCHN_FSTEK.ViewModel.DataToResearch;
 
                     await MainViewModel.Instance.HideAllTabs();
                     await MainViewModel.Instance.TabFstekVchnResearchSelected();
 
-                    Views.ResearchVCHN_FSTEK.ViewModel.SetDataDetection(data);
+                    ResearchVCHN_FSTEK.ViewModel.SetDataDetection(data);
                 };
             }
             //ФСТЭК ВЧП
-            if (Views.DetectionVCHP_FSTEK.ViewModel != null && Views.ResearchVCHP_FSTEK.ViewModel != null)
+            if (DetectionVCHP_FSTEK.ViewModel != null && ResearchVCHP_FSTEK.ViewModel != null)
             {
-                Views.DetectionVCHP_FSTEK.ViewModel.ToResearch = async () =>
+                DetectionVCHP_FSTEK.ViewModel.ToResearch = async () =>
                 {
-                    var data = Views.DetectionVCHP_FSTEK.ViewModel.DataToResearchVCHP;
+                    var data = DetectionVCHP_FSTEK.ViewModel.DataToResearchVCHP;
 
                     await MainViewModel.Instance.HideAllTabs();
                     // Only the ВЧП handoff stops the detection measurement before the research tab
                     // is selected.
-                    await Views.DetectionVCHP_FSTEK.ViewModel.StopAsync();
+                    await DetectionVCHP_FSTEK.ViewModel.StopAsync();
                     await MainViewModel.Instance.HideAllTabs();
                     await MainViewModel.Instance.TabFstekVchpResearchSelected();
 
-                    Views.ResearchVCHP_FSTEK.ViewModel.SetDataDetection(data);
+                    ResearchVCHP_FSTEK.ViewModel.SetDataDetection(data);
                 };
             }
             // ФСБ ВЧО
-            if (Views.DetectionVCHO_FSB.ViewModel != null && Views.ResearchVCHO_FSB.ViewModel != null)
+            if (DetectionVCHO_FSB.ViewModel != null && ResearchVCHO_FSB.ViewModel != null)
             {
-                Views.DetectionVCHO_FSB.ViewModel.ToResearch = async () =>
+                DetectionVCHO_FSB.ViewModel.ToResearch = async () =>
                 {
-                    List<double> data = Views.DetectionVCHO_FSB.ViewModel.DataToResearch;
+                    List<double> data = DetectionVCHO_FSB.ViewModel.DataToResearch;
 
                     await MainViewModel.Instance.HideAllTabs();
                     await MainViewModel.Instance.TabFsbVchoResearchSelected();
 
-                    Views.ResearchVCHO_FSB.ViewModel.SetDataDetection(data);
+                    ResearchVCHO_FSB.ViewModel.SetDataDetection(data);
                 };
             }
             //ФСБ ВЧН
-            if (Views.DetectionVCHN_FSB.ViewModel != null && Views.ResearchVCHN_FSB.ViewModel != null)
+            if (DetectionVCHN_FSB.ViewModel != null && ResearchVCHN_FSB.ViewModel != null)
             {
-                Views.DetectionVCHN_FSB.ViewModel.ToResearch = async () =>
+                DetectionVCHN_FSB.ViewModel.ToResearch = async () =>
                 {
-                    var data = Views.DetectionVCHN_FSB.ViewModel.DataToResearch;
+                    var data = DetectionVCHN_FSB.ViewModel.DataToResearch;
                     await MainViewModel.Instance.HideAllTabs();
                     await MainViewModel.Instance.TabFsbVchnResearchSelected();
-                    Views.ResearchVCHN_FSB.ViewModel.SetDataDetection(data);
+                    ResearchVCHN_FSB.ViewModel.SetDataDetection(data);
                 };
             }
 
             // АЭМП
-            if (Views.RegisterAEMP.ViewModel != null && Views.DetectionAEMP.ViewModel != null)
+            if (RegisterAEMP.ViewModel != null && DetectionAEMP.ViewModel != null)
             {
                 // Registration has two routes: this one leads to detection, the next one to
                 // auto-research.
-                Views.RegisterAEMP.ViewModel.ToDetection = async () =>
+                RegisterAEMP.ViewModel.ToDetection = async () =>
                 {
-                    var data = Views.RegisterAEMP.ViewModel.DataToResearchAEMP;
+                    var data = RegisterAEMP.ViewModel.DataToResearchAEMP;
                     await MainViewModel.Instance.HideAllTabs();
                     await MainViewModel.Instance.TabFstekAempDetectionSelected();
-                    Views.DetectionAEMP.ViewModel.SetDataRegister(data);
+                    DetectionAEMP.ViewModel.SetDataRegister(data);
                     // The receiving tab takes the measurement type of the tab that sent the data.
-                    Views.DetectionAEMP.ViewModel.TypeMeasure = Views.RegisterAEMP.ViewModel.TypeMeasure;
+                    DetectionAEMP.ViewModel.TypeMeasure = RegisterAEMP.ViewModel.TypeMeasure;
                 };
             }
 
-            if (Views.RegisterAEMP.ViewModel != null && Views.AutoResearchAEMP.ViewModel != null)
+            if (RegisterAEMP.ViewModel != null && AutoResearchAEMP.ViewModel != null)
             {
                 // Auto-research receives the same registration data and measurement type as
                 // detection does.
-                Views.RegisterAEMP.ViewModel.ToResearch = async () =>
+                RegisterAEMP.ViewModel.ToResearch = async () =>
                 {
-                    var data = Views.RegisterAEMP.ViewModel.DataToResearchAEMP;
+                    var data = RegisterAEMP.ViewModel.DataToResearchAEMP;
                     await MainViewModel.Instance.HideAllTabs();
                     await MainViewModel.Instance.TabFstekAempAutoResearchSelected();
-                    Views.AutoResearchAEMP.ViewModel.SetDataRegister(data);
-                    Views.AutoResearchAEMP.ViewModel.TypeMeasure = Views.RegisterAEMP.ViewModel.TypeMeasure;
+                    AutoResearchAEMP.ViewModel.SetDataRegister(data);
+                    AutoResearchAEMP.ViewModel.TypeMeasure = RegisterAEMP.ViewModel.TypeMeasure;
                 };
             }
 
-            if (Views.DetectionAEMP.ViewModel != null && Views.ResearchAEMP.ViewModel != null)
+            if (DetectionAEMP.ViewModel != null && ResearchAEMP.ViewModel != null)
             {
-                Views.DetectionAEMP.ViewModel.ToResearch = async () =>
+                DetectionAEMP.ViewModel.ToResearch = async () =>
                 {
-                    var data = Views.DetectionAEMP.ViewModel.DataToResearchAemp;
+                    var data = DetectionAEMP.ViewModel.DataToResearchAemp;
                     await MainViewModel.Instance.HideAllTabs();
                     await MainViewModel.Instance.TabFstekAempResearchSelected();
-                    Views.ResearchAEMP.ViewModel.SetDataDetection(data);
-                    Views.ResearchAEMP.ViewModel.TypeMeasure = Views.DetectionAEMP.ViewModel.TypeMeasure;
+                    ResearchAEMP.ViewModel.SetDataDetection(data);
+                    ResearchAEMP.ViewModel.TypeMeasure = DetectionAEMP.ViewModel.TypeMeasure;
                 };
             }
 

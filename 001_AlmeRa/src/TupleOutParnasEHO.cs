@@ -3,7 +3,7 @@ namespace AlmeRa;
 /// <summary>
 /// Нержащая кортеж выхода ВЧО, ВЧН, ВЧП
 /// </summary>
-public struct TupleOutPelvizaEHO
+public struct TupleOutParnasEHO
 {
     /// <summary>
     /// Кортеж выхода ВЧО

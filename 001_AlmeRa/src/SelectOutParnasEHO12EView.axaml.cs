@@ -3,7 +3,7 @@ using Avalonia.Controls;
 
 namespace AlmeRa
 {
-    public partial class SelectOutPelvizaEHO12EView : UserControl
+    public partial class SelectOutParnasEHO12EView : UserControl
     {
 
         /// <summary>
@@ -11,14 +11,14 @@ namespace AlmeRa
         /// binding.
         /// </summary>
         public static readonly StyledProperty<double> WidthLabelProperty =
-    AvaloniaProperty.Register<SelectOutPelvizaEHO12EView, double>(nameof(WidthLabel), 65);
+    AvaloniaProperty.Register<SelectOutParnasEHO12EView, double>(nameof(WidthLabel), 65);
 
         public double WidthLabel
         {
             get => GetValue(WidthLabelProperty);
             set => SetValue(WidthLabelProperty, value);
         }
-        public SelectOutPelvizaEHO12EView()
+        public SelectOutParnasEHO12EView()
         {
             InitializeComponent();
         }

@@ -1,0 +1,5 @@
+// Stand-in for the Eremex Avalonia UI suite: XAML namespace mapping of the suite's xmlns URL
+// (only the namespaces the project reaches through it).
+using Avalonia.Metadata;
+
+[assembly: XmlnsDefinition("http://schemas.eremexcontrols.net/avalonia/2024/xaml/presentation", "Eremex.AvaloniaUI.Controls.Editors")]
