@@ -30,7 +30,7 @@ namespace Eremex.AvaloniaUI.Controls.Bars
             AvaloniaProperty.Register<Toolbar, ToolbarDisplayMode>(nameof(DisplayMode));
 
         public static readonly StyledProperty<bool> ShowCustomizationButtonProperty =
-            AvaloniaProperty.Register<Toolbar, bool>(nameof(ShowCustomizationButton), true);
+            AvaloniaProperty.Register<Toolbar, bool>(nameof(ShowCustomizationButton));
 
         private bool _dirty = true;
         private bool _attached;

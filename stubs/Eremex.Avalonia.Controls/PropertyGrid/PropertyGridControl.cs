@@ -22,7 +22,7 @@ namespace Eremex.AvaloniaUI.Controls.PropertyGrid
                 defaultBindingMode: BindingMode.TwoWay);
 
         public static readonly StyledProperty<bool> ShowSearchPanelProperty =
-            AvaloniaProperty.Register<PropertyGridControl, bool>(nameof(ShowSearchPanel), true);
+            AvaloniaProperty.Register<PropertyGridControl, bool>(nameof(ShowSearchPanel));
 
         public static readonly StyledProperty<bool> AllowImmediateEditorValuePostingProperty =
             AvaloniaProperty.Register<PropertyGridControl, bool>(nameof(AllowImmediateEditorValuePosting));
