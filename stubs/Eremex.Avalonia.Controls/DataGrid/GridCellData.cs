@@ -10,17 +10,31 @@ namespace Eremex.AvaloniaUI.Controls.DataGrid
     public class GridCellData : INotifyPropertyChanged
     {
         private bool _listening;
+        private object _row;
 
-        public GridCellData(object row, string fieldName)
+        public GridCellData(string fieldName)
         {
-            Row = row;
             FieldName = fieldName;
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        /// <summary>The row object (for a DataView, its DataRowView).</summary>
-        public object Row { get; }
+        /// <summary>The row object (for a DataView, its DataRowView); a shown cell moves to another row when the table scrolls.</summary>
+        public object Row
+        {
+            get => _row;
+            internal set
+            {
+                if (ReferenceEquals(_row, value))
+                    return;
+                var listening = _listening;
+                Listen(false);
+                _row = value;
+                Listen(listening);
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Row)));
+                Changed();
+            }
+        }
 
         public string FieldName { get; }
 

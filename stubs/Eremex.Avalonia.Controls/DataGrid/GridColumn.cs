@@ -9,7 +9,6 @@ using Avalonia.Controls.Utils;
 using Avalonia.Data;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
-using Avalonia.VisualTree;
 
 namespace Eremex.AvaloniaUI.Controls.DataGrid
 {
@@ -71,14 +70,19 @@ namespace Eremex.AvaloniaUI.Controls.DataGrid
         {
             private readonly GridColumn _column;
             private readonly bool _editing;
-            private GridCellData _data;
+            private readonly GridCellData _data;
 
             public GridCellPresenter(GridColumn column, bool editing)
             {
                 _column = column;
                 _editing = editing;
+                _data = new GridCellData(column.FieldName);
                 VerticalAlignment = VerticalAlignment.Center;
                 Child = BuildChild();
+                // The content keeps this one GridCellData; only its Row follows the cell's DataContext
+                // (a DataContext must not be set while Avalonia is handing one down the tree).
+                if (Child != null)
+                    Child.DataContext = _data;
             }
 
             private Control BuildChild()
@@ -98,31 +102,19 @@ namespace Eremex.AvaloniaUI.Controls.DataGrid
             {
                 base.OnPropertyChanged(change);
                 if (change.Property == DataContextProperty)
-                    SetRow(change.NewValue);
+                    _data.Row = change.NewValue;
             }
 
             protected override void OnAttachedToVisualTree(VisualTreeAttachmentEventArgs e)
             {
                 base.OnAttachedToVisualTree(e);
-                _data?.Listen(true);
+                _data.Listen(true);
             }
 
             protected override void OnDetachedFromVisualTree(VisualTreeAttachmentEventArgs e)
             {
                 base.OnDetachedFromVisualTree(e);
-                _data?.Listen(false);
-            }
-
-            private void SetRow(object row)
-            {
-                if (_data != null && ReferenceEquals(_data.Row, row))
-                    return;
-                _data?.Listen(false);
-                _data = row == null ? null : new GridCellData(row, _column.FieldName);
-                if (_data != null && this.IsAttachedToVisualTree())
-                    _data.Listen(true);
-                if (Child != null)
-                    Child.DataContext = _data;
+                _data.Listen(false);
             }
         }
     }

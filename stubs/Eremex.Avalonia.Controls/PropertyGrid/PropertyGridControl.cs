@@ -8,6 +8,7 @@ using Avalonia.Controls;
 using Avalonia.Data;
 using Avalonia.Media;
 using Avalonia.Metadata;
+using Avalonia.Threading;
 using Eremex.AvaloniaUI.Controls.Common;
 
 namespace Eremex.AvaloniaUI.Controls.PropertyGrid
@@ -71,13 +72,32 @@ namespace Eremex.AvaloniaUI.Controls.PropertyGrid
         protected override void OnPropertyChanged(AvaloniaPropertyChangedEventArgs change)
         {
             base.OnPropertyChanged(change);
-            if (change.Property == SelectedObjectProperty)
-                _panel.DataContext = change.NewValue;
+            if (change.Property == SelectedObjectProperty || change.Property == DataContextProperty)
+                UpdateRowsDataContext(deferred: true);
             else if (change.Property == CaptionColumnWidthProperty)
             {
                 foreach (var row in Rows)
                     row.SetCaptionWidth(CaptionColumnWidth);
             }
+        }
+
+        /// <summary>
+        /// The rows inherit the grid's DataContext when it is the SelectedObject (the usual
+        /// SelectedObject="{Binding}"); otherwise they get SelectedObject as their own DataContext.
+        /// Setting a DataContext while Avalonia is still handing a new DataContext down the tree
+        /// breaks the bindings below, so that case waits for the dispatcher.
+        /// </summary>
+        private void UpdateRowsDataContext(bool deferred)
+        {
+            if (!IsSet(SelectedObjectProperty) || ReferenceEquals(SelectedObject, DataContext))
+            {
+                _panel.ClearValue(DataContextProperty);
+                return;
+            }
+            if (deferred)
+                Dispatcher.UIThread.Post(() => UpdateRowsDataContext(deferred: false));
+            else if (!ReferenceEquals(_panel.DataContext, SelectedObject))
+                _panel.DataContext = SelectedObject;
         }
 
         /// <summary>Called by a row when the user drags the caption column's edge.</summary>

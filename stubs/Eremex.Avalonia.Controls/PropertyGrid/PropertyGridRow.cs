@@ -33,7 +33,7 @@ namespace Eremex.AvaloniaUI.Controls.PropertyGrid
             {
                 Margin = new Thickness(4, 2),
                 VerticalAlignment = VerticalAlignment.Center,
-                TextWrapping = TextWrapping.Wrap,
+                TextTrimming = TextTrimming.CharacterEllipsis,
             };
             var splitter = new GridSplitter
             {
@@ -89,7 +89,11 @@ namespace Eremex.AvaloniaUI.Controls.PropertyGrid
         {
             base.OnPropertyChanged(change);
             if (change.Property == CaptionProperty)
+            {
+                // A caption wider than its column is cut short; the whole caption shows as a tooltip.
                 _caption.Text = Caption;
+                ToolTip.SetTip(_caption, Caption);
+            }
             else if (change.Property == CellTemplateProperty)
             {
                 _cell.Child = null;

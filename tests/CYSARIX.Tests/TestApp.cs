@@ -1,0 +1,71 @@
+using Avalonia;
+using Avalonia.Headless;
+using AlmeRa;
+using CYSARIX;
+using CYSARIX.ViewModels;
+using ParnasAudio;
+using ParnasBaseControls;
+using ParnasPeripheralDevices;
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Xunit;
+
+[assembly: AvaloniaTestApplication(typeof(CYSARIX.Tests.TestApp))]
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace CYSARIX.Tests
+{
+  /// <summary>
+  /// The real App on the headless platform; the configs go to a fresh temporary folder.
+  /// </summary>
+  public static class TestApp
+  {
+    public static AppBuilder BuildAvaloniaApp()
+    {
+      MainConfig.ConfigsDirectory = Path.Combine(Path.GetTempPath(), "cysarix-tests-" + Guid.NewGuid().ToString("N"));
+      return AppBuilder.Configure<App>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+    }
+
+    public static MainViewModel MainViewModel { get; private set; }
+
+    /// <summary>
+    /// Does what App does up to the demo mode behind the key: the device managers and the main
+    /// view model first (no analyser is listed yet), then the simulator listed and selected.
+    /// </summary>
+    public static async Task<AnalyserViewModel> StartSimulatorAsync()
+    {
+      if (MainViewModel == null)
+      {
+        App.ComDeviceManager = new ManagerPeripheralDevice();
+        App.ManagerGenerators = new ManagerGenerators(App.ComDeviceManager);
+        App.ManagerSwitches = new ManagerSwitchesViewModel(App.ComDeviceManager, true);
+        App.ManagerAudio = new ManagerAudio();
+        MainViewModel = new MainViewModel
+        {
+          ComDeviceManager = App.ComDeviceManager,
+          ManagerGenerators = App.ManagerGenerators,
+          ManagerSwitches = App.ManagerSwitches,
+          ManagerAudio = App.ManagerAudio,
+        };
+        Assert.True(await Analysers.UpdateListAnalysers([TypeAnalyser.Simulator]));
+      }
+      return Analysers.Selected;
+    }
+
+    /// <summary>
+    /// Waits (pumping the UI thread) until the condition holds or the time runs out.
+    /// </summary>
+    public static async Task<bool> WaitAsync(Func<bool> condition, int timeoutMs = 10000)
+    {
+      var end = DateTime.Now.AddMilliseconds(timeoutMs);
+      while (DateTime.Now < end)
+      {
+        if (condition()) return true;
+        await Task.Delay(20);
+      }
+      return condition();
+    }
+  }
+}
