@@ -23,9 +23,4 @@ namespace ParnasAudio
         /// <summary>The LF generator in use; null while none is available.</summary>
         public GeneratorLf SelectedGenerator => null;
     }
-
-    /// <summary>Design-time data context of a message view (MessageLimitDetection.axaml); holds nothing.</summary>
-    public class AudioPlayerDesign
-    {
-    }
 }
