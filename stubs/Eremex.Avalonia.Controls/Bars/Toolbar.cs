@@ -1,6 +1,6 @@
 // Stand-in for the Eremex Avalonia UI suite: Toolbar. In MainMenu mode it is an Avalonia Menu (items with
-// sub-items open drop-downs); otherwise a row of buttons (check items are toggle buttons). Items with
-// Alignment Right go to the right end. Clicking an item runs its Command.
+// sub-items open drop-downs); otherwise a row of buttons (check items are toggle buttons, drop-down items
+// small menus). Items with Alignment Right go to the right end. Clicking an item runs its Command.
 using Avalonia;
 using Avalonia.Collections;
 using Avalonia.Controls;
@@ -97,31 +97,35 @@ namespace Eremex.AvaloniaUI.Controls.Bars
         private void Rebuild()
         {
             _dirty = false;
-            var panel = new DockPanel { LastChildFill = false };
+            // Right-aligned items sit at the right end; the others fill the rest (tool bar buttons wrap
+            // to a new line when the toolbar is too narrow).
             var mainMenu = DisplayMode == ToolbarDisplayMode.MainMenu;
-            Menu leftMenu = null, rightMenu = null;
+            Panel left = mainMenu ? null : new WrapPanel();
+            Panel right = mainMenu ? null : new StackPanel { Orientation = Orientation.Horizontal };
+            Menu leftMenu = mainMenu ? new Menu() : null;
+            Menu rightMenu = mainMenu ? new Menu() : null;
             foreach (var item in Items)
             {
-                var right = item.Alignment == ToolbarItemAlignment.Right;
-                if (mainMenu || item is ToolbarMenuItem)
+                var atRight = item.Alignment == ToolbarItemAlignment.Right;
+                if (mainMenu)
                 {
-                    // In MainMenu mode all items live in a Menu at each end; otherwise a drop-down item gets its own Menu.
-                    var menu = right ? rightMenu : leftMenu;
-                    if (menu == null || !mainMenu)
-                    {
-                        menu = new Menu();
-                        DockPanel.SetDock(menu, right ? Dock.Right : Dock.Left);
-                        panel.Children.Add(menu);
-                        if (right) rightMenu = menu; else leftMenu = menu;
-                    }
-                    menu.Items.Add(CreateMenuItem(item, topLevel: true));
-                    continue;
+                    (atRight ? rightMenu : leftMenu).Items.Add(CreateMenuItem(item, topLevel: true));
                 }
-                var control = CreateButton(item);
-                DockPanel.SetDock(control, right ? Dock.Right : Dock.Left);
-                panel.Children.Add(control);
+                else if (item is ToolbarMenuItem)
+                {
+                    // A drop-down item in a tool bar is a one-item menu.
+                    var menu = new Menu();
+                    menu.Items.Add(CreateMenuItem(item, topLevel: true));
+                    (atRight ? right : left).Children.Add(menu);
+                }
+                else
+                {
+                    (atRight ? right : left).Children.Add(CreateButton(item));
+                }
             }
-            HostedChild = panel;
+            Control rightPart = mainMenu ? rightMenu : right;
+            DockPanel.SetDock(rightPart, Dock.Right);
+            HostedChild = new DockPanel { Children = { rightPart, mainMenu ? leftMenu : left } };
         }
 
         private static MenuItem CreateMenuItem(ToolbarItem item, bool topLevel)
