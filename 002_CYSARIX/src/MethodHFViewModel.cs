@@ -672,7 +672,10 @@ namespace CYSARIX
 
             CountDangerousFrequencies = 0;
 
+            // HideAllTabs only stops the loop; an automatic run left by a tab switch must not
+            // resume when the method starts again.
             ButtonsStartStop.IsAuto = false;
+            IsAutoSet = false;
             Clear();
             // The default threshold for the warning filter is 3, in the units of the
             // signal-to-noise column.
