@@ -25,7 +25,8 @@ namespace CYSARIX.Tests
       page.Scale = 1.3;
       Assert.Equal(1.3, vm.Scale);
 
-      // The program makes its main view model before any analyser is listed.
+      // The program makes its main view model before anything runs or any analyser is listed.
+      await vm.HideAllTabs();
       Analysers.ViewModel.SelectedAnalyser = null;
       try
       {
