@@ -256,25 +256,24 @@ public partial class AttenuationEtherPeminViewModel : DetectionFSTEKViewModel
         // Проверяем, что бы частоты с паека ЧЭ соответствовали списку частот, которые нужно опрашивать
         //
         double s1, s2;
-        // GetRange returning true means the list gives no range to check against, and the run is
-        // then allowed.
+        // GetRange returning false means the list has no complete row, and the run is then refused.
         bool isNotRangesList = (TypeEtherMeasure.Type == TypeEtherMeasureAttenuation.Types.Electric ? settingsStepsElectric : settingsStepsMagnetic).GetRange(out s1, out s2);
-        if (!isNotRangesList)
+        if (isNotRangesList)
         {
             // The detection range must lie inside the list's span s1..s2, otherwise some
-            // frequencies would have no step.
-            if (StartFrequencyDetection < s1)
+            // frequencies would have no step. The list is in MHz, the detection range in Hz.
+            if (StartFrequencyDetection < s1 * 1e6)
             {
                 await ShowMessageErrorStep();
                 return false;
             }
-            if (StopFrequencyDetection > s2)
+            if (StopFrequencyDetection > s2 * 1e6)
             {
                 await ShowMessageErrorStep();
                 return false;
             }
         }
-        else { return true; }
+        else { return await ShowMessageErrorStep(); }
 
         return true;
     }

@@ -246,23 +246,23 @@ public partial class AttenuationNoisePeminViewModel : DetectionFSTEKViewModel
 			if (!await MethodHFViewModel.ShowMessageClearData()) return false;
 		}
 
-		// GetRange returning true skips the range check entirely; only when it returns false are
-		// the detection limits compared with the stored steps.
-		if (!settingsSteps.GetRange(out double startSType, out double stopSType))
+		// The detection limits (Hz) must lie inside the span of the stored steps (MHz); a list
+		// without a complete row refuses the run.
+		if (settingsSteps.GetRange(out double startSType, out double stopSType))
 		{
-			if (StartFrequencyDetection < startSType)
+			if (StartFrequencyDetection < startSType * 1e6)
 			{
 				await AttenuationEtherPeminViewModel.ShowMessageErrorStep();
 				return false;
 			}
 
-			if (StopFrequencyDetection > stopSType)
+			if (StopFrequencyDetection > stopSType * 1e6)
 			{
 				await AttenuationEtherPeminViewModel.ShowMessageErrorStep();
 				return false;
 			}
 		}
-		else return true;
+		else return await AttenuationEtherPeminViewModel.ShowMessageErrorStep();
 
 		return true;
 	}

@@ -302,7 +302,7 @@ namespace CYSARIX
             // Results are read back from the table, so any edits the user made to table cells are
             // included.
             DataToResearchAEMP = GetDataToDetection();
-            if (DataToResearch.Count > 0)
+            if (DataToResearchAEMP.Count == 0)
             {
                 await ShowMassegeNoFoundFrequenciesToResearch();
                 return false;
