@@ -1,0 +1,158 @@
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using Avalonia.Interactivity;
+using Avalonia.LogicalTree;
+using Avalonia.Threading;
+using CYSARIX.Views;
+using ParnasData;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace CYSARIX.Tests
+{
+  /// <summary>
+  /// AEMP signal registration on the simulator and its hand-over to AEMP detection.
+  /// </summary>
+  public class RegisterTests
+  {
+    [AvaloniaFact]
+    public async Task RegistrationRecordsSignalAndNoiseAndTablesTheDeltaOverTheThreshold()
+    {
+      await TestApp.StartSimulatorAsync();
+      var main = TestApp.MainViewModel;
+      await main.TabFstekAempRegisterSelected();
+      var vm = RegisterAEMP.ViewModel;
+      Assert.Same(vm, main.Detection_FSTEK);
+      vm.StartFrequencyDetection = 10e3;
+      vm.StopFrequencyDetection = 300e3;
+      // A range change restarts the measurement loop; the run starts after that, as a user's would.
+      await Task.Delay(1000);
+      using var dialogs = new DialogAnswerer();
+
+      await vm.StartSignalAsync();
+      Assert.True(await TestApp.WaitAsync(() => !vm.ButtonsStartStopSignal.IsAuto, 30000));
+      // The spectrum is resampled on a 2 kHz grid from the start up to the stop.
+      Assert.Equal(145, vm.DataSignal.Count);
+      Assert.Equal(10e3, vm.DataSignal[0].Freq);
+      Assert.Equal(298e3, vm.DataSignal[^1].Freq);
+      Assert.Equal(0, vm.TableResult.Count);
+
+      await vm.StartNoiseAsync();
+      Assert.True(await TestApp.WaitAsync(() => !vm.ButtonsStartStopNoise.IsAuto, 30000));
+      var register = vm.DataRegister;
+      Assert.Equal(145, register.Count);
+      Assert.All(register, r => Assert.Equal(Math.Max(0, r.Usig - r.Unois), r.dU, 9));
+      var over = register.Where(r => r.dU > vm.Limit).ToList();
+      Assert.NotEmpty(over);
+      var table = vm.TableResult;
+      Assert.Equal(over.Count, table.Count);
+      for (int i = 0; i < over.Count; i++)
+      {
+        Assert.Equal(over[i].Freq / 1e6, Cells.Get(table, RegisterAEMPViewModel.Column_F_HFTag, i).Value, 9);
+        Assert.Equal(over[i].Usig, Cells.Get(table, RegisterAEMPViewModel.Column_S_NTag, i).Value, 9);
+        Assert.Equal(over[i].Unois, Cells.Get(table, RegisterAEMPViewModel.Column_NTag, i).Value, 9);
+        Assert.Equal(over[i].dU, Cells.Get(table, RegisterAEMPViewModel.Column_SNRTag, i).Value, 9);
+      }
+      Assert.Equal(145, vm.ChartResultValueSNR.Count);
+      // The spectra are dropped once the table is filled.
+      Assert.Empty(vm.DataSignal);
+      Assert.Empty(vm.DataNoise);
+
+      await main.HideAllTabs();
+    }
+
+    [AvaloniaFact]
+    public async Task RegisteredTableGoesToAempDetectionAfterTheQuestion()
+    {
+      var register = await ImportedRegisterAsync((1.5, -60.0, -70.0), (2.5, -55.0, -68.0));
+      using var dialogs = new DialogAnswerer();
+
+      await register.ToDetectionClickCommand.ExecuteAsync(null);
+
+      Assert.Contains("выйти из режима поиска опасных частот", Assert.Single(dialogs.Texts));
+      var detection = DetectionAEMP.ViewModel;
+      Assert.Same(detection, TestApp.MainViewModel.Detection_FSTEK);
+      var table = detection.TableResult;
+      Assert.Equal(2, table.Count);
+      Assert.Equal([1.5, 2.5], Enumerable.Range(0, 2).Select(i => Cells.Get(table, DetectionFSTEKViewModel.TagColumn_F_HF, i).Value));
+      Assert.Equal([-60.0, -55.0], Enumerable.Range(0, 2).Select(i => Cells.Get(table, DetectionFSTEKViewModel.TagColumn_Carrier, i).Value));
+      Assert.Equal([-70.0, -68.0], Enumerable.Range(0, 2).Select(i => Cells.Get(table, "U нес ш", i).Value));
+      Assert.Equal(register.TypeMeasure, detection.TypeMeasure);
+
+      await TestApp.MainViewModel.HideAllTabs();
+    }
+
+    [AvaloniaFact]
+    public async Task RegisteredTableWithoutLevelsIsNotHandedOver()
+    {
+      var register = await ImportedRegisterAsync((1.5, double.NaN, double.NaN));
+      using var dialogs = new DialogAnswerer();
+
+      await register.ToDetectionClickCommand.ExecuteAsync(null);
+
+      Assert.Equal(["Опасных частот не обнаружено!"], dialogs.Texts);
+      Assert.Same(register, TestApp.MainViewModel.Detection_FSTEK);
+
+      await TestApp.MainViewModel.HideAllTabs();
+    }
+
+    /// <summary>
+    /// The registration tab with the given rows (F in MHz, Usig, Unois; NaN leaves a cell empty),
+    /// as an imported .raemp gives them; the main view wires the hand-overs.
+    /// </summary>
+    private static async Task<RegisterAEMPViewModel> ImportedRegisterAsync(params (double F, double Usig, double Unois)[] rows)
+    {
+      await TestApp.StartSimulatorAsync();
+      _ = new MainView { DataContext = TestApp.MainViewModel };
+      await TestApp.MainViewModel.TabFstekAempRegisterSelected();
+      var vm = RegisterAEMP.ViewModel;
+      var table = vm.TableResult;
+      table.Clear();
+      for (int i = 0; i < rows.Length; i++)
+      {
+        table.Rows.Add();
+        Cells.Set(table, RegisterAEMPViewModel.Column_F_HFTag, i, rows[i].F);
+        Cells.Set(table, RegisterAEMPViewModel.Column_S_NTag, i, double.IsNaN(rows[i].Usig) ? null : rows[i].Usig);
+        Cells.Set(table, RegisterAEMPViewModel.Column_NTag, i, double.IsNaN(rows[i].Unois) ? null : rows[i].Unois);
+      }
+      return vm;
+    }
+  }
+
+  /// <summary>Table cells by column tag.</summary>
+  internal static class Cells
+  {
+    private static ColumnTableDataViewModel Column(TableDataViewModel table, string tag) => table.Columns.Single(c => c.Tag == tag);
+
+    public static double? Get(TableDataViewModel table, string tag, int row) => table.GetValueCellDouble(Column(table, tag), row);
+
+    public static void Set(TableDataViewModel table, string tag, int row, object value) => table.SetValueCell(Column(table, tag), row, value);
+  }
+
+  /// <summary>
+  /// While it lives, every window that opens (the message boxes and panels of the program) is
+  /// answered with its default button (Да / OK), as a user would; the texts shown are kept.
+  /// </summary>
+  internal sealed class DialogAnswerer : IDisposable
+  {
+    private readonly IDisposable subscription;
+
+    public List<string> Texts { get; } = new();
+
+    public DialogAnswerer()
+    {
+      subscription = Window.WindowOpenedEvent.AddClassHandler<Window>((window, _) =>
+        Dispatcher.UIThread.Post(() =>
+        {
+          var logical = window.GetLogicalDescendants().ToList();
+          Texts.AddRange(logical.OfType<TextBlock>().Where(t => t.FindLogicalAncestorOfType<Button>() == null).Select(t => t.Text));
+          logical.OfType<Button>().First(b => b.IsDefault).RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        }, DispatcherPriority.Background));
+    }
+
+    public void Dispose() => subscription.Dispose();
+  }
+}
