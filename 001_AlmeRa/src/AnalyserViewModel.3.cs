@@ -154,15 +154,17 @@ namespace AlmeRa
                         case TypeModeAnalyser.IQStream:
                         case TypeModeAnalyser.Demodulation:
                             // The simulator IQ path assumes a 100 MHz base rate with decimation
-                            // between 1 and 1000. Span is then replaced by the rate that
-                            // decimation produces, so the displayed span always equals the sample
-                            // rate.
+                            // between 1 and 1000. As for the devices, RealSpan is the rate that
+                            // decimation produces and the visible Span is only clipped to it, so
+                            // a later update does not take the rate for the requested span. As for
+                            // BB, the IQ bandwidth is the clipped Span, which lies in the range.
                             int decimationSweep = GetDecimation(100_000_000, 1, 1000, Span, out var samplingRateSweep);
-                            Span = (int)(100_000_000 / decimationSweep);
+                            RealSpan = (int)(100_000_000 / decimationSweep);
+                            if (RealSpan < Span) Span = RealSpan;
                             // The number of samples is chosen so that the bin width equals
-                            // Resolution. Example: a 1 MHz span at 10 Hz resolution gives 100 000
+                            // Resolution. Example: a 1 MHz rate at 10 Hz resolution gives 100 000
                             // samples.
-                            int samplesCount = (int)(Span / Resolution);
+                            int samplesCount = (int)(RealSpan / Resolution);
                             var iqParameters = new IQParameters()
                             {
                                 CenterFrequency = CentralFrequency,
@@ -175,9 +177,9 @@ namespace AlmeRa
                             simulator.SetIQParameters(iqParameters);
 
                             TraceBinSize = Resolution;
-                            // The trace starts half a span below the center, so the bins cover the
-                            // whole decimated bandwidth.
-                            TraceStartFrequency = CentralFrequency - Span / 2;
+                            // The trace starts half the rate below the center, so the bins cover
+                            // the whole decimated bandwidth.
+                            TraceStartFrequency = CentralFrequency - RealSpan / 2;
                             break;
                         default:
                             break;

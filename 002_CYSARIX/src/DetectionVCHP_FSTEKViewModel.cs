@@ -90,11 +90,9 @@ namespace CYSARIX
             if (TableResult.Rows.Count == 0) return false;
 
             DataToResearchVCHP = GetDataToResearch();
-            // This tests the inherited DataToResearch, not the DataToResearchVCHP list filled on
-            // the line above, so the decision depends on that inherited list.
-            if (DataToResearch.Count > 0)
+            if (DataToResearchVCHP.Count == 0)
             {
-                // действие при наличии опасных частот
+                // действие при отсутствии опасных частот
                 await ShowMassegeNoFoundFrequenciesToResearch();
                 return false;
             }
