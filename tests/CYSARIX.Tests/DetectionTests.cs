@@ -1,13 +1,13 @@
 using AlmeRa;
 using Avalonia.Controls;
-using CYSARIX.ViewModels;
-using ParnasBaseControls;
-using ParnasData;
-using System;
 using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
 using Avalonia.LogicalTree;
 using Avalonia.Threading;
+using CYSARIX.ViewModels;
+using ParnasBaseControls;
+using ParnasData;
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -20,7 +20,7 @@ namespace CYSARIX.Tests
   /// Detection of dangerous frequencies (FSTEK VCHO/VCHN/VCHP, AEMP, FSB) on the simulator, with the
   /// stand-in devices: no generator, no audio generator (the 1025 Hz tone is assumed), manual switch.
   /// </summary>
-  public class DetectionTests
+  public class DetectionTests : IDisposable
   {
     /// <summary>
     /// Answers every dialog the program opens as a user pressing "OK" / "Да" would, and keeps
@@ -29,21 +29,27 @@ namespace CYSARIX.Tests
     static class Dialogs
     {
       public static readonly List<string> Texts = new();
+      public static bool IsActive;
       static bool hooked;
 
       public static void Hook()
       {
         Texts.Clear();
+        IsActive = true;
         if (hooked) return;
         hooked = true;
         Window.WindowOpenedEvent.AddClassHandler<Window>((window, _) => Dispatcher.UIThread.Post(() =>
         {
+          if (!IsActive) return;
           Texts.Add(string.Join(" ", window.GetLogicalDescendants().OfType<TextBlock>().Select(t => t.Text)));
-          window.GetLogicalDescendants().OfType<Button>().First(b => b.Content is "OK" or "Да")
-            .RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+          window.GetLogicalDescendants().OfType<Button>().FirstOrDefault(b => b.Content is "OK" or "Да")
+            ?.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
         }));
       }
     }
+
+    /// <summary>Other test classes answer their own dialogs.</summary>
+    public void Dispose() => Dialogs.IsActive = false;
 
     /// <summary>Opens a tab through its menu command; the method then measures at the analyser centre.</summary>
     static async Task<T> OpenAsync<T>(Func<MainViewModel, Task> tabCommand, Func<T> model) where T : MethodHFViewModel
@@ -74,7 +80,7 @@ namespace CYSARIX.Tests
     /// <summary>Presses Start (answering its dialogs) and waits until the run is back in manual mode.</summary>
     static async Task RunAsync(MethodHFViewModel method, int rows)
     {
-      var run = method.ButtonsStartStop.StartAuto();
+      _ = method.ButtonsStartStop.StartAuto();
       Assert.True(await TestApp.WaitAsync(() => method.IsAutoSet, 5000));
       Assert.True(await TestApp.WaitAsync(() => !method.IsAutoSet && method.IsRun, 30000));
       Assert.Equal(rows, method.TableResult.Rows.Count);
