@@ -335,8 +335,9 @@ namespace CYSARIX
         }
 
         /// <summary>
-        /// Collects the rows whose SNR is at or above Limit, with the frequency in Hz. Rows missing
-        /// any of the four values are skipped.
+        /// Collects the rows whose SNR is at or above Limit, with the frequency in Hz and the
+        /// carrier and carrier-noise levels (as ResearchAEMP.SetDataDetection reads them). Rows
+        /// missing any of the four values are skipped.
         /// </summary>
         public List<(double, double, double)> GetFrequenciesToResearch()
         {
@@ -344,14 +345,14 @@ namespace CYSARIX
             for (int i = 0; i < TableResult.DataTable.Rows.Count; i++)
             {
                 if (TableResult.GetValueCellDouble(Column_F_HF, i, out double f) &&
-                    TableResult.GetValueCellDouble(Column_S_N, i, out double sn) &&
-                    TableResult.GetValueCellDouble(Column_N, i, out double nl) &&
+                    TableResult.GetValueCellDouble(Column_Carrier, i, out double uc) &&
+                    TableResult.GetValueCellDouble(Column_Carrier_Noise, i, out double ucn) &&
                     TableResult.GetValueCellDouble(Column_SNR, i, out double snr))
                 {
                     f *= 1e6;
                     if (snr >= Limit)
                     {
-                        frequenciesToResearch.Add((f, sn, nl));
+                        frequenciesToResearch.Add((f, uc, ucn));
                     }
                 }
             }

@@ -99,6 +99,12 @@ public partial class ResearchFSTEKViewModel: DetectionFSTEKViewModel
         Column_N.SetBodyName("ш");
         Column_N.SetSuffixName("");
 
+        Column_SNR = TableResult.AddColumn(TagColumn_SNR);
+        Column_SNR.SetColor(ColorSNR);
+        Column_SNR.SetPrefixName("U");
+        Column_SNR.UpdateName = (prefix, _, suffix) => prefix + "c/" + prefix + "ш, " + suffix;
+        Column_SNR.SetSuffixName("дБ");
+
         Column_GEN = TableResult.AddColumn(TagColumn_Gen, "Pген. дБ(мВт)");
 
         TableResult.Clear += () => Clear();
@@ -550,7 +556,7 @@ public partial class ResearchFSTEKViewModel: DetectionFSTEKViewModel
                 ListLF = Enumerable.ToList(ToolsMethodHF.OctaveListLF.Octave_1_24);
                 break;
             case TypeListFreuencyLF.Custom:
-                // The custom list is copied into ListLF by OnTypeListLFChanging and
+                // The custom list is copied into ListLF by OnTypeListLFChanged and
                 // OpenCustomListLF, so it is left as it is here.
                 break;
         }
@@ -680,7 +686,7 @@ public partial class ResearchFSTEKViewModel: DetectionFSTEKViewModel
         return true;
     }
 
-    async partial void OnTypeListLFChanging(Tuple<TypeListFreuencyLF, string> oldValue, Tuple<TypeListFreuencyLF, string> newValue)
+    async partial void OnTypeListLFChanged(Tuple<TypeListFreuencyLF, string> oldValue, Tuple<TypeListFreuencyLF, string> newValue)
     {
         // Choosing Custom loads the saved custom tones into ListLF before the list is rebuilt.
         if (newValue.Item1 == TypeListFreuencyLF.Custom)

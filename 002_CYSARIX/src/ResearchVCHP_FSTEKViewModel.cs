@@ -164,10 +164,10 @@ namespace CYSARIX
             {
                 var indexRow = dataTable.Rows.Count;
                 dataTable.Rows.Add();
-                // Columns 0 and 3 are written by position, so they must match the frequency and
-                // carrier positions in the detection table layout.
+                // Columns 0 and 2 are written by position, so they must match the frequency and
+                // carrier positions in the research table layout.
                 dataTable.SetTextCell(0, indexRow, item.Item1 / ExtensionsAnalyzer.MHzToHz);
-                dataTable.SetTextCell(3, indexRow, item.Item2);
+                dataTable.SetTextCell(2, indexRow, item.Item2);
             }
 
             return dataTable;
