@@ -341,6 +341,8 @@ namespace CYSARIX.ViewModels
             // and is not passed on.
             try
             {
+                // ReadXml adds the file's rows to the tables already held, so they are emptied first.
+                dataSetListLF.Clear();
                 dataSetListLF.ReadXml(pathConfigListLF);
             }
             catch (Exception)

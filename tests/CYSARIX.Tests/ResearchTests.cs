@@ -1,0 +1,250 @@
+using AlmeRa;
+using Avalonia.Headless.XUnit;
+using CYSARIX.Views;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace CYSARIX.Tests
+{
+  /// <summary>
+  /// Research, auto research, the LF tone lists and the detection → research hand-over, on the
+  /// simulator. No generator is attached, so the simulator's noise decides the levels.
+  /// </summary>
+  public class ResearchTests
+  {
+    private static MainView mainView;
+
+    /// <summary>The main view wires the hand-overs between the tabs in its constructor.</summary>
+    private static void EnsureMainView()
+    {
+      mainView ??= new MainView { DataContext = TestApp.MainViewModel };
+    }
+
+    /// <summary>Starting with no generator in use skips the generators dialog, as the program does.</summary>
+    private static void NoGenerators(MethodHFViewModel vm)
+    {
+      vm.IsUsingGeneratorHF = false;
+      vm.IsUsingGeneratorLF = false;
+    }
+
+    /// <summary>
+    /// A change of the detection range restarts the running loop (UpdateAsync). Starting the
+    /// automatic run before that restart is over leaves the old loop running next to the new one.
+    /// </summary>
+    private static async Task WaitRestart(MethodHFViewModel vm)
+    {
+      Assert.True(await TestApp.WaitAsync(() => vm.IsRun));
+      await Task.Delay(200);
+    }
+
+    [AvaloniaFact]
+    public async Task ResearchRunsToneListAtEachFrequencyAndFillsTableAndChart()
+    {
+      await TestApp.StartSimulatorAsync();
+      var main = TestApp.MainViewModel;
+      await main.TabFstekVchoResearchSelected();
+      var vm = ResearchVCHO_FSTEK.ViewModel;
+      Assert.Same(vm, main.Research_FSTEK);
+      NoGenerators(vm);
+      var tones = ToolsMethodHF.OctaveListLF.Octave_1_1;
+      Assert.Equal(tones, vm.ListLF);
+
+      vm.SetDataDetection([101e6, 100e6]);
+      // The start sets this range from the table; a change of it restarts the running loop, so
+      // it is set, and the restart awaited, first (see WaitRestart).
+      vm.StartFrequencyDetection = 100e6;
+      vm.StopFrequencyDetection = 101e6;
+      await WaitRestart(vm);
+      await vm.StartAutoAsync();
+      Assert.True(await TestApp.WaitAsync(() => !vm.IsAutoSet, 30000));
+
+      var rows = new TableDataViewModelRows(vm.TableResult.DataTable);
+      Assert.Equal(2 * tones.Length, rows.Count);
+      foreach (var f in new[] { 100.0, 101.0 })
+      {
+        var group = rows.Where("fMHz", f);
+        Assert.Equal(tones, group.Values("FHz").OrderBy(x => x));
+        // Carrier, S+N, N and S/N are filled in every row.
+        foreach (var tag in new[] { DetectionFSTEKViewModel.TagColumn_Carrier, DetectionFSTEKViewModel.TagColumn_S_N,
+          DetectionFSTEKViewModel.TagColumn_N, DetectionFSTEKViewModel.TagColumn_SNR })
+          Assert.Equal(tones.Length, group.Values(tag).Count);
+        Assert.All(group.Values(DetectionFSTEKViewModel.TagColumn_SNR), snr => Assert.True(snr >= 0));
+      }
+      // The research chart holds the tones of the last HF frequency.
+      Assert.Equal(tones, vm.ChartResultResearchValueSignalNoise.GetPoints().Select(p => p.X));
+      Assert.Equal(tones.Length, vm.ChartResultResearchValueNoise.Count);
+      Assert.Equal(vm.FullProgress, vm.CurrentProgress);
+
+      await main.HideAllTabs();
+    }
+
+    [AvaloniaFact]
+    public async Task AutoResearchRunsToneListAtEveryDangerousFrequency()
+    {
+      await TestApp.StartSimulatorAsync();
+      var main = TestApp.MainViewModel;
+      await main.TabFstekVchoAutoResearchSelected();
+      var vm = AutoResearchVCHO_FSTEK.ViewModel;
+      Assert.Same(vm, main.AutoResearchFSTEK);
+      NoGenerators(vm);
+      vm.IsAutoStep = false;
+      vm.StepFrequencyDetection = 1e6;
+      vm.StartFrequencyDetection = 100e6;
+      vm.StopFrequencyDetection = 102e6;
+      await WaitRestart(vm);
+      // Any point whose detection S/N is above 0 is dangerous (a point where the noise hides
+      // every sideband has S/N 0).
+      vm.Limit = 0.01;
+      var chartTabs = new List<bool>();
+      vm.PropertyChanged += (_, e) =>
+      {
+        if (e.PropertyName == nameof(vm.IsSelectedChartsDetection)) chartTabs.Add(vm.IsSelectedChartsDetection);
+      };
+
+      await vm.StartAutoAsync();
+      Assert.True(await TestApp.WaitAsync(() => !vm.IsAutoSet, 30000));
+
+      var tones = ToolsMethodHF.OctaveListLF.Octave_1_1;
+      var rows = new TableDataViewModelRows(vm.TableResult.DataTable);
+      int dangerous = 0;
+      foreach (var f in new[] { 100.0, 101.0, 102.0 })
+      {
+        // The detection row at the detection tone (1025 Hz); at a dangerous point the other tones
+        // of the list follow.
+        var group = rows.Where("fMHz", f);
+        var detectionRow = group.Where("FHz", 1025);
+        Assert.Equal(1, detectionRow.Count);
+        bool isDangerous = detectionRow.Values(DetectionFSTEKViewModel.TagColumn_SNR)[0] >= vm.Limit;
+        Assert.Equal(isDangerous ? tones : [1025.0], group.Values("FHz").OrderBy(x => x));
+        Assert.Equal(group.Count, group.Values(DetectionFSTEKViewModel.TagColumn_SNR).Count);
+        if (isDangerous) dangerous++;
+      }
+      Assert.True(dangerous > 0);
+      Assert.Equal(dangerous, vm.CountDangerousFrequencies);
+      // The detection chart has one point per HF frequency; the chart tabs went to research and
+      // back at each dangerous point.
+      Assert.Equal([100e6, 101e6, 102e6], vm.ChartResultValueSNR.GetPoints().Select(p => p.X));
+      Assert.Equal(Enumerable.Repeat(new[] { false, true }, dangerous).SelectMany(x => x), chartTabs);
+
+      await main.HideAllTabs();
+    }
+
+    [AvaloniaFact]
+    public async Task DetectionHandsDangerousFrequenciesToResearch()
+    {
+      await TestApp.StartSimulatorAsync();
+      var main = TestApp.MainViewModel;
+      EnsureMainView();
+      var detection = DetectionVCHO_FSTEK.ViewModel;
+      detection.TableResult.Clear();
+      detection.Limit = 10;
+      double[][] measured = [[100, 5], [150, 10], [200, 22.5]];
+      foreach (var (row, i) in measured.Select((r, i) => (r, i)))
+      {
+        detection.TableResult.Rows.Add();
+        detection.TableResult.SetValueCell(detection.Column_F_HF, i, row[0]);
+        detection.TableResult.SetValueCell(detection.Column_SNR, i, row[1]);
+      }
+
+      // What "Исследовать" runs once the user has agreed.
+      detection.DataToResearch = detection.GetFrequenciesToResearch();
+      await detection.ToResearch();
+
+      var research = ResearchVCHO_FSTEK.ViewModel;
+      Assert.True(main.IsVisibleTabResearchFstek);
+      Assert.Same(research, main.Research_FSTEK);
+      var rows = new TableDataViewModelRows(research.TableResult.DataTable);
+      Assert.Equal([150.0, 200.0], rows.Values("fMHz"));
+      Assert.Equal(2, research.CountAllFrequencies);
+
+      await main.HideAllTabs();
+    }
+
+    [AvaloniaFact]
+    public async Task AempHandOverCarriesTheCarrierLevels()
+    {
+      await TestApp.StartSimulatorAsync();
+      var main = TestApp.MainViewModel;
+      EnsureMainView();
+      var detection = DetectionAEMP.ViewModel;
+      // Registered carriers (F, carrier, carrier noise), then one measured at S/N above the limit.
+      detection.SetDataRegister([(10e6, -20, -50), (20e6, -25, -55)]);
+      detection.Limit = 3;
+      foreach (var i in new[] { 0, 1 })
+      {
+        detection.TableResult.SetValueCell(detection.Column_S_N, i, -40.0);
+        detection.TableResult.SetValueCell(detection.Column_N, i, -45.0);
+        detection.TableResult.SetValueCell(detection.Column_SNR, i, i == 0 ? 5.0 : 1.0);
+      }
+
+      detection.DataToResearchAemp = detection.GetFrequenciesToResearch();
+      await detection.ToResearch();
+
+      var rows = new TableDataViewModelRows(ResearchAEMP.ViewModel.TableResult.DataTable);
+      Assert.Equal([10.0], rows.Values("f"));
+      Assert.Equal([-20.0], rows.Values(DetectionFSTEKViewModel.TagColumn_Carrier));
+      Assert.Equal([-50.0], rows.Values("U нес ш"));
+
+      await main.HideAllTabs();
+    }
+
+    [AvaloniaFact]
+    public async Task ToneListFollowsTheChosenOctaveOrTheCustomList()
+    {
+      await TestApp.StartSimulatorAsync();
+      var vm = ResearchVCHN_FSTEK.ViewModel;
+      Assert.False(vm.IsRun);
+      var octaves = new Dictionary<TypeListFreuencyLF, double[]>
+      {
+        [TypeListFreuencyLF.Octave_1_3] = ToolsMethodHF.OctaveListLF.Octave_1_3,
+        [TypeListFreuencyLF.Octave_1_6] = ToolsMethodHF.OctaveListLF.Octave_1_6,
+        [TypeListFreuencyLF.Octave_1_12] = ToolsMethodHF.OctaveListLF.Octave_1_12,
+        [TypeListFreuencyLF.Octave_1_24] = ToolsMethodHF.OctaveListLF.Octave_1_24,
+        [TypeListFreuencyLF.Octave_1_1] = ToolsMethodHF.OctaveListLF.Octave_1_1,
+      };
+      foreach (var (type, list) in octaves)
+      {
+        vm.TypeListLF = vm.ListTypeListLF.First(t => t.Item1 == type);
+        Assert.Equal(list, vm.ListLF);
+        Assert.False(vm.IsCustomListLF);
+      }
+
+      // The custom list is kept in listlf.ini under the method's name.
+      vm.SaveListLF([300, 3000]);
+      vm.CustomListLF = vm.LoadListLF();
+      vm.TypeListLF = vm.ListTypeListLF.First(t => t.Item1 == TypeListFreuencyLF.Custom);
+      Assert.True(vm.IsCustomListLF);
+      Assert.Equal([300.0, 3000.0], vm.ListLF);
+      // Editing the active list leaves the octave tables alone.
+      vm.TypeListLF = vm.ListTypeListLF.First(t => t.Item1 == TypeListFreuencyLF.Octave_1_1);
+      vm.ListLF.Clear();
+      Assert.Equal(7, ToolsMethodHF.OctaveListLF.Octave_1_1.Length);
+      Assert.Equal([300.0, 3000.0], vm.CustomListLF);
+    }
+  }
+
+  /// <summary>Reads numeric cells of a result table by column name.</summary>
+  internal sealed class TableDataViewModelRows
+  {
+    private readonly List<DataRow> rows;
+
+    public TableDataViewModelRows(DataTable table) : this(table.Rows.Cast<DataRow>().ToList()) { }
+
+    private TableDataViewModelRows(List<DataRow> rows) => this.rows = rows;
+
+    public int Count => rows.Count;
+
+    public TableDataViewModelRows Where(string column, double value) =>
+      new(rows.Where(r => ToDouble(r[column]) == value).ToList());
+
+    public List<double> Values(string column) =>
+      rows.Select(r => ToDouble(r[column])).Where(v => v.HasValue).Select(v => v.Value).ToList();
+
+    private static double? ToDouble(object cell) =>
+      double.TryParse(cell?.ToString(), System.Globalization.NumberStyles.Float,
+        System.Globalization.CultureInfo.InvariantCulture, out var v) ? v : null;
+  }
+}
