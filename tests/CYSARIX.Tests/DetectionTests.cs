@@ -22,40 +22,16 @@ namespace CYSARIX.Tests
   /// </summary>
   public class DetectionTests : IDisposable
   {
-    /// <summary>
-    /// Answers every dialog the program opens as a user pressing "OK" / "Да" would, and keeps
-    /// what each one said.
-    /// </summary>
-    static class Dialogs
-    {
-      public static readonly List<string> Texts = new();
-      public static bool IsActive;
-      static bool hooked;
+    /// <summary>The dialogs the program opens are answered as a user pressing "OK" / "Да" would.</summary>
+    readonly DialogAnswerer dialogs = new();
 
-      public static void Hook()
-      {
-        Texts.Clear();
-        IsActive = true;
-        if (hooked) return;
-        hooked = true;
-        Window.WindowOpenedEvent.AddClassHandler<Window>((window, _) => Dispatcher.UIThread.Post(() =>
-        {
-          if (!IsActive) return;
-          Texts.Add(string.Join(" ", window.GetLogicalDescendants().OfType<TextBlock>().Select(t => t.Text)));
-          window.GetLogicalDescendants().OfType<Button>().FirstOrDefault(b => b.Content is "OK" or "Да")
-            ?.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
-        }));
-      }
-    }
-
-    /// <summary>Other test classes answer their own dialogs.</summary>
-    public void Dispose() => Dialogs.IsActive = false;
+    public void Dispose() => dialogs.Dispose();
 
     /// <summary>Opens a tab through its menu command; the method then measures at the analyser centre.</summary>
-    static async Task<T> OpenAsync<T>(Func<MainViewModel, Task> tabCommand, Func<T> model) where T : MethodHFViewModel
+    async Task<T> OpenAsync<T>(Func<MainViewModel, Task> tabCommand, Func<T> model) where T : MethodHFViewModel
     {
       await TestApp.StartSimulatorAsync();
-      Dialogs.Hook();
+      dialogs.Texts.Clear();
       await tabCommand(TestApp.MainViewModel);
       var method = model();
       Assert.True(method.IsRun);
@@ -139,8 +115,8 @@ namespace CYSARIX.Tests
       await SetStopAsync(d, 40e6);
       await RunAsync(d, 3);
       Assert.Equal(9, d.FullProgress);
-      Assert.Contains(Dialogs.Texts, t => t.Contains("токосъёмник"));
-      Assert.Contains(Dialogs.Texts, t => t.Contains("используйте электрическую антенну"));
+      Assert.Contains(dialogs.Texts, t => t.Contains("токосъёмник"));
+      Assert.Contains(dialogs.Texts, t => t.Contains("используйте электрическую антенну"));
       Assert.Equal(new[] { 30.0, 35, 40 }, Column(d, d.Column_F_HF));
       Assert.Equal(3, Column(d, d.Column_Carrier).Count);
       Assert.All(Column(d, d.Column_SNR), s => Assert.True(s >= 0));
@@ -211,7 +187,7 @@ namespace CYSARIX.Tests
     public async Task VchpResearchTakesTheDangerousFrequenciesWithTheirCarriers()
     {
       await TestApp.StartSimulatorAsync();
-      Dialogs.Hook();
+      dialogs.Texts.Clear();
       var d = new DetectionVCHP_FSTEKViewModel { Limit = 3 };
       foreach (var (f, carrier, snr) in new[] { (30.0, 70.5, 1.0), (35.0, 68.0, 2.9) })
       {
@@ -224,12 +200,12 @@ namespace CYSARIX.Tests
 
       Assert.False(await d.IsEnableResearch());
       Assert.Empty(d.DataToResearchVCHP);
-      Assert.Contains("Опасных частот не обнаружено!", Dialogs.Texts.Single());
+      Assert.Contains("Опасных частот не обнаружено!", dialogs.Texts.Single());
 
       d.TableResult.SetValueCell(d.Column_SNR, 1, 3.0);
       Assert.True(await d.IsEnableResearch());
       Assert.Equal([(35e6, 68.0)], d.DataToResearchVCHP);
-      Assert.Contains("режим \"Исследования\"", Dialogs.Texts.Last());
+      Assert.Contains("режим \"Исследования\"", dialogs.Texts.Last());
     }
   }
 }

@@ -121,38 +121,4 @@ namespace CYSARIX.Tests
       return vm;
     }
   }
-
-  /// <summary>Table cells by column tag.</summary>
-  internal static class Cells
-  {
-    private static ColumnTableDataViewModel Column(TableDataViewModel table, string tag) => table.Columns.Single(c => c.Tag == tag);
-
-    public static double? Get(TableDataViewModel table, string tag, int row) => table.GetValueCellDouble(Column(table, tag), row);
-
-    public static void Set(TableDataViewModel table, string tag, int row, object value) => table.SetValueCell(Column(table, tag), row, value);
-  }
-
-  /// <summary>
-  /// While it lives, every window that opens (the message boxes and panels of the program) is
-  /// answered with its default button (Да / OK), as a user would; the texts shown are kept.
-  /// </summary>
-  internal sealed class DialogAnswerer : IDisposable
-  {
-    private readonly IDisposable subscription;
-
-    public List<string> Texts { get; } = new();
-
-    public DialogAnswerer()
-    {
-      subscription = Window.WindowOpenedEvent.AddClassHandler<Window>((window, _) =>
-        Dispatcher.UIThread.Post(() =>
-        {
-          var logical = window.GetLogicalDescendants().ToList();
-          Texts.AddRange(logical.OfType<TextBlock>().Where(t => t.FindLogicalAncestorOfType<Button>() == null).Select(t => t.Text));
-          logical.OfType<Button>().First(b => b.IsDefault).RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
-        }, DispatcherPriority.Background));
-    }
-
-    public void Dispose() => subscription.Dispose();
-  }
 }
