@@ -139,7 +139,17 @@ namespace AlmeRa
                                 },
                                 Preamp = Preamplifier.Item1 == TypePreamplifierAnalyser.On
                             };
-                            simulator.SetSweepParameters(sweepParameters);
+                            // The simulator refuses a band that does not fit its range and keeps
+                            // its previous parameters; the reads go on with them, and the update
+                            // is tried again on the next pass, since isNeedUpdate stays set.
+                            try
+                            {
+                                simulator.SetSweepParameters(sweepParameters);
+                            }
+                            catch (ArgumentException)
+                            {
+                                return;
+                            }
                             // The trace geometry is read back only after SetSweepParameters,
                             // because the simulator derives it from the parameters it has just
                             // been given.
@@ -154,30 +164,39 @@ namespace AlmeRa
                         case TypeModeAnalyser.IQStream:
                         case TypeModeAnalyser.Demodulation:
                             // The simulator IQ path assumes a 100 MHz base rate with decimation
-                            // between 1 and 1000. Span is then replaced by the rate that
-                            // decimation produces, so the displayed span always equals the sample
-                            // rate.
+                            // between 1 and 1000. RealSpan is the rate that decimation produces;
+                            // the visible Span is only clipped down to it, never widened.
                             int decimationSweep = GetDecimation(100_000_000, 1, 1000, Span, out var samplingRateSweep);
-                            Span = (int)(100_000_000 / decimationSweep);
+                            SamplingRate = samplingRateSweep;
+                            RealSpan = SamplingRate;
+                            if (RealSpan < Span) Span = RealSpan;
                             // The number of samples is chosen so that the bin width equals
-                            // Resolution. Example: a 1 MHz span at 10 Hz resolution gives 100 000
-                            // samples.
-                            int samplesCount = (int)(Span / Resolution);
+                            // Resolution. Example: a 1 MHz sample rate at 10 Hz resolution gives
+                            // 100 000 samples.
+                            int samplesCount = (int)(RealSpan / Resolution);
                             var iqParameters = new IQParameters()
                             {
                                 CenterFrequency = CentralFrequency,
-                                Bandwidth = Span,
+                                Bandwidth = RealSpan,
                                 ReferenceLevel = RefLevel,
                                 Decimation = decimationSweep,
                                 SamplesCount = samplesCount
                             };
 
-                            simulator.SetIQParameters(iqParameters);
+                            // Refused like the sweep parameters above.
+                            try
+                            {
+                                simulator.SetIQParameters(iqParameters);
+                            }
+                            catch (ArgumentException)
+                            {
+                                return;
+                            }
 
                             TraceBinSize = Resolution;
-                            // The trace starts half a span below the center, so the bins cover the
-                            // whole decimated bandwidth.
-                            TraceStartFrequency = CentralFrequency - Span / 2;
+                            // The trace starts half the sample rate below the center, so the bins
+                            // cover the whole decimated bandwidth.
+                            TraceStartFrequency = CentralFrequency - RealSpan / 2;
                             break;
                         default:
                             break;

@@ -110,7 +110,7 @@ namespace ParnasAudio
                 }
                 textRange.Text = min > max
                     ? "Нет конечных значений"
-                    : string.Format(c, "Мин: {0:0.####}, макс: {1:0.####}", min, max);
+                    : string.Format(c, "Мин: {0:G4}, макс: {1:G4}", min, max);
             }
         }
 

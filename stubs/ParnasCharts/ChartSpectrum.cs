@@ -98,7 +98,8 @@ namespace ParnasCharts
 
         /// <summary>
         /// Level of a noise marker (the application sets it once): gets the marker frequency and
-        /// the trace geometry, returns the noise density.
+        /// the trace geometry, returns the noise density in dBm/Hz (the application works it out
+        /// from the analyser's dBm trace, whatever unit the chart shows).
         /// </summary>
         public static Func<NoiseMarkerArgs, double> GetValueNoiseMarker { get; set; }
 
@@ -123,7 +124,10 @@ namespace ParnasCharts
         /// <summary>X axis caption; when unset, a frequency caption in MHz or Hz (see IsMHz).</summary>
         public string LabelX { get => GetValue(LabelXProperty); set => SetValue(LabelXProperty, value); }
         public string LabelY { get => GetValue(LabelYProperty); set => SetValue(LabelYProperty, value); }
-        /// <summary>x values are Hz and the axis shows them in MHz.</summary>
+        /// <summary>
+        /// x values are Hz and the axis shows them in MHz. A chart whose caller names the x axis
+        /// (LabelX, e.g. "Время, мс") shows x as it is, in the unit of that caption.
+        /// </summary>
         public bool IsMHz { get => GetValue(IsMHzProperty); set => SetValue(IsMHzProperty, value); }
         public bool IsVisiblePanelCountPoints { get => GetValue(IsVisiblePanelCountPointsProperty); set => SetValue(IsVisiblePanelCountPointsProperty, value); }
         /// <summary>Shows a line above the plot with every marker's frequency and value.</summary>
@@ -249,6 +253,8 @@ namespace ParnasCharts
             else Dispatcher.UIThread.Post(action);
         }
 
+        private bool ShowsMHz => IsMHz && LabelX == null;
+
         private double EffectivePeriod => Period > 0 && ChartTools.IsFinite(Period) ? Period : 1;
 
         /// <summary>The x range drawn: LeftRange..RightRange, or the data's extent if that is empty.</summary>
@@ -351,7 +357,7 @@ namespace ParnasCharts
                             Period = EffectivePeriod,
                             OffsetX = OffsetX
                         });
-                        marker.Value = FormatLevel(v, units.Length > 0 ? units + "/Гц" : "/Гц");
+                        marker.Value = FormatLevel(v, "дБм/Гц");
                     }
                     catch (Exception)
                     {
@@ -382,7 +388,7 @@ namespace ParnasCharts
 
         private string FormatX(double x)
         {
-            return IsMHz
+            return ShowsMHz
                 ? (x / 1e6).ToString("0.000###", CultureInfo.CurrentCulture) + " МГц"
                 : x.ToString("0.###", CultureInfo.CurrentCulture);
         }
@@ -400,7 +406,7 @@ namespace ParnasCharts
 
             var data = Data;
             int n = data?.Count ?? 0;
-            double scaleX = IsMHz ? 1e6 : 1;
+            double scaleX = ShowsMHz ? 1e6 : 1;
             GetXRange(data, out double xmin, out double xmax);
             double ymin = BottomRange, ymax = TopRange;
             if (!(ChartTools.IsFinite(ymin) && ChartTools.IsFinite(ymax) && ymax > ymin))
@@ -424,7 +430,7 @@ namespace ParnasCharts
             var yTicks = ChartTools.LinearTicks(ymin, ymax, Math.Max(2, (int)(size.Height / 40)), out double yStep);
             double yLabelWidth = 0;
             foreach (var v in yTicks) yLabelWidth = Math.Max(yLabelWidth, ChartTools.Text(ChartTools.FormatTick(v, yStep), fg).Width);
-            string labelX = LabelX ?? (IsMHz ? "Частота, МГц" : "Частота, Гц");
+            string labelX = LabelX ?? (ShowsMHz ? "Частота, МГц" : "Частота, Гц");
             double left = yLabelWidth + 8 + (string.IsNullOrEmpty(LabelY) ? 0 : lineHeight + 4);
             double bottom = size.Height - lineHeight - 6 - (string.IsNullOrEmpty(labelX) ? 0 : lineHeight + 2);
             var plot = new Rect(left, top + 2, Math.Max(1, size.Width - left - 10), Math.Max(1, bottom - top - 2));

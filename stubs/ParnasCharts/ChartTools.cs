@@ -68,6 +68,10 @@ namespace ParnasCharts
         /// <summary>Text of a tick value, with as many decimals as the step needs.</summary>
         public static string FormatTick(double value, double step)
         {
+            // Steps finer than the fixed format can tell apart (e.g. a trace of nanovolts) are
+            // written with an exponent.
+            if (step > 0 && step < 1e-6)
+                return Math.Abs(value) < step * 1e-9 ? "0" : value.ToString("0.##E+0", CultureInfo.CurrentCulture);
             int decimals = step > 0 && step < 1 ? (int)Math.Ceiling(-Math.Log10(step) - 1e-9) : 0;
             decimals = Math.Clamp(decimals, 0, 9);
             return value.ToString("F" + decimals, CultureInfo.CurrentCulture);

@@ -201,11 +201,13 @@ namespace AlmeRa.SpectrumAnalyzerSimulator
 
                         for (int j = Math.Max(0, i - 2); j <= Math.Min(spectrum.Length - 1, i + 2); j++)
                         {
-                            sumSq += spectrum[j] * spectrum[j];
+                            // The levels are in dB: the square of the voltage is 10^(level/10),
+                            // and the mean square goes back to dB, so the sign of the level stays.
+                            sumSq += (float)Math.Pow(10, spectrum[j] / 10);
                             count++;
                         }
 
-                        result[i] = (float)Math.Sqrt(sumSq / count);
+                        result[i] = (float)(10 * Math.Log10(sumSq / count));
                     }
                     break;
             }
