@@ -97,7 +97,18 @@ namespace AlmeRa
                   {
                     lock (lockerGetData)
                     {
-                      float[] spectrum_sim = simulator.GetSweep();
+                      float[] spectrum_sim;
+                      // Refused parameters leave the simulator in its previous mode (see
+                      // UpdateParametersAsync); it then gives no sweep, as GetIQ gives no IQ.
+                      try
+                      {
+                        spectrum_sim = simulator.GetSweep();
+                      }
+                      catch (InvalidOperationException)
+                      {
+                        LastError = Errors.ErrorAnalyserInit;
+                        return;
+                      }
 
                       new_spectrum_dBm = new double[spectrum_sim.Length];
                       new_spectrum = new double[spectrum_sim.Length];

@@ -1,5 +1,6 @@
 using AlmeRa;
 using Avalonia.Headless.XUnit;
+using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Xunit;
@@ -34,6 +35,122 @@ namespace CYSARIX.Tests
 
       await analyser.StopAsync();
       Assert.True(await TestApp.WaitAsync(() => run.IsCompleted));
+    }
+
+    /// <summary>
+    /// Makes the change while the analyser runs and waits for the first trace read after the
+    /// analyser has applied it (the lists are cleared when ParametersUpdated is raised, just
+    /// before that read).
+    /// </summary>
+    private static async Task<bool> NextTraceAsync(AnalyserViewModel analyser, Action change, Func<bool> hasTrace)
+    {
+      bool updated = false;
+      AnalyserViewModel.ParametersUpdatedHandler handler = () =>
+      {
+        updated = true;
+        analyser.Spectrum_dBm = null;
+        analyser.SpectrumDemodulationLF = null;
+      };
+      analyser.ParametersUpdated += handler;
+      change();
+      bool done = await TestApp.WaitAsync(() => updated && hasTrace());
+      analyser.ParametersUpdated -= handler;
+      return done;
+    }
+
+    // Each test stops the analyser before its checks, so that a failed check leaves no read
+    // loop running into the next test.
+
+    [AvaloniaFact]
+    public async Task AnalyserTabSettingReachesNextTrace()
+    {
+      var analyser = await TestApp.StartSimulatorAsync();
+      await TestApp.MainViewModel.TabAnalyserSelected();
+      // What the user types in the frequency and amplitude panels.
+      bool next = await NextTraceAsync(analyser, () =>
+      {
+        analyser.CentralFrequency = 100e6;
+        analyser.Span = 2e6;
+        analyser.RefLevel = -20;
+      }, () => analyser.Spectrum_dBm?.Count > 0);
+      var trace = analyser.Spectrum_dBm?.ToArray();
+      await analyser.StopAsync();
+
+      Assert.True(next);
+      Assert.Equal(99e6, analyser.TraceStartFrequency, 1);
+      Assert.Equal(101e6, analyser.TraceStartFrequency + trace.Length * analyser.TraceBinSize, 1);
+      Assert.InRange(trace.Average(), -65, -50);
+    }
+
+    [AvaloniaFact]
+    public async Task RmsDetectorKeepsTheTraceUnderTheReferenceLevel()
+    {
+      var analyser = await TestApp.StartSimulatorAsync();
+      await TestApp.MainViewModel.TabAnalyserSelected();
+      bool next = await NextTraceAsync(analyser, () => analyser.Detector = TupleDetectorAnalyser.RMS,
+        () => analyser.Spectrum_dBm?.Count > 0);
+      var trace = analyser.Spectrum_dBm?.ToArray();
+      await analyser.StopAsync();
+      analyser.Detector = TupleDetectorAnalyser.Average;
+
+      Assert.True(next);
+      // The RMS of levels 50..0 dB under the reference level lies in the same range.
+      Assert.All(trace, v => Assert.InRange(v, -50.01, 0.01));
+    }
+
+    [AvaloniaFact]
+    public async Task BandRefusedBySimulatorKeepsReadingAndStops()
+    {
+      var analyser = await TestApp.StartSimulatorAsync();
+      await TestApp.MainViewModel.TabAnalyserSelected();
+      bool iq = await NextTraceAsync(analyser, () =>
+      {
+        analyser.Resolution = 100;
+        analyser.Mode = TupleModeAnalyser.IQStream;
+      }, () => analyser.Spectrum_dBm?.Count > 0);
+
+      // At the lower band edge the IQ band, and then the sweep band (narrower than the
+      // simulator's 1 kHz minimum), do not fit: the simulator keeps its IQ parameters.
+      analyser.CentralFrequency = 9000;
+      analyser.Span = 1000;
+      await Task.Delay(200);
+      analyser.Spectrum_dBm = null;
+      bool read = await TestApp.WaitAsync(() => analyser.Spectrum_dBm?.Count > 0);
+      analyser.Mode = TupleModeAnalyser.Sweeping;
+      await Task.Delay(200);
+
+      var stop = analyser.StopAsync();
+      bool stopped = await TestApp.WaitAsync(() => stop.IsCompleted, 5000);
+      // A read loop that died leaves IsRun set, and every later stop would wait for it.
+      if (!stopped) analyser.IsRun = false;
+      analyser.Resolution = 1;
+      Assert.True(iq);
+      Assert.True(read);
+      Assert.True(stopped);
+    }
+
+    [AvaloniaFact]
+    public async Task DemodulationTabAmYieldsTheSimulatorTone()
+    {
+      var analyser = await TestApp.StartSimulatorAsync();
+      analyser.Resolution = 10;
+      analyser.TypeDemodulation = TupleDemodulationAnalyser.AM;
+      await TestApp.MainViewModel.TabDemodulationSelected();
+      // A further update must keep the 20 kHz span (and the 100 kHz sample rate behind it).
+      bool next = await NextTraceAsync(analyser, () => analyser.RefLevel = -10,
+        () => analyser.SpectrumDemodulationLF?.Count > 0);
+      var lf = analyser.SpectrumDemodulationLF?.ToArray();
+      await analyser.StopAsync();
+      analyser.Resolution = 1;
+
+      Assert.True(next);
+      Assert.Equal(20000, analyser.Span, 1);
+      // The simulator's IQ tone repeats every 10 samples: 10 kHz at 100 kHz.
+      int peak = Enumerable.Range(1, lf.Length - 1).MaxBy(i => lf[i]);
+      Assert.InRange(peak * analyser.TraceBinSize, 9980, 10020);
+      // The oscillogram: 100 ms of 10 000 samples.
+      Assert.Equal(100, analyser.TraceMaxTimeDemodulationLF_ms, 3);
+      Assert.Equal(10000, analyser.DemodulationLF.Count);
     }
   }
 }
