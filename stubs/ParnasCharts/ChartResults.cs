@@ -295,13 +295,7 @@ namespace ParnasCharts
                 plot = new Rect(left, top, Math.Max(1, size.Width - left - right), Math.Max(1, bottom - top));
 
             // Left axis with grid, right axis ticks, x axis in MHz.
-            foreach (var v in leftTicks)
-            {
-                double py = YToPixel(v, leftMin, leftMax, plot);
-                context.DrawLine(gridPen, new Point(plot.Left, py), new Point(plot.Right, py));
-                var t = ChartTools.Text(ChartTools.FormatTick(v, leftStep), fg);
-                context.DrawText(t, new Point(plot.Left - 4 - t.Width, py - t.Height / 2));
-            }
+            ChartTools.DrawYTicks(context, leftTicks, leftStep, v => YToPixel(v, leftMin, leftMax, plot), plot, gridPen, fg);
             foreach (var v in rightTicks)
             {
                 double py = YToPixel(v, rightMin, rightMax, plot);
@@ -330,19 +324,7 @@ namespace ParnasCharts
                     context.DrawText(t, new Point(px - t.Width / 2, plot.Bottom + 3));
                 }
             }
-            context.DrawRectangle(null, axisPen, plot);
-            if (!string.IsNullOrEmpty(LabelX))
-            {
-                var t = ChartTools.Text(LabelX, fg);
-                context.DrawText(t, new Point(plot.Left + (plot.Width - t.Width) / 2, plot.Bottom + lineHeight + 6));
-            }
-            if (!string.IsNullOrEmpty(LabelLeft))
-            {
-                var t = ChartTools.Text(LabelLeft, fg);
-                using (context.PushTransform(Matrix.CreateRotation(-Math.PI / 2) *
-                                             Matrix.CreateTranslation(2, plot.Top + (plot.Height + t.Width) / 2)))
-                    context.DrawText(t, new Point(0, 0));
-            }
+            ChartTools.DrawFrame(context, plot, axisPen, fg, lineHeight, LabelX, LabelLeft);
             if (hasRight && !string.IsNullOrEmpty(LabelRight))
             {
                 var t = ChartTools.Text(LabelRight, fg);

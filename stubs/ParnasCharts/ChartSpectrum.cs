@@ -439,13 +439,7 @@ namespace ParnasCharts
             double Y(double y) => Clamp(plot.Bottom - (y - ymin) / (ymax - ymin) * plot.Height);
 
             // Grid, ticks and captions.
-            foreach (var v in yTicks)
-            {
-                double py = Y(v);
-                context.DrawLine(gridPen, new Point(plot.Left, py), new Point(plot.Right, py));
-                var t = ChartTools.Text(ChartTools.FormatTick(v, yStep), fg);
-                context.DrawText(t, new Point(plot.Left - 4 - t.Width, py - t.Height / 2));
-            }
+            ChartTools.DrawYTicks(context, yTicks, yStep, Y, plot, gridPen, fg);
             var xTicks = ChartTools.LinearTicks(xmin / scaleX, xmax / scaleX, Math.Max(2, (int)(plot.Width / 90)), out double xStep);
             foreach (var v in xTicks)
             {
@@ -454,19 +448,7 @@ namespace ParnasCharts
                 var t = ChartTools.Text(ChartTools.FormatTick(v, xStep), fg);
                 context.DrawText(t, new Point(Math.Clamp(px - t.Width / 2, 0, Math.Max(0, size.Width - t.Width)), plot.Bottom + 3));
             }
-            context.DrawRectangle(null, axisPen, plot);
-            if (!string.IsNullOrEmpty(labelX))
-            {
-                var t = ChartTools.Text(labelX, fg);
-                context.DrawText(t, new Point(plot.Left + (plot.Width - t.Width) / 2, plot.Bottom + lineHeight + 6));
-            }
-            if (!string.IsNullOrEmpty(LabelY))
-            {
-                var t = ChartTools.Text(LabelY, fg);
-                using (context.PushTransform(Matrix.CreateRotation(-Math.PI / 2) *
-                                             Matrix.CreateTranslation(2, plot.Top + (plot.Height + t.Width) / 2)))
-                    context.DrawText(t, new Point(0, 0));
-            }
+            ChartTools.DrawFrame(context, plot, axisPen, fg, lineHeight, labelX, LabelY);
 
             using (context.PushClip(plot))
             {

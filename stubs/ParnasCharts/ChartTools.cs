@@ -4,8 +4,10 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using Avalonia;
+using Avalonia.Controls;
 using Avalonia.Data;
 using Avalonia.Data.Converters;
+using Avalonia.Layout;
 using Avalonia.Media;
 
 namespace ParnasCharts
@@ -98,6 +100,63 @@ namespace ParnasCharts
         {
             return new FormattedText(text ?? "", CultureInfo.CurrentCulture, FlowDirection.LeftToRight,
                 Typeface.Default, size, brush);
+        }
+
+        /// <summary>Horizontal grid lines with their labels left of the plot; y maps a value to its pixel.</summary>
+        public static void DrawYTicks(DrawingContext context, List<double> ticks, double step, Func<double, double> y,
+            Rect plot, IPen gridPen, IBrush fg)
+        {
+            foreach (var v in ticks)
+            {
+                double py = y(v);
+                context.DrawLine(gridPen, new Point(plot.Left, py), new Point(plot.Right, py));
+                var t = Text(FormatTick(v, step), fg);
+                context.DrawText(t, new Point(plot.Left - 4 - t.Width, py - t.Height / 2));
+            }
+        }
+
+        /// <summary>The plot frame, the X caption under the tick labels and the left Y caption, turned upright.</summary>
+        public static void DrawFrame(DrawingContext context, Rect plot, IPen axisPen, IBrush fg, double lineHeight,
+            string labelX, string labelY)
+        {
+            context.DrawRectangle(null, axisPen, plot);
+            if (!string.IsNullOrEmpty(labelX))
+            {
+                var t = Text(labelX, fg);
+                context.DrawText(t, new Point(plot.Left + (plot.Width - t.Width) / 2, plot.Bottom + lineHeight + 6));
+            }
+            if (!string.IsNullOrEmpty(labelY))
+            {
+                var t = Text(labelY, fg);
+                using (context.PushTransform(Matrix.CreateRotation(-Math.PI / 2) *
+                                             Matrix.CreateTranslation(2, plot.Top + (plot.Height + t.Width) / 2)))
+                    context.DrawText(t, new Point(0, 0));
+            }
+        }
+
+        /// <summary>
+        /// One row of a range editor: the caption, the editor bound TwoWay to <paramref name="property"/>
+        /// of <paramref name="source"/>, and the source's Suffix after it.
+        /// </summary>
+        public static void AddRangeRow(Grid grid, int row, string caption, NumericUpDown editor, Control source, string property)
+        {
+            var text = new TextBlock { Text = caption, VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(0, 0, 6, 0) };
+            editor.Bind(NumericUpDown.ValueProperty, new Binding(property)
+            {
+                Source = source,
+                Mode = BindingMode.TwoWay,
+                Converter = DoubleToDecimalConverter.Instance
+            });
+            var suffix = new TextBlock { VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(6, 0, 0, 0) };
+            suffix.Bind(TextBlock.TextProperty, new Binding("Suffix") { Source = source });
+            Grid.SetRow(text, row);
+            Grid.SetRow(editor, row);
+            Grid.SetRow(suffix, row);
+            Grid.SetColumn(editor, 1);
+            Grid.SetColumn(suffix, 2);
+            grid.Children.Add(text);
+            grid.Children.Add(editor);
+            grid.Children.Add(suffix);
         }
 
         public static IBrush WithOpacity(IBrush brush, double opacity)

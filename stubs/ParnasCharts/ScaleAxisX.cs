@@ -3,7 +3,6 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Data;
 using Avalonia.Data.Converters;
-using Avalonia.Layout;
 
 namespace ParnasCharts
 {
@@ -44,25 +43,9 @@ namespace ParnasCharts
 
         private void AddRow(Grid grid, int row, string caption, string property)
         {
-            var text = new TextBlock { Text = caption, VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(0, 0, 6, 0) };
             var editor = new NumericUpDown { FormatString = "0.###", Increment = 1, Minimum = 0, Margin = new Thickness(0, 1) };
             editor.Bind(NumericUpDown.MaximumProperty, new Binding(nameof(Maximum)) { Source = this, Converter = MaximumConverter });
-            editor.Bind(NumericUpDown.ValueProperty, new Binding(property)
-            {
-                Source = this,
-                Mode = BindingMode.TwoWay,
-                Converter = ChartTools.DoubleToDecimalConverter.Instance
-            });
-            var suffix = new TextBlock { VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(6, 0, 0, 0) };
-            suffix.Bind(TextBlock.TextProperty, new Binding(nameof(Suffix)) { Source = this });
-            Grid.SetRow(text, row);
-            Grid.SetRow(editor, row);
-            Grid.SetRow(suffix, row);
-            Grid.SetColumn(editor, 1);
-            Grid.SetColumn(suffix, 2);
-            grid.Children.Add(text);
-            grid.Children.Add(editor);
-            grid.Children.Add(suffix);
+            ChartTools.AddRangeRow(grid, row, caption, editor, this, property);
         }
     }
 }
