@@ -15,6 +15,9 @@ namespace CYSARIX.Tests
       var analyser = await TestApp.StartSimulatorAsync();
       await analyser.StopAsync();
       analyser.Mode = TupleModeAnalyser.Sweeping;
+      // Centre and span entry (only a changed value switches to it, and an earlier test may have
+      // left these values in start/stop entry).
+      analyser.FrequencyAssignment = TypeFrequencyAssignment.CenterSpan;
       analyser.CentralFrequency = 100e6;
       analyser.Span = 2e6;
       analyser.IsAutoRBW = true;
@@ -145,8 +148,9 @@ namespace CYSARIX.Tests
 
       Assert.True(next);
       Assert.Equal(20000, analyser.Span, 1);
-      // The simulator's IQ tone repeats every 10 samples: 10 kHz at 100 kHz.
-      int peak = Enumerable.Range(1, lf.Length - 1).MaxBy(i => lf[i]);
+      // The simulator's IQ tone repeats every 10 samples: 10 kHz at 100 kHz. The peak is sought
+      // above 100 Hz: a level step inside the first block after the update rises towards 0 Hz.
+      int peak = Enumerable.Range(10, lf.Length - 10).MaxBy(i => lf[i]);
       Assert.InRange(peak * analyser.TraceBinSize, 9980, 10020);
       // The oscillogram: 100 ms of 10 000 samples.
       Assert.Equal(100, analyser.TraceMaxTimeDemodulationLF_ms, 3);

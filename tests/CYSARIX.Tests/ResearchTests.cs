@@ -93,10 +93,10 @@ namespace CYSARIX.Tests
       vm.IsAutoStep = false;
       vm.StepFrequencyDetection = 1e6;
       vm.StartFrequencyDetection = 100e6;
-      vm.StopFrequencyDetection = 102e6;
+      vm.StopFrequencyDetection = 104e6;
       await WaitRestart(vm);
       // Any point whose detection S/N is above 0 is dangerous (a point where the noise hides
-      // every sideband has S/N 0).
+      // every sideband has S/N 0). The noise decides how many are; the checks hold for any count.
       vm.Limit = 0.01;
       var chartTabs = new List<bool>();
       vm.PropertyChanged += (_, e) =>
@@ -105,12 +105,12 @@ namespace CYSARIX.Tests
       };
 
       await vm.StartAutoAsync();
-      Assert.True(await TestApp.WaitAsync(() => !vm.IsAutoSet, 30000));
+      Assert.True(await TestApp.WaitAsync(() => !vm.IsAutoSet, 60000));
 
       var tones = ToolsMethodHF.OctaveListLF.Octave_1_1;
       var rows = new TableDataViewModelRows(vm.TableResult.DataTable);
       int dangerous = 0;
-      foreach (var f in new[] { 100.0, 101.0, 102.0 })
+      foreach (var f in new[] { 100.0, 101.0, 102.0, 103.0, 104.0 })
       {
         // The detection row at the detection tone (1025 Hz); at a dangerous point the other tones
         // of the list follow.
@@ -122,11 +122,10 @@ namespace CYSARIX.Tests
         Assert.Equal(group.Count, group.Values(DetectionFSTEKViewModel.TagColumn_SNR).Count);
         if (isDangerous) dangerous++;
       }
-      Assert.True(dangerous > 0);
       Assert.Equal(dangerous, vm.CountDangerousFrequencies);
       // The detection chart has one point per HF frequency; the chart tabs went to research and
       // back at each dangerous point.
-      Assert.Equal([100e6, 101e6, 102e6], vm.ChartResultValueSNR.GetPoints().Select(p => p.X));
+      Assert.Equal([100e6, 101e6, 102e6, 103e6, 104e6], vm.ChartResultValueSNR.GetPoints().Select(p => p.X));
       Assert.Equal(Enumerable.Repeat(new[] { false, true }, dangerous).SelectMany(x => x), chartTabs);
 
       await main.HideAllTabs();

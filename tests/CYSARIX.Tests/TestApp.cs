@@ -20,6 +20,10 @@ using Xunit;
 
 [assembly: AvaloniaTestApplication(typeof(CYSARIX.Tests.TestApp))]
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+// One application and one UI dispatcher for the whole run, as in the program: the measuring loops
+// that a test leaves running keep their continuations (per-test isolation drops them, and a later
+// stop then waits forever).
+[assembly: AvaloniaTestIsolation(AvaloniaTestIsolationLevel.PerAssembly)]
 
 namespace CYSARIX.Tests
 {
@@ -39,6 +43,7 @@ namespace CYSARIX.Tests
     /// <summary>
     /// Does what App does up to the demo mode behind the key: the device managers and the main
     /// view model first (no analyser is listed yet), then the simulator listed and selected.
+    /// Later calls stop every method and the analyser.
     /// </summary>
     public static async Task<AnalyserViewModel> StartSimulatorAsync()
     {
@@ -56,6 +61,11 @@ namespace CYSARIX.Tests
           ManagerAudio = App.ManagerAudio,
         };
         Assert.True(await Analysers.UpdateListAnalysers([TypeAnalyser.Simulator]));
+      }
+      else
+      {
+        // Each test starts as a menu choice does: whatever an earlier test left measuring stops.
+        await MainViewModel.HideAllTabs();
       }
       return Analysers.Selected;
     }
