@@ -192,12 +192,14 @@ namespace CYSARIX;
         var limitValCurrentFrequencyMax = StopFrequencyDetection;
         // Counts HF points with the same step rule SetNextFrequencies uses. With a start of 100, a
         // stop of 110 and a fixed step of 5, that gives 3 points, and with 4 test tones, 12 steps.
-        // A step of zero or less never ends this loop.
+        // A zero step (a frequency no band of the step table covers, such as the upper edge of the
+        // last band) ends the count after that point, which is measured before the run stops.
         for(var i = limitValCurrentFrequencyMin; i <= limitValCurrentFrequencyMax;)
         {
             if (IsAutoStep) step = GetStep(i);
 
             FullProgress++;
+            if (step == 0) break;
             i                    += step;
         }
         CountAllFrequencies = FullProgress;
@@ -263,9 +265,9 @@ namespace CYSARIX;
         if(IsResearch == false)
         {
             // Returning false ends the scan once the next detection frequency passes the stop
-            // frequency. During research the HF frequency does not change, so this check does not
-            // apply.
-            if(CurrentFrequencyHF > StopFrequencyDetection) return false; 
+            // frequency, or, as in detection, the step is zero. During research the HF frequency
+            // does not change, so this check does not apply.
+            if(CurrentFrequencyHF > StopFrequencyDetection || StepFrequencyDetection == 0) return false; 
         }
         else
         {

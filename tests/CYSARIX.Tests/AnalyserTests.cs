@@ -26,7 +26,9 @@ namespace CYSARIX.Tests
       analyser.Spectrum_dBm = null;
 
       var run = analyser.StartAsync();
-      Assert.True(await TestApp.WaitAsync(() => analyser.Spectrum_dBm?.Count > 0));
+      // The first trace that covers the new band (a read already under way keeps the band it
+      // began with).
+      Assert.True(await TestApp.WaitAsync(() => analyser.Spectrum_dBm?.Count * analyser.TraceBinSize == 2e6));
       var trace = analyser.Spectrum_dBm.ToArray();
       double start = analyser.TraceStartFrequency, bin = analyser.TraceBinSize;
 

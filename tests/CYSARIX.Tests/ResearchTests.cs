@@ -132,6 +132,32 @@ namespace CYSARIX.Tests
     }
 
     [AvaloniaFact]
+    public async Task AutoResearchWithTheStepTableEndsAtTheUpperBandEdge()
+    {
+      await TestApp.StartSimulatorAsync();
+      var main = TestApp.MainViewModel;
+      await main.TabFstekVchoAutoResearchSelected();
+      var vm = AutoResearchVCHO_FSTEK.ViewModel;
+      NoGenerators(vm);
+      // A step table (as edited in "Настроить") of one band, 100 to 120 MHz in 10 MHz steps, the
+      // upper edge excluded: no step is defined at the last point.
+      vm.SettingsSteps.Table.Rows.Clear();
+      vm.SettingsSteps.SetStep(100, 120, 10);
+      vm.IsAutoStep = true;
+      vm.StartFrequencyDetection = 100e6;
+      vm.StopFrequencyDetection = 120e6;
+      await WaitRestart(vm);
+      vm.Limit = 1000;
+
+      using (new DialogAnswerer()) await vm.StartAutoAsync();
+      Assert.Equal(3, vm.CountAllFrequencies);
+      Assert.True(await TestApp.WaitAsync(() => !vm.IsAutoSet, 30000));
+      Assert.Equal([100.0, 110.0, 120.0], new TableDataViewModelRows(vm.TableResult.DataTable).Values("fMHz"));
+
+      await main.HideAllTabs();
+    }
+
+    [AvaloniaFact]
     public async Task DetectionHandsDangerousFrequenciesToResearch()
     {
       await TestApp.StartSimulatorAsync();
