@@ -30,6 +30,16 @@ namespace CYSARIX.Tests
       vm.IsUsingGeneratorLF = false;
     }
 
+    /// <summary>ФСТЭК → ВЧО → Автоисследование, with no generator in use.</summary>
+    private static async Task<AutoResearchVCHO_FSTEKViewModel> OpenAutoResearchAsync()
+    {
+      await TestApp.StartSimulatorAsync();
+      await TestApp.MainViewModel.TabFstekVchoAutoResearchSelected();
+      var vm = AutoResearchVCHO_FSTEK.ViewModel;
+      NoGenerators(vm);
+      return vm;
+    }
+
     /// <summary>
     /// A change of the detection range restarts the running loop (UpdateAsync). Starting the
     /// automatic run before that restart is over leaves the old loop running next to the new one.
@@ -84,12 +94,9 @@ namespace CYSARIX.Tests
     [AvaloniaFact]
     public async Task AutoResearchRunsToneListAtEveryDangerousFrequency()
     {
-      await TestApp.StartSimulatorAsync();
+      var vm = await OpenAutoResearchAsync();
       var main = TestApp.MainViewModel;
-      await main.TabFstekVchoAutoResearchSelected();
-      var vm = AutoResearchVCHO_FSTEK.ViewModel;
       Assert.Same(vm, main.AutoResearchFSTEK);
-      NoGenerators(vm);
       vm.IsAutoStep = false;
       vm.StepFrequencyDetection = 1e6;
       vm.StartFrequencyDetection = 100e6;
@@ -134,11 +141,8 @@ namespace CYSARIX.Tests
     [AvaloniaFact]
     public async Task AutoResearchWithTheStepTableEndsAtTheUpperBandEdge()
     {
-      await TestApp.StartSimulatorAsync();
+      var vm = await OpenAutoResearchAsync();
       var main = TestApp.MainViewModel;
-      await main.TabFstekVchoAutoResearchSelected();
-      var vm = AutoResearchVCHO_FSTEK.ViewModel;
-      NoGenerators(vm);
       // A step table (as edited in "Настроить") of one band, 100 to 120 MHz in 10 MHz steps, the
       // upper edge excluded: no step is defined at the last point.
       vm.SettingsSteps.Table.Rows.Clear();
