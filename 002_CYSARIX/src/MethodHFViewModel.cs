@@ -672,8 +672,7 @@ namespace CYSARIX
 
             CountDangerousFrequencies = 0;
 
-            // HideAllTabs only stops the loop; an automatic run left by a tab switch must not
-            // resume when the method starts again.
+            // An automatic run left by a tab switch must not resume when the method starts again.
             ButtonsStartStop.IsAuto = false;
             IsAutoSet = false;
             Clear();

@@ -100,6 +100,13 @@ namespace CYSARIX.Tests
         Assert.True(await TestApp.WaitAsync(() => detection.TableResult.Rows.Count > 0));
 
         await vm.TabAnalyserSelected();
+
+        // The bottom panel (Сброс) of the new tab is enabled only when no method it watches is
+        // in automatic mode.
+        Assert.All(new[] { vm.Detection_FSTEK, vm.Research_FSTEK, vm.AutoResearchFSTEK, vm.DetectionFSB },
+          method => Assert.False((method as MethodHFViewModel)?.IsAutoSet == true));
+        Assert.False(detection.ButtonsStartStop.IsAuto);
+
         await vm.TabFstekVchoDetectionSelected();
 
         Assert.False(detection.IsAutoSet);

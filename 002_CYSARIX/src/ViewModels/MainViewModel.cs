@@ -834,6 +834,17 @@ namespace CYSARIX.ViewModels
                 await AttenuationPeminNoise.StopAsync();
             }
 
+            // A method stopped by the switch is no longer in automatic mode, so the bottom panel,
+            // bound to the methods last shown, is enabled again on the next tab.
+            foreach (var method in new[] { Detection_FSTEK, Research_FSTEK, AutoResearchFSTEK, DetectionFSB }.OfType<MethodHFViewModel>())
+            {
+                method.IsAutoSet = false;
+                foreach (var item in method.ButtonsStartStopList)
+                {
+                    item.IsAuto = false;
+                }
+            }
+
             // The analyser is stopped only after every method has stopped. Its capability flags
             // are reset before it stops.
             if (Analysers.Selected != null)
