@@ -331,9 +331,9 @@ namespace CYSARIX
                 Analysers.Selected.FrequencyAssignment = AlmeRa.TypeFrequencyAssignment.CenterSpan;
                 Analysers.Selected.CentralFrequency = frequencyHF;
             }
-            // The tracked carrier frequency starts from the nominal one; it only moves if drift
-            // tracking runs below, so with tracking off the nominal frequency is measured.
-            CurrentFrequencyAPCH = CurrentFrequencyHF;
+            // The tracked carrier frequency starts from the one given; it only moves if drift
+            // tracking runs below, so with tracking off the given frequency is measured.
+            CurrentFrequencyAPCH = frequencyHF;
             // Averaging is reset before the sweep so readings from the previous frequency are not
             // mixed into this one.
             ResetAveraging();
@@ -348,7 +348,7 @@ namespace CYSARIX
             {
                 CurrentFrequencyAPCH = ToolsMethodHF.Automatic_Frequency_Adjustment(
                                 Spectrum.ToArray(),
-                                CurrentFrequencyHF,
+                                frequencyHF,
                                 TraceStartFrequency,
                                 TraceBinSize,
                                 Analysers.Selected.Span - CurrentFrequencyLF * 2);

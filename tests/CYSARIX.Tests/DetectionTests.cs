@@ -160,6 +160,22 @@ namespace CYSARIX.Tests
     }
 
     [AvaloniaFact]
+    public async Task FsbManualPassAfterTheMarkerMovedStillMeasuresAtTheAnalyserCentre()
+    {
+      var d = await OpenAsync(vm => vm.TabFsbVchoDetectionSelected(), () => DetectionVCHO_FSB.ViewModel);
+      double centre = Analysers.Selected.CentralFrequency;
+
+      // The result chart's marker moved off the analyser centre (a drag, or a click on an F cell).
+      d.PositionMarkerOnChartResult = centre + 2e6;
+      Assert.True(await TestApp.WaitAsync(() => d.CurrentFrequencyHF == centre + 2e6));
+      d.MarkerCentral.Value = "";
+
+      Assert.True(await TestApp.WaitAsync(() => d.MarkerCentral.Value != ""));
+      Assert.Equal(centre, d.MarkerCentral.Position, 1);
+      await TestApp.MainViewModel.HideAllTabs();
+    }
+
+    [AvaloniaFact]
     public async Task SnrIsTheBestSidebandAndARowAtTheLimitIsDangerous()
     {
       // dB: the right sideband 10 Hz above wins (S+N -40 over N -50); the left one reads under the
