@@ -60,6 +60,8 @@ namespace CYSARIX;
 
         TableResult.Clear += () => Clear();
         TableResult.EndDataImport = () => TableToCharts();
+        // The warning filter of the base constructors went to the table replaced above.
+        TableResult.Filters.Add(FilterWarning);
 
         // Rows are sorted by HF frequency first and then by LF tone, which groups the research
         // tones under each dangerous frequency.
@@ -136,7 +138,6 @@ namespace CYSARIX;
             IndexListLF = -1;
             if(ValueSNR >= Limit)
             {
-                CurrentProgress++;
                 IsResearch = true;
                 CountDangerousFrequencies++;
                 // Re-entering at once with IsResearch set takes the research branch, so the first
@@ -145,9 +146,9 @@ namespace CYSARIX;
                 SetNextFrequencies();
                 return;
             }
-            // A frequency that stays below the limit still counts as ListLF.Count steps, matching
-            // FullProgress, which reserves one step per test tone for every HF point. A dangerous
-            // point counts 1 here and the rest through the research steps.
+            // Every HF point counts as ListLF.Count steps, matching FullProgress, which reserves
+            // one step per test tone for every HF point; a dangerous point counts them here once
+            // its research is over.
             CurrentProgress += ListLF.Count;
             if(IsAutoStep) StepFrequencyDetection =                                        GetStep(CurrentFrequencyHF);
             CurrentFrequencyHF += StepFrequencyDetection;
@@ -172,7 +173,8 @@ namespace CYSARIX;
             {
                 //ФНЧ закончились
                 IsResearch = false;
-                ValueSNR = 0;
+                // Below any limit, so the detection branch moves on to the next HF point.
+                ValueSNR = double.NegativeInfinity;
                 IndexListLF = 0;
                 // ListLF must hold at least one tone here, or indexing it throws.
                 CurrentFrequencyLF = ListLF[IndexListLF];

@@ -233,7 +233,6 @@ public partial class AutoResearchAEMPViewModel : AutoResearchFSTEKViewModel
         ChartResultValueSNR.Clear();
         ChartResultResearchValueSignalNoise.Clear();
         ChartResultResearchValueNoise.Clear();
-        ButtonsStartStop.IsEnabled = false;
     }
 
     public override void Reset()

@@ -136,7 +136,10 @@ public class TableDataView : UserControl
         foreach (var column in hookedColumns)
             column.PropertyChanged -= OnColumnPropertyChanged;
         hookedColumns.Clear();
-        grid.Columns.Clear();
+        // One by one: Clear on a grid showing grouped rows drops its group spacer column but not
+        // the mark that it is there, and the next column added then falls out of range.
+        while (grid.Columns.Count > 0)
+            grid.Columns.RemoveAt(grid.Columns.Count - 1);
         if (table == null) return;
 
         foreach (var column in table.Columns)

@@ -102,9 +102,9 @@ namespace CYSARIX.Tests
       vm.StartFrequencyDetection = 100e6;
       vm.StopFrequencyDetection = 104e6;
       await WaitRestart(vm);
-      // Any point whose detection S/N is above 0 is dangerous (a point where the noise hides
-      // every sideband has S/N 0). The noise decides how many are; the checks hold for any count.
-      vm.Limit = 0.01;
+      // At a threshold of 0 every point is dangerous (a point where the noise hides every
+      // sideband has S/N 0): each is researched once, and the sweep goes on to the next.
+      vm.Limit = 0;
       var chartTabs = new List<bool>();
       vm.PropertyChanged += (_, e) =>
       {
@@ -129,7 +129,9 @@ namespace CYSARIX.Tests
         Assert.Equal(group.Count, group.Values(DetectionFSTEKViewModel.TagColumn_SNR).Count);
         if (isDangerous) dangerous++;
       }
+      Assert.Equal(5, dangerous);
       Assert.Equal(dangerous, vm.CountDangerousFrequencies);
+      Assert.Equal(vm.FullProgress, vm.CurrentProgress);
       // The detection chart has one point per HF frequency; the chart tabs went to research and
       // back at each dangerous point.
       Assert.Equal([100e6, 101e6, 102e6, 103e6, 104e6], vm.ChartResultValueSNR.GetPoints().Select(p => p.X));
@@ -158,6 +160,35 @@ namespace CYSARIX.Tests
       Assert.True(await TestApp.WaitAsync(() => !vm.IsAutoSet, 30000));
       Assert.Equal([100.0, 110.0, 120.0], new TableDataViewModelRows(vm.TableResult.DataTable).Values("fMHz"));
 
+      await main.HideAllTabs();
+    }
+
+    [AvaloniaFact]
+    public async Task AempAutoResearchRunsAgainFromTheSameCarriers()
+    {
+      await TestApp.StartSimulatorAsync();
+      var main = TestApp.MainViewModel;
+      await main.TabFstekAempAutoResearchSelected();
+      var vm = AutoResearchAEMP.ViewModel;
+      Assert.Same(vm, main.AutoResearchFSTEK);
+      NoGenerators(vm);
+      vm.SetDataRegister([(100e6, -30, -40), (150e6, -35, -41)]);
+      vm.Limit = 1000;
+
+      using (new DialogAnswerer())
+      {
+        for (int run = 0; run < 2; run++)
+        {
+          // Start (enabled by the carriers) clears the last run's measurements, keeping the carriers.
+          Assert.True(vm.ButtonsStartStop.IsEnabled);
+          await vm.ButtonsStartStop.StartAuto();
+          Assert.True(await TestApp.WaitAsync(() => !vm.IsAutoSet, 30000));
+          await WaitRestart(vm);
+          var rows = new TableDataViewModelRows(vm.TableResult.DataTable);
+          Assert.Equal([100.0, 150.0], rows.Values("f"));
+          Assert.Equal(2, rows.Values(DetectionFSTEKViewModel.TagColumn_SNR).Count);
+        }
+      }
       await main.HideAllTabs();
     }
 
