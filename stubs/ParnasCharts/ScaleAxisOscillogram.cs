@@ -55,7 +55,10 @@ namespace ParnasCharts
         protected override void OnPropertyChanged(AvaloniaPropertyChangedEventArgs change)
         {
             base.OnPropertyChanged(change);
-            if (change.Property == ValueProperty || change.Property == MaximumProperty) SyncSlider();
+            if (change.Property != ValueProperty && change.Property != MaximumProperty) return;
+            // A window longer than the record is brought down to it, and so is the bound axis.
+            if (Maximum > 0 && ChartTools.IsFinite(Maximum) && Value > Maximum) SetCurrentValue(ValueProperty, Maximum);
+            else SyncSlider();
         }
 
         private void SyncSlider()
