@@ -57,18 +57,20 @@ namespace ParnasCharts
             base.OnPropertyChanged(change);
             if (change.Property != ValueProperty && change.Property != MaximumProperty) return;
             // A window longer than the record is brought down to it, and so is the bound axis.
-            if (Maximum > 0 && ChartTools.IsFinite(Maximum) && Value > Maximum) SetCurrentValue(ValueProperty, Maximum);
+            if (HasMaximum && Value > Maximum) SetCurrentValue(ValueProperty, Maximum);
             else SyncSlider();
         }
+
+        /// <summary>The record length is known once it arrives as a positive number.</summary>
+        private bool HasMaximum => Maximum > 0 && ChartTools.IsFinite(Maximum);
 
         private void SyncSlider()
         {
             syncing = true;
             try
             {
-                bool hasMaximum = Maximum > 0 && ChartTools.IsFinite(Maximum);
-                slider.Maximum = hasMaximum ? Maximum : 1;
-                slider.IsEnabled = hasMaximum;
+                slider.Maximum = HasMaximum ? Maximum : 1;
+                slider.IsEnabled = HasMaximum;
                 slider.Value = ChartTools.IsFinite(Value) ? Math.Clamp(Value, 0, slider.Maximum) : 0;
             }
             finally
