@@ -257,7 +257,7 @@ public partial class AutoResearchAEMPViewModel : AutoResearchFSTEKViewModel
     }
     public override void UpdateFullProgress()
     {
-        // This is an upper bound, since only carriers at or above Limit are swept.
+        // Every carrier counts as ListLF.Count steps, whether it is swept or not.
         FullProgress = InfoCarriers.Count * ListLF.Count;
         CountAllFrequencies = InfoCarriers.Count;
     }
@@ -289,7 +289,9 @@ public partial class AutoResearchAEMPViewModel : AutoResearchFSTEKViewModel
             else
             {
                 // Below the limit the next carrier is chosen; past the last one the automatic run
-                // stops.
+                // stops. Every carrier counts as ListLF.Count steps, matching FullProgress; a
+                // dangerous carrier counts them here once its sweep is over.
+                CurrentProgress += ListLF.Count;
                 IndexResearchFrequency++;
                 if (InfoCarriers.Count > IndexResearchFrequency) CurrentFrequencyHF = InfoCarriers[IndexResearchFrequency].Item1;
                 else
@@ -315,10 +317,10 @@ public partial class AutoResearchAEMPViewModel : AutoResearchFSTEKViewModel
             else
             {
                 // Once the sweep is done, the state is reset and the recursion returns to
-                // detection. This advances to the next carrier, because ValueSNR is now 0 and
-                // below any positive Limit.
+                // detection. This advances to the next carrier, because ValueSNR is now below any
+                // Limit.
                 IsResearch = false;
-                ValueSNR = 0;
+                ValueSNR = double.NegativeInfinity;
                 IndexListLF = 0;
                 CurrentFrequencyLF = ListLF[IndexListLF];
                 // Clear resultCharts ton

@@ -173,7 +173,9 @@ namespace CYSARIX.Tests
       Assert.Same(vm, main.AutoResearchFSTEK);
       NoGenerators(vm);
       vm.SetDataRegister([(100e6, -30, -40), (150e6, -35, -41)]);
-      vm.Limit = 1000;
+      // A threshold every carrier reaches (the S/N of a carrier may fall below 0): each carrier is
+      // swept once through the tone list, and the run ends.
+      vm.Limit = -1000;
 
       using (new DialogAnswerer())
       {
@@ -182,11 +184,18 @@ namespace CYSARIX.Tests
           // Start (enabled by the carriers) clears the last run's measurements, keeping the carriers.
           Assert.True(vm.ButtonsStartStop.IsEnabled);
           await vm.ButtonsStartStop.StartAuto();
-          Assert.True(await TestApp.WaitAsync(() => !vm.IsAutoSet, 30000));
+          Assert.True(await TestApp.WaitAsync(() => !vm.IsAutoSet, 60000));
           await WaitRestart(vm);
           var rows = new TableDataViewModelRows(vm.TableResult.DataTable);
-          Assert.Equal([100.0, 150.0], rows.Values("f"));
-          Assert.Equal(2, rows.Values(DetectionFSTEKViewModel.TagColumn_SNR).Count);
+          // At each carrier the detection row at the detection tone (1025 Hz), then every tone of
+          // the list.
+          foreach (var f in new[] { 100.0, 150.0 })
+          {
+            Assert.Equal(vm.ListLF.Append(1025).OrderBy(x => x), rows.Where("f", f).Values("F").OrderBy(x => x));
+          }
+          Assert.Equal(rows.Count, rows.Values(DetectionFSTEKViewModel.TagColumn_SNR).Count);
+          Assert.Equal(2, vm.CountDangerousFrequencies);
+          Assert.Equal(vm.FullProgress, vm.CurrentProgress);
         }
       }
       await main.HideAllTabs();
