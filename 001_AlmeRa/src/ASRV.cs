@@ -56,6 +56,8 @@ public static class ASRV
 		SweepProfileIn.FreqAssignment = htra_api.SWP_FreqAssignment_TypeDef.CenterSpan;
 
 		Status = htra_api.SWP_Configuration(ref Device, ref SweepProfileIn, ref SweepProfileOut, ref SweepTraceInfo); //Конфигурациия собирания спектра для режима свипирования
+		if (Status < 0)
+			return Status;
 
 		Status = htra_api.IQS_ProfileDeInit(ref Device, ref IQProfileIn);//Деинициализация конфигурации для режима БПФ
 		if (Status != 0)
@@ -68,6 +70,8 @@ public static class ASRV
 		IQProfileIn.BusTimeout_ms = 10000;
 		IQProfileIn.TriggerLength = 2400000; // Начальные значения при инициализации конфигурации для блока БПФ
 		Status = htra_api.IQS_Configuration(ref Device, ref IQProfileIn, ref IQProfileOut, ref StreamInfo); //Конфигурация режима БПФ
+		if (Status < 0)
+			return Status;
 
 		// The DSP handle must be open before the FFT profile can be reset and configured; each
 		// step stops at the first nonzero status.
@@ -216,8 +220,10 @@ public static class ASRV
 		spectrum = new float[TracePoints];
 		frequency = new double[TracePoints];
 		List<int> AlternIQStream = new();
-		// Each Release by the reading loop lets the copy task take one packet from IQStream.
+		// Each Release by the reading loop lets the copy task take one packet from IQStream; the
+		// copy task releases _copied once that packet is copied and counted.
 		SemaphoreSlim _cv = new SemaphoreSlim(0);
+		SemaphoreSlim _copied = new SemaphoreSlim(0);
 
 		int _countr = 0;
 
@@ -231,21 +237,22 @@ public static class ASRV
 		{
 			AlternIQStream.Clear();
 
-			// The copy task counts packets with the same _countr as the read loop; both loops stop
-			// once PacketCount packets are counted.
+			// The copy task counts copied packets in _countr, which the read loop also checks;
+			// both loops stop once PacketCount packets are copied.
 			while (_countr < StreamInfo.PacketCount && Status >= 0)
 			{
-				_countr++;
 				await _cv.WaitAsync();
 
-				// Each packet is copied out of native memory right after its signal, before the
-				// next read overwrites the same buffer.
+				// Each packet is copied out of native memory right after its signal; the read loop
+				// waits for _copied before the next read overwrites the same buffer.
 				int[] Stream = new int[StreamInfo.PacketSamples * 2];
 				Marshal.Copy(IQStream.AlternIQStream, Stream, 0, Stream.Length);
 
 				// Добавляем в выходной буфер
 				for (int i = 0; i < StreamInfo.PacketSamples * 2; i++)
 					AlternIQStream.Add(Stream[i]);
+				_countr++;
+				_copied.Release();
 			}
 			isRunCopyThread = false;
 		});
@@ -254,10 +261,18 @@ public static class ASRV
 		while (_countr < StreamInfo.PacketCount && Status >= 0)
 		{
 			Status = htra_api.IQS_GetIQStream_PM1(ref Device, ref IQStream);
+			if (Status < 0)
+				break;
 			_cv.Release();
+			_copied.Wait();
 		}
+		// A failed read leaves the copy task awaiting _cv (it holds no thread); the bus trigger is
+		// stopped before returning.
 		if (Status < 0)
+		{
+			htra_api.IQS_BusTriggerStop(ref Device);
 			return Status;
+		}
 
 		// After reading, the main thread keeps releasing the semaphore and forces _countr to
 		// PacketCount until the copy task exits, so a pending WaitAsync cannot hang forever.
