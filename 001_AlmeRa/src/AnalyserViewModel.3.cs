@@ -497,9 +497,9 @@ namespace AlmeRa
                                     FrequencyMaximum = sa_api.SA124_MAX_FREQ;
                                     AttenuatorList = new List<Tuple<TypeAttenuatorAnalyser, string>> {
                                         TupleAttenuatorAnalyser._0dB,
-                                        TupleAttenuatorAnalyser._5dB,
                                         TupleAttenuatorAnalyser._10dB,
-                                        TupleAttenuatorAnalyser._15dB
+                                        TupleAttenuatorAnalyser._20dB,
+                                        TupleAttenuatorAnalyser._30dB
                                     };
                                     break;
                                 case TypeAnalyser.SA44B:
@@ -507,9 +507,9 @@ namespace AlmeRa
                                     FrequencyMaximum = sa_api.SA44_MAX_FREQ;
                                     AttenuatorList = new List<Tuple<TypeAttenuatorAnalyser, string>> {
                                         TupleAttenuatorAnalyser._0dB,
+                                        TupleAttenuatorAnalyser._5dB,
                                         TupleAttenuatorAnalyser._10dB,
-                                        TupleAttenuatorAnalyser._20dB,
-                                        TupleAttenuatorAnalyser._30dB
+                                        TupleAttenuatorAnalyser._15dB
                                     };
                                     break;
                             }
