@@ -813,11 +813,10 @@ namespace AlmeRa
                                     gain = 0; break;
                                 case TypeGainAnalyser._5dB:
                                     gain = 1; break;
-                                // Both 30 dB and 35 dB map to index 2.
                                 case TypeGainAnalyser._30dB:
                                     gain = 2; break;
                                 case TypeGainAnalyser._35dB:
-                                    gain = 2; break;
+                                    gain = 3; break;
                             }
                         }
 
