@@ -761,7 +761,7 @@ namespace AlmeRa
                                 sa_api.saConfigCenterSpan(id_sh, CentralFrequency, Span);
                                 sa_api.saConfigLevel(id_sh, RefLevel);
                                 sa_api.saConfigGainAtten(id_sh, attenuator, gainMode, Type == TypeAnalyser.SA44B ? Preamplifier.Item1 == TypePreamplifierAnalyser.AutoOn : true); 
-                                sa_api.saConfigIQ(id_sh, decimation, RealSpan);
+                                sa_api.saConfigIQ(id_sh, decimation, Span);
                                 sa_api.saInitiate(id_sh, sa_api.SA_IQ, 0);
                                 StartFrequency = CentralFrequency - Span / 2;
                                 StopFrequency = CentralFrequency + Span / 2;
