@@ -718,7 +718,7 @@ namespace AlmeRa
                                 }
                                 // The preamplifier switch is honoured only for a standalone SA44B.
                                 // All other models in this path always receive true.
-                                sa_api.saConfigGainAtten(id_sh, attenuator, gainMode, Type == TypeAnalyser.SA44B ? Preamplifier.Item1 == TypePreamplifierAnalyser.AutoOn : true);
+                                sa_api.saConfigGainAtten(id_sh, attenuator, gainMode, Type == TypeAnalyser.SA44B ? Preamplifier.Item1 == TypePreamplifierAnalyser.On : true);
                                 // Sweep info is valid only after initiate, so TraceBinSize and
                                 // TraceStartFrequency are read afterwards.
                                 sa_api.saInitiate(id_sh, sa_api.SA_SWEEPING, 0);
@@ -760,7 +760,7 @@ namespace AlmeRa
                                 RealSpan = Math.Round(RealSpan / Resolution) * Resolution;
                                 sa_api.saConfigCenterSpan(id_sh, CentralFrequency, Span);
                                 sa_api.saConfigLevel(id_sh, RefLevel);
-                                sa_api.saConfigGainAtten(id_sh, attenuator, gainMode, Type == TypeAnalyser.SA44B ? Preamplifier.Item1 == TypePreamplifierAnalyser.AutoOn : true); 
+                                sa_api.saConfigGainAtten(id_sh, attenuator, gainMode, Type == TypeAnalyser.SA44B ? Preamplifier.Item1 == TypePreamplifierAnalyser.On : true); 
                                 sa_api.saConfigIQ(id_sh, decimation, Span);
                                 sa_api.saInitiate(id_sh, sa_api.SA_IQ, 0);
                                 StartFrequency = CentralFrequency - Span / 2;
