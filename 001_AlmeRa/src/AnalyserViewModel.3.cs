@@ -376,14 +376,14 @@ namespace AlmeRa
                             }
                             ASRV.IQProfileIn.GainStrategy = htra_api.GainStrategy_TypeDef.HighLinearityPreferred;
                             // Decimation is taken from a 122.88 MHz base rate, within the range
-                            // 128 to 4096, and then doubled until sample rate divided by
-                            // Resolution is at most 300 kHz. Example: at 122.88 MHz / 128 = 960
+                            // 128 to 4096, and then doubled, up to 4096, until sample rate divided
+                            // by Resolution is at most 300 kHz. Example: at 122.88 MHz / 128 = 960
                             // kHz and 1 Hz resolution the ratio is 960 000, so it is doubled twice
                             // to 512, giving 240 kHz.
                             int decimation = GetDecimation(122_880_000, 128, 4096, Span, out var rawSampleRate);
                             int sampleRate = (int)(122_880_000 / decimation);
                             double RBW_TEMP = sampleRate / Resolution;
-                            while (RBW_TEMP > 300_000.0)
+                            while (RBW_TEMP > 300_000.0 && decimation < ASRV.MAX_DECIMATION)
                             {
                                 decimation *= 2;
                                 sampleRate = (int)(122_880_000 / decimation);

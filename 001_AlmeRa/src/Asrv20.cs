@@ -312,15 +312,15 @@ public class Asrv20 : AnalyserBase
 
                 ASRV.IQProfileIn.GainStrategy = htra_api.GainStrategy_TypeDef.HighLinearityPreferred;
 
-                // Starts from a 122.88 MHz base clock. The loop then doubles the decimation until
-                // the rate divided by Resolution is at most 300000 samples. Example: rate
+                // Starts from a 122.88 MHz base clock. The loop then doubles the decimation, up to
+                // 4096, until the rate divided by Resolution is at most 300000 samples. Example: rate
                 // 122880000 with Resolution 1 gives 122880000, and doubling continues until the
                 // rate is 300000 or less.
                 decimation = GetDecimation(122_880_000, 128, 4096, Span, out sampleRate);
 
                 rate = (int)(122_880_000 / decimation);
                 res = (double)rate / (double)Resolution;
-                while (res > 300_000)
+                while (res > 300_000 && decimation < ASRV.MAX_DECIMATION)
                 {
                     decimation *= 2;
                     rate = (int)(122_880_000 / decimation);
