@@ -404,8 +404,9 @@ public class Asrv20 : AnalyserBase
             {
                 isGettingData = true;
                 int status = ASRV.Sweep_GetPartialSpectrum(out tempValue, out var tempFrequency, out int samplesToBeAdded);
-                // Only the status of the last hop stays in LastError.
-                LastError = DecryptionErrors(status);
+                // The first hop sets LastError; a later hop changes it only with an error.
+                if (i == 0 || status != 0)
+                    LastError = DecryptionErrors(status);
             }
             else
             {
@@ -416,7 +417,7 @@ public class Asrv20 : AnalyserBase
             {
                 valueSpectrum.Add(value);
             }
-            CurrentProgress = i;
+            CurrentProgress = i + 1;
         }
 
         return new SweepData(valueSpectrum.ToArray());
