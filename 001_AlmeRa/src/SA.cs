@@ -32,9 +32,8 @@ public class SA
 			return;
 		}
 
-		// This loop runs over all eight buffer slots, not just _deviceCount, so unused slots are
-		// also passed to open.
-		for (int i = 0; i < _serials.Length; i++)
+		// Only the _deviceCount serials that the list call filled are passed to open.
+		for (int i = 0; i < _deviceCount; i++)
 			if ((int)sa_api.saOpenDeviceBySerialNumber(ref _handle, _serials[i]) >= (int)saStatus.saNoError)
 				Devices.Add(new SA(_handle));
 	}

@@ -31,8 +31,8 @@ public class SM
 			return;
 		}
 
-		// All eight serial slots are tried, including unused ones.
-		for (int i = 0; i < _serials.Length; i++)
+		// Only the serial slots that the list call filled are tried.
+		for (int i = 0; i < _deviceCount; i++)
 			if ((int)sm_api.smOpenDeviceBySerial(ref _handle, _serials[i]) >= (int)saStatus.saNoError)
 				Devices.Add(new SM(_handle));
 	}
