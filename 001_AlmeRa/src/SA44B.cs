@@ -27,11 +27,11 @@ namespace AlmeRa
 
 			StartFrequency = 1e9;
 			StartFrequencyMinimum = 1e5;
-			StartFrequencyMaximum = 1.2e10;
+			StartFrequencyMaximum = 4.4e9;
 
 			StopFrequency = 1e9;
 			StopFrequencyMinimum = 1e5;
-			StopFrequencyMaximum = 1.2e10;
+			StopFrequencyMaximum = 4.4e9;
 
 			RefLevel = 0.0;
 			RefLevelMinimum = -1e2;
@@ -64,7 +64,7 @@ namespace AlmeRa
 			ResolutionMaximum = 1000.0;
 
 			//detector
-			Detector = TupleDetectorAnalyser.Sample;
+			Detector = TupleDetectorAnalyser.Average;
 			DetectorList = new List<Tuple<TypeDetectorAnalyser, string>> { TupleDetectorAnalyser.PosPeak, TupleDetectorAnalyser.Average, TupleDetectorAnalyser.NegPeak, TupleDetectorAnalyser.RMS };
 
 			//window
