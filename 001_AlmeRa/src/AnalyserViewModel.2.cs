@@ -252,8 +252,8 @@ public partial class AnalyserViewModel : ObservableObject
                 FrequencyMinimum = sa_api.SA44_MIN_FREQ;
                 FrequencyMaximum = sa_api.SA44_MAX_FREQ;
                 CentralFrequency = 2e+9;
-                // These centre, start and stop limits are literals that do not match
-                // FrequencyMinimum and FrequencyMaximum set from sa_api just above.
+                // These centre, start and stop limits are literals; the start and stop minimum does
+                // not match FrequencyMinimum set from sa_api just above.
                 CentralFrequencyMinimum = 1;
                 CentralFrequencyMaximum = 4400000000;
                 Span = 1000000;
@@ -261,10 +261,10 @@ public partial class AnalyserViewModel : ObservableObject
                 SpanMaximum = 4400000000;
                 StartFrequency = 1000000000;
                 StartFrequencyMinimum = 100000;
-                StartFrequencyMaximum = 12000000000;
+                StartFrequencyMaximum = 4400000000;
                 StopFrequency = 1000000000;
                 StopFrequencyMinimum = 100000;
-                StopFrequencyMaximum = 12000000000;
+                StopFrequencyMaximum = 4400000000;
                 RefLevel = 0;
                 RefLevelMinimum = -100;
                 RefLevelMaximum = 23;
@@ -288,8 +288,7 @@ public partial class AnalyserViewModel : ObservableObject
                 ResolutionMinimum = 0;
                 ResolutionMaximum = 1000;
 
-                // The default detector, Sample, is not in this model's DetectorList.
-                Detector = TupleDetectorAnalyser.Sample;
+                Detector = TupleDetectorAnalyser.Average;
                 DetectorList = new List<Tuple<TypeDetectorAnalyser, string>>() { TupleDetectorAnalyser.PosPeak, TupleDetectorAnalyser.Average, TupleDetectorAnalyser.NegPeak, TupleDetectorAnalyser.RMS };
                 Window = TupleWindowAnalyser.FlatTop;
                 WindowList = new List<Tuple<TypeWindowAnalyser, string>>() { TupleWindowAnalyser.FlatTop, TupleWindowAnalyser.Gaussian_CISPR };
@@ -409,12 +408,10 @@ public partial class AnalyserViewModel : ObservableObject
                 SpanMinimum = 1000;
                 // Spans are limited to 100 MHz even though the frequency range reaches 6 GHz.
                 SpanMaximum = 100000000;
-                // The default start of 5 GHz and stop of 15 GHz are not checked against the 6 GHz
-                // maximum set here; the stop default lies outside the range.
                 StartFrequency = 5000000000;
                 StartFrequencyMinimum = 9000;
                 StartFrequencyMaximum = 6000000000;
-                StopFrequency = 15000000000;
+                StopFrequency = 6000000000;
                 StopFrequencyMinimum = 9000;
                 StopFrequencyMaximum = 6000000000;
                 RefLevel = 0;
