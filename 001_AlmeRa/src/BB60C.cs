@@ -159,7 +159,7 @@ namespace AlmeRa
 						changingGainust = 2;
 						break;
 					case TypeGainAnalyser._35dB:
-						changingGainust = 2;
+						changingGainust = 3;
 						break;
 				}
 			}
