@@ -158,5 +158,21 @@ namespace CYSARIX.Tests
       Assert.Equal(100, analyser.TraceMaxTimeDemodulationLF_ms, 3);
       Assert.Equal(10000, analyser.DemodulationLF.Count);
     }
+
+    // --- IQ spectrum, auto reference level and simulator sweep parameters ---
+
+    [Fact]
+    public void SimulatorSweepAtZeroRbwOrBeforeParametersEnds()
+    {
+      var simulator = new AlmeRa.SpectrumAnalyzerSimulator.SpectrumAnalyzer();
+      // Before any parameters there is no sweep, as the read loop expects of a refused band.
+      var first = Task.Run(() => Assert.Throws<InvalidOperationException>(() => simulator.GetSweep()));
+      Assert.True(first.Wait(5000));
+      simulator.SetSweepParameters(new AlmeRa.SpectrumAnalyzerSimulator.SweepParameters { CenterFrequency = 1e9, Bandwidth = 1e5, RBW = 0 });
+      var sweep = Task.Run(() => simulator.GetSweep());
+      Assert.True(sweep.Wait(5000));
+      Assert.Equal(1e5, sweep.Result.Length);
+      Assert.Equal(1, simulator.GetSweepTraceBinSize());
+    }
   }
 }

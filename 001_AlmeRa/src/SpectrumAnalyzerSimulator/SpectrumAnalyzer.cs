@@ -40,7 +40,9 @@ namespace AlmeRa.SpectrumAnalyzerSimulator
 
         public float[] GetSweep()
         {
-            if (!_isSweepMode)
+            // Before any sweep parameters have been set, RBW is still 0 and there is no sweep to
+            // take.
+            if (!_isSweepMode || _sweepParams.RBW == 0)
             {
                 throw new InvalidOperationException("Analyzer is not in Sweep mode");
             }
@@ -152,7 +154,7 @@ namespace AlmeRa.SpectrumAnalyzerSimulator
             }
 
             // Имитация времени сбора IQ-данных
-            System.Threading.Thread.Sleep((int)(_iqParams.SamplesCount / SampleRate));
+            System.Threading.Thread.Sleep((int)(_iqParams.SamplesCount * 1000L / SampleRate));
 
             return iqData;
         }
@@ -224,6 +226,7 @@ namespace AlmeRa.SpectrumAnalyzerSimulator
             // still throws, because the span starts at 8.5 kHz.
             parameters.CenterFrequency = Math.Max(MinFrequency, Math.Min(MaxFrequency, parameters.CenterFrequency));
             parameters.Bandwidth = Math.Max(MinBandwidth, Math.Min(MaxBandwidth, parameters.Bandwidth));
+            parameters.RBW = Math.Max(MinRBW, Math.Min(MaxRBW, parameters.RBW));
 
             if (parameters.CenterFrequency - parameters.Bandwidth / 2 < MinFrequency ||
                 parameters.CenterFrequency + parameters.Bandwidth / 2 > MaxFrequency)
