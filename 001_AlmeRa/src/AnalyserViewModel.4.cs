@@ -625,11 +625,10 @@ namespace AlmeRa
                 sp_mod[i] = ConverterUnitsMeasure.Convert(sp_mod[i], TypeUnitMeasure.Watt, TypeUnitMeasure.dBm, 50);
               }
               // This swaps the two halves so that DC sits in the middle of the trace. Example:
-              // with 8 points, bins 4 to 7 move to 0 to 3. With an odd length the last element
-              // stays 0.
-              for (int i = 0; i < spectrum.Length/2; i++)
+              // with 8 points, bins 4 to 7 move to 0 to 3; with 5 points, bins 3, 4, 0, 1, 2.
+              for (int i = 0; i < spectrum.Length / 2 + spectrum.Length % 2; i++)
               {
-                spectrum_dBm[i] = sp_mod[sp_mod.Length/2+i];
+                spectrum_dBm[i] = sp_mod[((sp_mod.Length + 1) / 2 + i) % sp_mod.Length];
                 spectrum_dBm[sp_mod.Length / 2 + i] = sp_mod[i];
               }
               for (int i = 0; i < spectrum.Length; i++)
@@ -664,8 +663,8 @@ namespace AlmeRa
 
               for (int i = 0; i < count; i++)
               {
-                IData[i] = I_data[i] = ConverterUnitsMeasure.Convert(Math.Pow(iq_sim[i*2], 2), TypeUnitMeasure.dBmkVt, TypeUnitMeasure.Watt, 50);
-                QData[i] = Q_data[i] = ConverterUnitsMeasure.Convert(Math.Pow(iq_sim[i * 2 + 1], 2), TypeUnitMeasure.dBmkVt, TypeUnitMeasure.Watt, 50);
+                IData[i] = I_data[i] = iq_sim[i * 2];
+                QData[i] = Q_data[i] = iq_sim[i * 2 + 1];
               }
 
               Fourier.Forward(I_data, Q_data, FourierOptions.Matlab);
@@ -677,11 +676,11 @@ namespace AlmeRa
                 sp_mod[i] = ConverterUnitsMeasure.Convert(sp_mod[i], TypeUnitMeasure.Watt, TypeUnitMeasure.dBm, 50);
               }
 
-              // The added count % 2 covers odd lengths. Example: count 5 runs i = 0 to 2, and i =
-              // 2 writes index 4 from sp_mod[2].
+              // The added count % 2 covers odd lengths, where DC goes to the middle index. Example:
+              // count 5 gives bins 3, 4, 0, 1, 2.
               for (int i = 0; i < spectrum.Length / 2+ spectrum.Length % 2; i++)
               {
-                spectrum_dBm[i] = sp_mod[sp_mod.Length / 2 + i];
+                spectrum_dBm[i] = sp_mod[((sp_mod.Length + 1) / 2 + i) % sp_mod.Length];
                 spectrum_dBm[sp_mod.Length / 2 + i] = sp_mod[i];
               }
               for (int i = 0; i < spectrum.Length; i++)
@@ -768,10 +767,10 @@ namespace AlmeRa
 
                 for (int i = 0; i < points; i++)
                 {
-                  // Samples are squared and converted from dBmkVt to watts before the FFT, the
-                  // same way the simulator branch does it.
-                  IData[i] = I_data[i] = ConverterUnitsMeasure.Convert(Math.Pow(iq_data[i * 2], 2), TypeUnitMeasure.dBmkVt, TypeUnitMeasure.Watt, 50);
-                  QData[i] = Q_data[i] = ConverterUnitsMeasure.Convert(Math.Pow(iq_data[i * 2 + 1], 2), TypeUnitMeasure.dBmkVt, TypeUnitMeasure.Watt, 50);
+                  // The samples go into the FFT as they are, the same way the simulator branch
+                  // does it.
+                  IData[i] = I_data[i] = iq_data[i * 2];
+                  QData[i] = Q_data[i] = iq_data[i * 2 + 1];
                 }
                 Fourier.Forward(I_data, Q_data, FourierOptions.Matlab);
 
@@ -784,7 +783,7 @@ namespace AlmeRa
 
                 for (int i = 0; i < spectrum.Length / 2 + spectrum.Length % 2; i++)
                 {
-                  spectrum_dBm[i] = sp_mod[sp_mod.Length / 2 + i];
+                  spectrum_dBm[i] = sp_mod[((sp_mod.Length + 1) / 2 + i) % sp_mod.Length];
                   spectrum_dBm[sp_mod.Length / 2 + i] = sp_mod[i];
                 }
                 for (int i = 0; i < spectrum.Length; i++)

@@ -161,6 +161,34 @@ namespace CYSARIX.Tests
 
     // --- IQ spectrum, auto reference level and simulator sweep parameters ---
 
+    [AvaloniaFact]
+    public async Task IqSpectrumShowsTheSimulatorToneAndDcInTheMiddleAtAnOddPointCount()
+    {
+      var analyser = await TestApp.StartSimulatorAsync();
+      await TestApp.MainViewModel.TabAnalyserSelected();
+      // 1 MHz span: 3.125 MHz sample rate, at 1 kHz resolution 3125 points.
+      bool next = await NextTraceAsync(analyser, () =>
+      {
+        analyser.CentralFrequency = 100e6;
+        analyser.Span = 1e6;
+        analyser.RefLevel = 0;
+        analyser.Resolution = 1000;
+        analyser.Mode = TupleModeAnalyser.IQStream;
+      }, () => analyser.Spectrum_dBm?.Count > 0);
+      var trace = analyser.Spectrum_dBm?.ToArray();
+      await analyser.StopAsync();
+      analyser.Mode = TupleModeAnalyser.Sweeping;
+      analyser.Resolution = 1;
+
+      Assert.True(next);
+      Assert.Equal(3125, trace.Length);
+      // The simulator's tone turns by -0.1 cycle a sample: 312.5 kHz under the centre.
+      int peak = Enumerable.Range(0, trace.Length).MaxBy(i => trace[i]);
+      Assert.InRange(analyser.TraceStartFrequency + peak * analyser.TraceBinSize, 100e6 - 314.5e3, 100e6 - 310.5e3);
+      // The mean of the simulator's noise is a DC term: the middle point, well above the floor.
+      Assert.True(trace[trace.Length / 2] > trace.Average() + 10);
+    }
+
     [Fact]
     public void SimulatorSweepAtZeroRbwOrBeforeParametersEnds()
     {
