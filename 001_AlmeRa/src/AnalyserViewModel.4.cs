@@ -139,10 +139,11 @@ namespace AlmeRa
                       {
                         lock (lockerGetData)
                         {
-                          // The status from each chunk overwrites LastError, so only the status of
-                          // the last chunk survives to the checks after the switch.
+                          // The first chunk error is kept in LastError for the checks after the
+                          // switch; a later chunk that succeeds does not clear it.
                           status = ASRV.Sweep_GetPartialSpectrum(out spectrum_asrv, out double[] frequencies, out int len);
-                          LastError = DecryptionErrors(status);
+                          if (LastError == Errors.NoError)
+                            LastError = DecryptionErrors(status);
                         }
                       });
                     }
@@ -373,11 +374,11 @@ namespace AlmeRa
           else
             RefLevel = LastRefLevel;
         }
-        else
+        else if (LastError == Errors.NoError)
         {
-          // The check uses the spectrum already shown, not the new one. When AutoRefLevel rejects
-          // it, the suggested level is applied and this read is thrown away.
-          if (AutoRefLevel(Spectrum_dBm.ToArray(), RefLevel, RefLevelMinimum, RefLevelMaximum, out double refLevel))
+          // The check uses the new spectrum; a read that ended with an error keeps its error. When
+          // AutoRefLevel rejects it, the suggested level is applied and this read is thrown away.
+          if (AutoRefLevel(new_spectrum_dBm, RefLevel, RefLevelMinimum, RefLevelMaximum, out double refLevel))
             LastError = Errors.NoError;
           else
           {

@@ -189,6 +189,47 @@ namespace CYSARIX.Tests
       Assert.True(trace[trace.Length / 2] > trace.Average() + 10);
     }
 
+    [AvaloniaFact]
+    public async Task AutoRefLevelKeepsTheErrorOfAReadRefusedBySimulator()
+    {
+      var analyser = await TestApp.StartSimulatorAsync();
+      await TestApp.MainViewModel.TabAnalyserSelected();
+      bool iq = await NextTraceAsync(analyser, () =>
+      {
+        analyser.Resolution = 100;
+        analyser.Mode = TupleModeAnalyser.IQStream;
+      }, () => analyser.Spectrum_dBm?.Count > 0);
+      // The sweep band at the lower edge is refused and the simulator stays in IQ mode, so each
+      // sweep read ends with an error.
+      analyser.CentralFrequency = 9000;
+      analyser.Span = 1000;
+      await Task.Delay(200);
+      analyser.Mode = TupleModeAnalyser.Sweeping;
+      analyser.IsAutoRefLevel = true;
+      // An IQ read under way when the mode changed is let through.
+      await Task.Delay(300);
+      bool published = false, error = false;
+      System.ComponentModel.PropertyChangedEventHandler handler = (_, e) =>
+      {
+        if (e.PropertyName == nameof(analyser.Spectrum_dBm)) published = true;
+        if (e.PropertyName == nameof(analyser.LastError) && analyser.LastError == Errors.ErrorAnalyserInit) error = true;
+      };
+      analyser.PropertyChanged += handler;
+      await Task.Delay(1500);
+      analyser.PropertyChanged -= handler;
+
+      var stop = analyser.StopAsync();
+      bool stopped = await TestApp.WaitAsync(() => stop.IsCompleted, 5000);
+      if (!stopped) analyser.IsRun = false;
+      analyser.IsAutoRefLevel = false;
+      analyser.RefLevel = 0;
+      analyser.Resolution = 1;
+      Assert.True(iq);
+      Assert.True(error);
+      Assert.False(published);
+      Assert.True(stopped);
+    }
+
     [Fact]
     public void SimulatorSweepAtZeroRbwOrBeforeParametersEnds()
     {
