@@ -252,10 +252,10 @@ namespace AlmeRa
         }
 
         /// <summary>
-        /// Being static, this flag is shared by every analyser instance. StartAsync on one instance
-        /// returns at once while any instance is running.
+        /// Each analyser instance has its own flag. StartAsync returns at once while this instance
+        /// is running.
         /// </summary>
-        [ObservableProperty] private static bool isRun;
+        [ObservableProperty] private bool isRun;
         private DispatcherTimer timer = new();
         protected CancellationTokenSource cancelReadToken = new(); // Токен отмены задачи чтения данных из анализатора
         AutoResetEvent cancelReadWaitHandler = new AutoResetEvent(false);
@@ -375,6 +375,9 @@ namespace AlmeRa
                 isRun = false;
                 await Task.Run(() => { waitHandler.WaitOne(); });
             }// если в настоящий момент уже выполняется основная задача, то нужно дождаться завершения . Конец
+            // The IQ progress timer stops with the loop; the first pass of the next StartAsync
+            // updates the parameters and starts a new one.
+            timer?.Stop();
             // Fresh handles and a fresh token are made only after both waits end, so the next
             // StartAsync does not see a stale signal or an already-cancelled token.
             waitHandler = new AutoResetEvent(false);
@@ -618,6 +621,12 @@ namespace AlmeRa
                         }
                     }
                     break;
+            }
+            // Only a pass that read data replaces the trace; a missing IQ block keeps the last one.
+            if (spectrum_dBm_.Length != 0)
+            {
+                Spectrum = values.ToList();
+                Spectrum_dBm = spectrum_dBm_.ToList();
             }
             isGettingData = false;
             return true;
