@@ -689,7 +689,8 @@ public partial class DetectionFSTEKViewModel : MethodHFViewModel
         var curr = StartFrequencyDetection;
         // Counts sweep points the same way SetNextFrequencies advances: in auto-step mode the step
         // is looked up at each point. A zero step from the settings table returns early without
-        // setting CountAllFrequencies or StartTimeProgress, which avoids an endless loop.
+        // setting CountAllFrequencies or StartTimeProgress, which avoids an endless loop; a manual
+        // step of zero counts the start point only, which CheckStop ends the sweep after.
         while (curr <= StopFrequencyDetection)
         {
             if (IsAutoStep)
@@ -703,6 +704,10 @@ public partial class DetectionFSTEKViewModel : MethodHFViewModel
                 }
             }
             FullProgress++;
+            if (step == 0)
+            {
+                break;
+            }
             curr += step;
         }
         CountAllFrequencies = FullProgress;

@@ -107,6 +107,21 @@ namespace CYSARIX.Tests
     }
 
     [AvaloniaFact]
+    public async Task FstekManualStepOfZeroMeasuresTheStartOnceAndEnds()
+    {
+      // Counting the points of a manual step of 0 ends (Start runs it on the UI thread).
+      var counted = new DetectionVCHO_FSTEKViewModel { IsAutoStep = false, StepFrequencyDetection = 0 };
+      Assert.True(Task.Run(counted.UpdateFullProgress).Wait(10000));
+
+      var d = await OpenAsync(vm => vm.TabFstekVchoDetectionSelected(), () => DetectionVCHO_FSTEK.ViewModel);
+      d.IsAutoStep = false;
+      d.StepFrequencyDetection = 0;
+      await RunAsync(d, 1);
+      Assert.Equal(new[] { 100.0 }, Column(d, d.Column_F_HF));
+      await TestApp.MainViewModel.HideAllTabs();
+    }
+
+    [AvaloniaFact]
     public async Task VchpRunMeasuresCarriersThenAsksForTheAntennaThenSignalAndNoise()
     {
       var d = await OpenAsync(vm => vm.TabFstekVchpDetectionSelected(), () => DetectionVCHP_FSTEK.ViewModel);
