@@ -266,10 +266,11 @@ namespace CYSARIX
 
                         var measureNoise = await GetMeasurement(CurrentFrequencyHF, CurrentFrequencyLF, true);
 
-                        // If the noise reading fails, the values are left as they were and the
-                        // step still returns true.
+                        // If the noise reading fails, the step fails like a failed signal
+                        // reading, and the frequency is measured again.
                         if (measureNoise != null)
                             CalculateValues(measureSignalAndNoise.Value, measureNoise.Value);
+                        else return false;
                     }
                     else return false;
                 }

@@ -214,6 +214,22 @@ namespace CYSARIX.Tests
       Assert.Equal(new[] { false, true, false, true }, Enumerable.Range(0, 4).Select(i => d.FilterWarning.RowPredicate(i)));
     }
 
+    /// <summary>A VCHP detection whose noise reading, the second one of a step in the air, fails.</summary>
+    class VchpNoiseReadingFails : DetectionVCHP_FSTEKViewModel
+    {
+      int readings;
+      public override Task<Measurement?> GetMeasurement(double frequencyHF, double frequencyLF, bool isUpdateMarkers = true)
+        => Task.FromResult<Measurement?>(++readings == 1 ? new Measurement { ValueCarrierRight = -40 } : null);
+    }
+
+    [AvaloniaFact]
+    public async Task VchpStepInTheAirWhoseNoiseReadingFailsIsTakenAgain()
+    {
+      await TestApp.StartSimulatorAsync();
+      var d = new VchpNoiseReadingFails { IsAutoSet = true, IsMeasureCarrier = false };
+      Assert.False(await d.UpdateDataAutoSet());
+    }
+
     [AvaloniaFact]
     public async Task VchpResearchTakesTheDangerousFrequenciesWithTheirCarriers()
     {
