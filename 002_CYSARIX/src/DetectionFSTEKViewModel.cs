@@ -504,6 +504,8 @@ public partial class DetectionFSTEKViewModel : MethodHFViewModel
         {
             // Определеям минимальную и максимальную частоту среди вcех схем на выходе коммутатора
             // что бы сравнить с частотами обнаружения
+            minFrequency = double.MaxValue;
+            maxFrequency = double.MinValue;
             foreach (var range in App.ManagerSwitches.SelectedFromOutput.Ranges)
             {
                 if (range.TypeToolMeasure.Type == App.ManagerSwitches.SelectedOutputTypeToolMeasure.Type && range.InputOutput != null)
