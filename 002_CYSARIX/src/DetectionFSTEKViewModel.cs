@@ -1047,9 +1047,9 @@ public partial class DetectionFSTEKViewModel : MethodHFViewModel
 
             freqs.Sort();
 
-            // The loop stops before the last pair, so a marker between the two highest frequencies
-            // is not snapped to a table point and is rounded to whole MHz instead.
-            for (var i = 1; i < freqs.Count - 1; i++)
+            // A marker between two table frequencies snaps to one of them; outside the table it is
+            // rounded to whole MHz below.
+            for (var i = 1; i < freqs.Count; i++)
             {
                 if (PositionMarkerOnChartResult > freqs[i - 1] && PositionMarkerOnChartResult < freqs[i])
                 {
