@@ -156,19 +156,19 @@ namespace CYSARIX
         /// Reads a registration file with three numeric columns per row (frequency, carrier,
         /// carrier-noise) into a four-column table. Values land in columns 0, 2 and 3 and column 1
         /// stays empty. A row is dropped if any of its three values fails to parse. An unreadable
-        /// file returns null.
+        /// file, or one without a table, returns null.
         /// </summary>
         public static DataTable LoadDataRegister(FileStream path)
         {
             var ds = new DataSet();
             try { ds.ReadXml(path); }
             catch { return null; }
+            if (ds.Tables.Count == 0) return null;
             var table = new DataTable();
             table.Columns.Add();
             table.Columns.Add();
             table.Columns.Add();
             table.Columns.Add();
-            // A file whose DataSet has no tables throws here, because only ReadXml is guarded.
             for (int i = 0; i < ds.Tables[0].Rows.Count; i++)
             {
                 if (Tools.ValueToDouble(ds.Tables[0].GetTextCell(0, i), out double f) &&
@@ -468,9 +468,7 @@ namespace CYSARIX
             int rowIndex = -1;
             for (int i = 0; i < TableResult.Rows.Count; i++)
             {
-                if (TableResult.GetValueCellDouble(Column_F_HF, i, out var f) &&
-                    TableResult.GetValueCellDouble(Column_Carrier, i, out var uc) &&
-                    TableResult.GetValueCellDouble(Column_Carrier_Noise, i, out var ucn))
+                if (TableResult.GetValueCellDouble(Column_F_HF, i, out var f))
                 {
                     f *= 1e6;
                     // The comparison is exact, so a MHz-to-Hz rounding difference would append a
@@ -487,14 +485,14 @@ namespace CYSARIX
                 rowIndex = TableResult.Rows.Count;
                 TableResult.Rows.Add();
             }
+            // A row already at or above the limit was counted when it was measured before.
+            bool isCounted = TableResult.GetValueCellDouble(Column_SNR, rowIndex, out var lastSNR) && lastSNR >= Limit;
             TableResult.SetValueCell(Column_F_HF, rowIndex, CurrentFrequencyHF / 1e6);
             TableResult.SetValueCell(Column_F_LF, rowIndex, CurrentFrequencyLF);
             TableResult.SetValueCell(Column_S_N, rowIndex, ValueSignalAndNoise);
             TableResult.SetValueCell(Column_N, rowIndex, ValueNoise);
             TableResult.SetValueCell(Column_SNR, rowIndex, ValueSNR);
-            // Every measurement at or above the limit increments the counter, so measuring the
-            // same frequency twice counts it twice.
-            if (ValueSNR >= Limit)
+            if (ValueSNR >= Limit && !isCounted)
             {
                 CountDangerousFrequencies++;
             }
