@@ -761,7 +761,7 @@ namespace CYSARIX
 
                 CurrentProgress = 0;
                 // This remembers the synchronisation flag, because EnableGeneratorHF turns it off.
-                // StopAutoAsync restores it only if it was on.
+                // StopAutoAsync, or the run ending on its own, restores it only if it was on.
                 lastIsSynchronizationFrequency = App.ManagerGenerators.IsSynchronizationFrequency;
                 UpdateFullProgress();
                 IsAutoSet = true;
@@ -945,8 +945,8 @@ namespace CYSARIX
         /// </summary>
         public async Task MainAlgoritmAsync()
         {
-            // With no analyser selected, the loop never runs and waitStopHandler is never set. In
-            // that case a later StopAsync with IsRun true would wait forever.
+            // With no analyser selected, the loop never runs; both events are still set, so
+            // StartAsync and a later StopAsync with IsRun true do not wait forever.
             if (AlmeRa.Analysers.Selected != null)
             {
                 UpdateStartSetting();
@@ -962,13 +962,13 @@ namespace CYSARIX
 
                         if (await UpdateDataAutoSet() == true)
                         {
-                            // A stop can arrive while UpdateDataAutoSet is awaited. Returning here
-                            // skips the update of the charts and table, and also skips
-                            // waitStartHandler and waitStopHandler, so a pending StopAsync relies
-                            // on those events having been set already.
+                            // A stop can arrive while UpdateDataAutoSet is awaited. Leaving the
+                            // loop here skips the update of the charts and table, but still
+                            // releases a pending StartAsync and StopAsync.
                             if (IsRun == false)
                             {
-                                return;
+                                waitStartHandler.Set();
+                                break;
                             }
 
                             //Обновляем графики и таблицу
@@ -995,6 +995,11 @@ namespace CYSARIX
                                 DisableGeneratorHF();
                                 DisableGeneratorLF();
 
+                                if (lastIsSynchronizationFrequency)
+                                {
+                                    App.ManagerGenerators.IsSynchronizationFrequency = lastIsSynchronizationFrequency;
+                                }
+
                                 ButtonsStartStop.IsAuto = false;
                                 IsAutoSet = false;
                                 UpdateSettingsAfretStopAuto();
@@ -1010,6 +1015,11 @@ namespace CYSARIX
                     }
                     waitStartHandler.Set();
                 }
+                waitStopHandler.Set();
+            }
+            else
+            {
+                waitStartHandler.Set();
                 waitStopHandler.Set();
             }
         }
@@ -1154,12 +1164,12 @@ namespace CYSARIX
                 {
                     double span = frequencyLF * 2 + 1000;
                     // If a centred span would start below the lowest allowed start frequency,
-                    // start/stop assignment is used and the span is laid upward from the current
+                    // start/stop assignment is used and the span is laid upward from that lowest
                     // start instead.
                     if (AlmeRa.Analysers.Selected.CentralFrequency - span / 2 < AlmeRa.Analysers.Selected.StartFrequencyMinimum)
                     {
                         AlmeRa.Analysers.Selected.FrequencyAssignment = TypeFrequencyAssignment.StartStop;
-                        AlmeRa.Analysers.Selected.StartFrequency = AlmeRa.Analysers.Selected.StartFrequency;
+                        AlmeRa.Analysers.Selected.StartFrequency = AlmeRa.Analysers.Selected.StartFrequencyMinimum;
                         AlmeRa.Analysers.Selected.StopFrequency = AlmeRa.Analysers.Selected.StartFrequency + span;
                     }
                     else
