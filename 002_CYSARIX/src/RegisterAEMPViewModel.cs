@@ -693,9 +693,8 @@ namespace CYSARIX
                     ButtonsStartStopSignal.TextStart = TextStartSignal;
                     ButtonsStartStopNoise.TextStart = TextStartNoise;
                     TableResult.IsEditing = true;
-                    // DataRegister holds only in-window points, but DataSignal and DataNoise are
-                    // indexed with the same i. The two line up only when every measured point
-                    // falls inside the detection window.
+                    // DataRegister holds only in-window points, so the levels are taken from it,
+                    // not from DataSignal and DataNoise at the same index.
                     for (int i = 0; i < DataRegister.Count; i++)
                     {
                         if (DataRegister[i].dU > Limit)
@@ -705,8 +704,8 @@ namespace CYSARIX
                             // The table stores frequency in MHz. GetDataToDetection multiplies by
                             // 1E+6 to get Hz back, so both places must change together.
                             TableResult.SetValueCell(Column_F_HF, rowCount, DataRegister[i].Freq / 1000000);
-                            TableResult.SetValueCell(Column_S_N, rowCount, DataSignal[i].Usig);
-                            TableResult.SetValueCell(Column_N, rowCount, DataNoise[i].Unois);
+                            TableResult.SetValueCell(Column_S_N, rowCount, DataRegister[i].Usig);
+                            TableResult.SetValueCell(Column_N, rowCount, DataRegister[i].Unois);
                             TableResult.SetValueCell(Column_SNR, rowCount, DataRegister[i].dU);
                         }
                     }

@@ -65,6 +65,42 @@ namespace CYSARIX.Tests
     }
 
     [AvaloniaFact]
+    public async Task RegistrationAfterTheWindowMovedTablesTheRegisteredLevels()
+    {
+      await TestApp.StartSimulatorAsync();
+      var main = TestApp.MainViewModel;
+      await main.TabFstekAempRegisterSelected();
+      var vm = RegisterAEMP.ViewModel;
+      vm.StartFrequencyDetection = 8e3;
+      vm.StopFrequencyDetection = 298e3;
+      await Task.Delay(1000);
+      using var dialogs = new DialogAnswerer();
+      await vm.StartSignalAsync();
+      Assert.True(await TestApp.WaitAsync(() => !vm.ButtonsStartStopSignal.IsAuto, 30000));
+
+      // The window moves 2 kHz up before the noise run: the signal's first point (8 kHz) falls
+      // outside it, so the register holds one point less than the spectra.
+      vm.StartFrequencyDetection = 10e3;
+      vm.StopFrequencyDetection = 300e3;
+      await Task.Delay(1000);
+      await vm.StartNoiseAsync();
+      Assert.True(await TestApp.WaitAsync(() => !vm.ButtonsStartStopNoise.IsAuto, 30000));
+      var register = vm.DataRegister;
+      Assert.Equal(144, register.Count);
+      Assert.Equal(10e3, register[0].Freq);
+      var over = register.Where(r => r.dU > vm.Limit).ToList();
+      var table = vm.TableResult;
+      Assert.Equal(over.Count, table.Count);
+      for (int i = 0; i < over.Count; i++)
+      {
+        Assert.Equal(over[i].Usig, Cells.Get(table, RegisterAEMPViewModel.Column_S_NTag, i).Value, 9);
+        Assert.Equal(over[i].Unois, Cells.Get(table, RegisterAEMPViewModel.Column_NTag, i).Value, 9);
+      }
+
+      await main.HideAllTabs();
+    }
+
+    [AvaloniaFact]
     public async Task RegisteredTableGoesToAempDetectionAfterTheQuestion()
     {
       var register = await ImportedRegisterAsync((1.5, -60.0, -70.0), (2.5, -55.0, -68.0));
