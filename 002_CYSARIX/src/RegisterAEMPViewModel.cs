@@ -407,7 +407,7 @@ namespace CYSARIX
                             {
                                 // Load reads by local file path, so a picked file that is not on
                                 // the local disk cannot be opened this way.
-                                return (Load(file.Path.AbsolutePath, out data), data);
+                                return (Load(file.Path.LocalPath, out data), data);
                             }
                         }
                     }
@@ -444,7 +444,7 @@ namespace CYSARIX
                     bool contain = Path.GetExtension(result.Path.LocalPath).Contains(extension);
                     if (contain)
                     {
-                        Save(result.Path.AbsolutePath, data);
+                        Save(result.Path.LocalPath, data);
                     }
                 }
 
