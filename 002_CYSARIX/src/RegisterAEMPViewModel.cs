@@ -827,7 +827,7 @@ namespace CYSARIX
                         if (Ranges[i].FreqStart < 16E+6d)
                         {
                             int j = 0;
-                            for (j = 1; j < Ranges[i].FreqStop / 0.2E+6d; j++)
+                            for (j = 1; j < (Ranges[i].FreqStop - Ranges[i].FreqStart) / 0.2E+6d; j++)
                             {
                                 double value = Ranges[i].FreqStart + 0.2E+6d * j;
                                 if (value < 16E+6d)
