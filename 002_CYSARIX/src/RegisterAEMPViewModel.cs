@@ -680,9 +680,8 @@ namespace CYSARIX
                         return stopRegister();
                     }
 
-                    // Both counters are whole numbers, so this division truncates before it is
-                    // multiplied by 100. For example, 5 of 20 gives 0, not 25, so the question
-                    // only appears once every frequency is dangerous.
+                    // Both counters are doubles, so this is the share in percent. For example,
+                    // 5 of 20 gives 25, and the question appears.
                     if (Math.Round(CountDangerousFrequencies / CountAllFrequencies * 100) > 10.0d)
                     {
                         if (!await MessageBoxWindow.ShowQuestion("Зарегистрировано " + CountDangerousFrequencies.ToString() + " сигналов.\nВы уверены в корректности измерений?\n", "Регистрация сигналов"))
