@@ -261,17 +261,18 @@ namespace CYSARIX
         Analysers.SelectedAnalyserChanged += (oldV, newV) =>
         {
           if (oldV != null)
-            oldV.ParametersUpdated -= () => { AnalyserParametersUpdated?.Invoke(); };
+            oldV.ParametersUpdated -= AnalyserParametersUpdated.Invoke;
           if (newV != null)
-            newV.ParametersUpdated += () => { AnalyserParametersUpdated?.Invoke(); };
+            newV.ParametersUpdated += AnalyserParametersUpdated.Invoke;
           AnalyserParametersUpdated();
         };
+        PropertyChangedEventHandler GeneratorPropertyChanged = (sender, e) => { GeneratorParametersUpdated?.Invoke(e.PropertyName); };
         ManagerGenerators.SelectedChanged += (s, a) =>
         {
           if (a.OldDevice != null)
-            a.OldDevice.PropertyChanged -= (sender, e) => { GeneratorParametersUpdated?.Invoke(e.PropertyName); };
+            a.OldDevice.PropertyChanged -= GeneratorPropertyChanged;
           if (a.NewDevice != null)
-            a.NewDevice.PropertyChanged += (sender, e) => { GeneratorParametersUpdated?.Invoke(e.PropertyName); };
+            a.NewDevice.PropertyChanged += GeneratorPropertyChanged;
         };
         ManagerSwitches.SetConfig(vm.MainConfig);
         ManagerSwitches.SetConfigRanges(Path.Combine(MainConfig.ConfigsDirectory, "ranges.ini"));
