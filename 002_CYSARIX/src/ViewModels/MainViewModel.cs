@@ -172,17 +172,22 @@ namespace CYSARIX.ViewModels
                 // stored value leaves it off.
                 Analysers.Selected.IsAutoInputRefClock = autoRefClock == "1";
             }
+            AnalyserViewModel.ParametersUpdatedHandler saveAutoRefClock = () =>
+            {
+                sectionSettingsAnalyser.SetValue(AutoRefClockKey, Analysers.Selected.IsAutoInputRefClock ? "1" : "0"); ;
+            };
             Analysers.SelectedAnalyserChanged += (a, b) =>
             {
+                if (a != null)
+                {
+                    a.ParametersUpdated -= saveAutoRefClock;
+                }
                 if (Analysers.Selected != null)
                 {
                     Analysers.Selected.IsAutoInputRefClock = autoRefClock == "1";
                     // Whenever the analyser reports changed parameters, its current setting is
                     // written back as "1" or "0", the only form the check above accepts.
-                    Analysers.Selected.ParametersUpdated += () =>
-                    {
-                        sectionSettingsAnalyser.SetValue(AutoRefClockKey, Analysers.Selected.IsAutoInputRefClock ? "1" : "0"); ;
-                    };
+                    Analysers.Selected.ParametersUpdated += saveAutoRefClock;
                 }
             };
 
