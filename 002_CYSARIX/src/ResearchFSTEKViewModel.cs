@@ -217,16 +217,15 @@ public partial class ResearchFSTEKViewModel: DetectionFSTEKViewModel
             {
                 if (dataTable.Columns[col].ColumnName == tabFreq)
                 {
-                    // Dots are turned into commas before parsing with the current culture, so a
-                    // value written as "12.5" reads as 12.5 under a comma-decimal culture.
-                    if (double.TryParse(dataTable.Rows[row].ItemArray[col].ToString().Replace('.', ','), out var v))
+                    // A value written as "12.5" or "12,5" reads as 12.5 under any culture.
+                    if (dataTable.Rows[row].ItemArray[col].ToString().ValueToDouble(out var v))
                     {
                         valFreq = v;
                     }
                 }
                 else if (dataTable.Columns[col].ColumnName == tagSNR)
                 {
-                    if (double.TryParse(dataTable.Rows[row].ItemArray[col].ToString().Replace('.', ','), out var v))
+                    if (dataTable.Rows[row].ItemArray[col].ToString().ValueToDouble(out var v))
                     {
                         valSNR = v;
                     }

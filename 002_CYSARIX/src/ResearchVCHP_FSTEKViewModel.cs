@@ -131,20 +131,19 @@ namespace CYSARIX
                 {
                     if (ds.Tables[0].Columns[i].ColumnName == "f")
                     {
-                        // The decimal point is replaced with a comma before parsing, so the parse
-                        // relies on the current culture using a comma as the decimal separator.
-                        if (double.TryParse(ds.Tables[0].Rows[indexRow].ItemArray[i].ToString().Replace('.', ','), out var F))
+                        // A decimal point or comma reads the same under any culture.
+                        if (ds.Tables[0].Rows[indexRow].ItemArray[i].ToString().ValueToDouble(out var F))
                             frequencyHF = F;
                     }
 
                     else if (ds.Tables[0].Columns[i].ColumnName == TagColumn_SNR)
                     {
-                        if (double.TryParse(ds.Tables[0].Rows[indexRow].ItemArray[i].ToString().Replace('.', ','), out var S))
+                        if (ds.Tables[0].Rows[indexRow].ItemArray[i].ToString().ValueToDouble(out var S))
                             snr = S;
                     }
                     else if (ds.Tables[0].Columns[i].ColumnName == TagColumn_Carrier)
                     {
-                        if (double.TryParse(ds.Tables[0].Rows[indexRow].ItemArray[i].ToString().Replace('.', ','), out var C))
+                        if (ds.Tables[0].Rows[indexRow].ItemArray[i].ToString().ValueToDouble(out var C))
                             carrier = C;
                     }
                 }

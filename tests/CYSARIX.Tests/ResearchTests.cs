@@ -3,6 +3,8 @@ using Avalonia.Headless.XUnit;
 using CYSARIX.Views;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Xunit;
@@ -258,6 +260,46 @@ namespace CYSARIX.Tests
       Assert.Equal([-50.0], rows.Values("U нес ш"));
 
       await main.HideAllTabs();
+    }
+
+    [AvaloniaFact]
+    public async Task ResearchImportsDetectionFilesInTheRussianAndADotDecimalCulture()
+    {
+      await TestApp.StartSimulatorAsync();
+      // A detection result file as the program writes it (numbers as text with a decimal point).
+      var table = new DataTable("Table");
+      foreach (var tag in new[] { "f", DetectionFSTEKViewModel.TagColumn_Carrier, DetectionFSTEKViewModel.TagColumn_SNR })
+        table.Columns.Add(tag);
+      table.Rows.Add("150.5", "-40.5", "12.5");
+      table.Rows.Add("200.25", "-41", "-3.5");
+      var path = Path.Combine(Path.GetTempPath(), "cysarix-detection-" + System.Guid.NewGuid().ToString("N") + ".dfstek");
+      table.WriteXml(path, XmlWriteMode.WriteSchema);
+
+      var culture = CultureInfo.CurrentCulture;
+      try
+      {
+        foreach (var name in new[] { "ru-RU", "en-US" })
+        {
+          CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo(name);
+          // Research (frequency) and ВЧП research (frequency and carrier), at the threshold 0 the
+          // dialog offers: only the first row reaches it.
+          foreach (var (vm, columns) in new (ResearchFSTEKViewModel, int[])[] { (ResearchVCHO_FSTEK.ViewModel, [0]), (ResearchVCHP_FSTEK.ViewModel, [0, 2]) })
+          {
+            DataTable data;
+            using (new DialogAnswerer())
+            using (var stream = File.OpenRead(path))
+              data = await vm.TableResult.ExtensionsImport.Single(e => e.Extension == "dfstek").Load(stream);
+            Assert.Equal(1, data.Rows.Count);
+            Assert.Equal(new[] { 150.5, -40.5 }.Take(columns.Length),
+              columns.Select(c => double.Parse((string)data.Rows[0][c], CultureInfo.InvariantCulture)));
+          }
+        }
+      }
+      finally
+      {
+        CultureInfo.CurrentCulture = culture;
+        File.Delete(path);
+      }
     }
 
     [AvaloniaFact]
