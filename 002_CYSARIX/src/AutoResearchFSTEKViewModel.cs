@@ -176,8 +176,8 @@ namespace CYSARIX;
                 // Below any limit, so the detection branch moves on to the next HF point.
                 ValueSNR = double.NegativeInfinity;
                 IndexListLF = 0;
-                // ListLF must hold at least one tone here, or indexing it throws.
-                CurrentFrequencyLF = ListLF[IndexListLF];
+                // With an empty tone list the detection tone stays.
+                if(ListLF.Count > 0) CurrentFrequencyLF = ListLF[IndexListLF];
                 ChartResultResearchValueSignalNoise.Clear();
                 ChartResultResearchValueNoise.Clear();
                 SetNextFrequencies();

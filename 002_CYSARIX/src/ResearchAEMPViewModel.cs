@@ -254,7 +254,7 @@ namespace CYSARIX
         }
         /// <summary>
         /// Tones form the inner loop and carriers the outer one. When the tone index wraps, the
-        /// next carrier starts. ListLF must hold at least one entry here.
+        /// next carrier starts. With an empty tone list the start tone stays.
         /// </summary>
         public override void SetNextFrequencies()
         {
@@ -266,7 +266,10 @@ namespace CYSARIX
             else
             {
                 IndexListLF = 0;
-                CurrentFrequencyLF = ListLF[IndexListLF];
+                if (ListLF.Count > 0)
+                {
+                    CurrentFrequencyLF = ListLF[IndexListLF];
+                }
                 //Clear Charts
                 ChartResultResearchValueSignalNoise.Clear();
                 ChartResultResearchValueNoise.Clear();

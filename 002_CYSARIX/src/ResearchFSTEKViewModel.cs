@@ -584,7 +584,11 @@ public partial class ResearchFSTEKViewModel: DetectionFSTEKViewModel
             if (ResearchFrequences.Count > 0)
             {
                 IndexListLF = 0;
-                CurrentFrequencyLF = ListLF[IndexListLF];
+                // With an empty tone list the start tone of UpdateStartSetting stays.
+                if (ListLF.Count > 0)
+                {
+                    CurrentFrequencyLF = ListLF[IndexListLF];
+                }
 
                 IndexResearchFrequency++;
                 // After the last HF frequency the index equals the count, and CheckStop ends the

@@ -94,6 +94,35 @@ namespace CYSARIX.Tests
     }
 
     [AvaloniaFact]
+    public async Task ResearchWithAnEmptyCustomToneListMeasuresEachFrequencyAtTheStartTone()
+    {
+      await TestApp.StartSimulatorAsync();
+      var main = TestApp.MainViewModel;
+      await main.TabFstekVchoResearchSelected();
+      var vm = ResearchVCHO_FSTEK.ViewModel;
+      NoGenerators(vm);
+      vm.CustomListLF = new();
+      vm.TypeListLF = vm.ListTypeListLF.First(t => t.Item1 == TypeListFreuencyLF.Custom);
+      Assert.Empty(vm.ListLF);
+
+      vm.SetDataDetection([100e6, 101e6]);
+      vm.StartFrequencyDetection = 100e6;
+      vm.StopFrequencyDetection = 101e6;
+      await WaitRestart(vm);
+      await vm.StartAutoAsync();
+      Assert.True(await TestApp.WaitAsync(() => !vm.IsAutoSet, 30000));
+
+      // Each frequency once, at the start tone (1025 Hz with no audio generator).
+      var rows = new TableDataViewModelRows(vm.TableResult.DataTable);
+      Assert.Equal([100.0, 101.0], rows.Values("fMHz"));
+      Assert.Equal([1025.0, 1025.0], rows.Values("FHz"));
+      Assert.Equal(2, rows.Values(DetectionFSTEKViewModel.TagColumn_SNR).Count);
+
+      vm.TypeListLF = vm.ListTypeListLF.First(t => t.Item1 == TypeListFreuencyLF.Octave_1_1);
+      await main.HideAllTabs();
+    }
+
+    [AvaloniaFact]
     public async Task AutoResearchRunsToneListAtEveryDangerousFrequency()
     {
       var vm = await OpenAutoResearchAsync();
