@@ -294,22 +294,27 @@ namespace CYSARIX
             {
                 // The carrier list must be taken from the table before ClearWithoutDataRegister
                 // drops the duplicate rows and blanks the results. Rows without a frequency, a
-                // carrier level or a carrier-noise level are skipped.
+                // carrier level or a carrier-noise level are skipped, and so are the further (tone)
+                // rows of a carrier already taken.
                 InfoCarriers.Clear();
                 for (int i = 0; i < TableResult.Rows.Count; i++)
                 {
                     if (TableResult.GetValueCellDouble(Column_F_HF, i, out double f) &&
                         TableResult.GetValueCellDouble(Column_Carrier, i, out double signal) &&
-                        TableResult.GetValueCellDouble(Column_Carrier_Noise, i, out double noise))
+                        TableResult.GetValueCellDouble(Column_Carrier_Noise, i, out double noise) &&
+                        !InfoCarriers.Any(c => c.Item1 == f * 1e6))
                     {
                         // The table frequency is in MHz and InfoCarriers holds Hz, so 100 becomes
                         // 100e6.
                         InfoCarriers.Add((f * 1e6, signal, noise));
                     }
                 }
+                // Progress is counted from the carriers just taken: carriers × tones.
+                UpdateFullProgress();
                 ClearWithoutDataRegister();
                 FrequenciesAfterResearch.Clear();
                 IndexResearchFrequency = 0;
+                IndexListLF = 0;
                 if (InfoCarriers.Count > IndexResearchFrequency)
                 {
                     CurrentFrequencyHF = InfoCarriers[IndexResearchFrequency].Item1;

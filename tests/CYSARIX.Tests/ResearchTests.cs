@@ -233,6 +233,40 @@ namespace CYSARIX.Tests
     }
 
     [AvaloniaFact]
+    public async Task AempResearchRestartedDuringTheRunResearchesEachCarrierOnce()
+    {
+      await TestApp.StartSimulatorAsync();
+      var main = TestApp.MainViewModel;
+      await main.TabFstekAempResearchSelected();
+      var vm = ResearchAEMP.ViewModel;
+      NoGenerators(vm);
+      vm.SetDataDetection([(100e6, -30, -40), (150e6, -35, -41)]);
+      vm.TypeListLF = vm.ListTypeListLF.First(t => t.Item1 == TypeListFreuencyLF.Octave_1_3);
+      await WaitRestart(vm);
+
+      using (new DialogAnswerer())
+      {
+        await vm.StartAutoAsync();
+        Assert.True(await TestApp.WaitAsync(() =>
+          new TableDataViewModelRows(vm.TableResult.DataTable).Where("f", 100).Values("F").Count >= 2, 30000));
+        // Another tone list chosen during the run restarts it (UpdateAsync), from the carriers
+        // of the table that now holds tone rows.
+        vm.TypeListLF = vm.ListTypeListLF.First(t => t.Item1 == TypeListFreuencyLF.Octave_1_1);
+        Assert.True(await TestApp.WaitAsync(() => !vm.IsAutoSet, 60000));
+      }
+
+      var rows = new TableDataViewModelRows(vm.TableResult.DataTable);
+      foreach (var f in new[] { 100.0, 150.0 })
+      {
+        Assert.Equal(ToolsMethodHF.OctaveListLF.Octave_1_1, rows.Where("f", f).Values("F").OrderBy(x => x));
+      }
+      Assert.Equal(2 * ToolsMethodHF.OctaveListLF.Octave_1_1.Length, vm.FullProgress);
+      Assert.Equal(vm.FullProgress, vm.CurrentProgress);
+
+      await main.HideAllTabs();
+    }
+
+    [AvaloniaFact]
     public async Task DetectionHandsDangerousFrequenciesToResearch()
     {
       await TestApp.StartSimulatorAsync();
