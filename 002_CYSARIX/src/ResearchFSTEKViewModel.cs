@@ -277,7 +277,7 @@ public partial class ResearchFSTEKViewModel: DetectionFSTEKViewModel
                     ListLF.Add(item);
                 }
             }
-            SaveListLF?.Invoke(ListLF);
+            SaveListLF?.Invoke(CustomListLF);
         }
     }
 
