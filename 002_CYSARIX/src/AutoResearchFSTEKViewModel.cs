@@ -22,10 +22,8 @@ namespace CYSARIX;
     public AutoResearchFSTEKViewModel()
     {
         IsVisibleCountDangerousFrequencies = true;
-        TableResult.AllowEditableRow = false;
-        // TableResult is replaced here, so the setting on the line above applies to the previous
-        // instance, not this one.
         TableResult = new TableDataViewModel();
+        TableResult.AllowEditableRow = false;
         Column_F_HF = TableResult.AddColumn("fMHz", "", null);
         Column_F_HF.SetBodyName("F");
         Column_F_HF.SetSuffixName("МГц");

@@ -211,8 +211,8 @@ public partial class ResearchFSTEKViewModel: DetectionFSTEKViewModel
         List<double> freqs = new();
         for (int row = 0; row < dataTable.Rows.Count; row++)
         {
-            double? valFreq = 0.0;
-            double? valSNR = 0.0;
+            double? valFreq = null;
+            double? valSNR = null;
             for (int col = 0; col < dataTable.Columns.Count; col++)
             {
                 if (dataTable.Columns[col].ColumnName == tabFreq)
