@@ -659,9 +659,9 @@ public partial class AttenuationEtherPeminViewModel : DetectionFSTEKViewModel
         {
             double? f = Table.GetValueCellDouble(ColumnFrequency, i);
             if (!f.HasValue) continue;
-            // Rows are matched by exact equality of MHz times 1e6 with the current frequency; a
-            // frequency with no exact match gets a new row.
-            if (f.Value * 1e+6 == CurrentFrequencyHF) { indexRow = i; break; }
+            // Rows are matched by exact equality with the current frequency in MHz, the value the
+            // row was written with; a frequency with no exact match gets a new row.
+            if (f.Value == CurrentFrequencyHF / 1e+6) { indexRow = i; break; }
         }
 
         if (indexRow < 0)

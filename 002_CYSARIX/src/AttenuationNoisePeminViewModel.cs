@@ -395,10 +395,10 @@ public partial class AttenuationNoisePeminViewModel : DetectionFSTEKViewModel
 		{
 			double? f = Table.GetValueCellDouble(ColumnFrequency, i);
 			if (f == null) continue;
-			// Rows are matched by exact equality after converting MHz back to Hz, so a second pass
-			// at the same frequency fills the other point's column in the same row rather than
-			// adding a new one.
-			if ((double)f * 1e6 == CurrentFrequencyHF)
+			// Rows are matched by exact equality with the current frequency in MHz, the value the
+			// row was written with, so a second pass at the same frequency fills the other point's
+			// column in the same row rather than adding a new one.
+			if ((double)f == CurrentFrequencyHF / 1e6)
 			{
 				sample = i;
 				break;

@@ -58,21 +58,22 @@ namespace CYSARIX.Tests
       await TestApp.StartSimulatorAsync();
       var main = TestApp.MainViewModel;
       var vm = main.AttenuationPeminEther;
-      WriteSteps("configEtherElectric", (30, 31, 0.1, 9));
+      // 32.2 and 32.3 MHz times 1e6 are not the Hz values they were written from.
+      WriteSteps("configEtherElectric", (32, 33, 0.1, 9));
       vm.LoadSettingsStepsElectric();
       await main.TabFstekPeminAttenuationEtherSelected();
       Assert.Same(vm, main.AttenuationPemin);
       vm.IsUsingGeneratorHF = false;
       Assert.True(vm.IsAutoStep);
-      vm.StartFrequencyDetection = 30e6;
-      vm.StopFrequencyDetection = 30.5e6;
+      vm.StartFrequencyDetection = 32e6;
+      vm.StopFrequencyDetection = 32.5e6;
       await AfterRangeChangeAsync();
       using var dialogs = new DialogAnswerer();
 
       await vm.StartAutoAsync();
       Assert.True(await TestApp.WaitAsync(() => !vm.IsAutoSet, 30000));
       var table = vm.Table;
-      Assert.Equal([30.0, 30.1, 30.2, 30.3, 30.4, 30.5], Column(table, AttenuationEtherPeminViewModel.TagColumnFrequency));
+      Assert.Equal([32.0, 32.1, 32.2, 32.3, 32.4, 32.5], Column(table, AttenuationEtherPeminViewModel.TagColumnFrequency));
       Assert.All(Column(table, AttenuationEtherPeminViewModel.TagColumnRBW), rbw => Assert.Equal(9, rbw));
       Assert.Equal(6, Column(table, AttenuationEtherPeminViewModel.TagColumnReferencePoint).Length);
       Assert.Empty(Column(table, AttenuationEtherPeminViewModel.TagColumnControlPoint));
@@ -96,18 +97,27 @@ namespace CYSARIX.Tests
     public async Task PeminPickupRunFillsTheTableAtTheSteps()
     {
       var vm = await PickupWithStepsAsync();
-      vm.StartFrequencyDetection = 1e6;
+      // 1.001 MHz times 1e6 is not the Hz value it was written from.
+      vm.StartFrequencyDetection = 1.001e6;
       vm.StopFrequencyDetection = 2e6;
       await AfterRangeChangeAsync();
+      using var dialogs = new DialogAnswerer();
 
       await vm.StartAutoAsync();
       Assert.True(await TestApp.WaitAsync(() => !vm.IsAutoSet, 30000));
 
       var table = vm.Table;
-      Assert.Equal([1.0, 1.5, 2.0], Column(table, AttenuationNoisePeminViewModel.TagColumnFrequency));
-      Assert.Equal([9.0, 9.0, 9.0], Column(table, AttenuationNoisePeminViewModel.TagColumnRBW));
-      Assert.Equal(3, Column(table, AttenuationNoisePeminViewModel.TagColumnReferencePoint).Length);
-      Assert.Equal(3, vm.ChartResultReferencePoint.Count);
+      Assert.Equal([1.001, 1.501], Column(table, AttenuationNoisePeminViewModel.TagColumnFrequency));
+      Assert.Equal([9.0, 9.0], Column(table, AttenuationNoisePeminViewModel.TagColumnRBW));
+      Assert.Equal(2, Column(table, AttenuationNoisePeminViewModel.TagColumnReferencePoint).Length);
+      Assert.Equal(2, vm.ChartResultReferencePoint.Count);
+
+      // The control pass fills the same rows.
+      vm.TypeLocationMeasureAttenuation = TypeLocationMeasureAttenuation.ControlPoint;
+      await vm.StartAutoAsync();
+      Assert.True(await TestApp.WaitAsync(() => !vm.IsAutoSet, 30000));
+      Assert.Equal(2, table.Count);
+      Assert.Equal(2, Column(table, AttenuationNoisePeminViewModel.TagColumnControlPoint).Length);
 
       await TestApp.MainViewModel.HideAllTabs();
     }
