@@ -185,7 +185,7 @@ public static class ToolsMethodHF
             {
                 result.Add((start, 100_000, 5_000));
                 result.Add((100_000, 10_000_000, 50_000));
-                result.Add((10_000_000, 100_000_000, 3_000_000));
+                result.Add((10_000_000, 100_000_000, 500_000));
                 result.Add((100_000_000, 500_000_000, 1_000_000));
                 result.Add((500_000_000, stop, 2_000_000));
 

@@ -162,6 +162,8 @@ namespace CYSARIX.Tests
       Assert.Equal(TypeModeAnalyser.Demodulation, Analysers.Selected.Mode.Item1);
       Assert.NotEmpty(d.SpectrumDemodulation);
 
+      // The default steps grow with the band: 0.5 MHz from 10 to 100 MHz, 1 MHz above.
+      Assert.Equal([0.5e6, 1e6], new[] { 50e6, 200e6 }.Select(d.SettingsSteps.GetStep));
       // 5 kHz steps from the band start: 10, 15, 20 kHz.
       await SetStopAsync(d, 20e3);
       await RunAsync(d, 3);
