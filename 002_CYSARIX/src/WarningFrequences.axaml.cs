@@ -2,9 +2,11 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Interactivity;
+using ParnasBaseControls;
 using ParnasBaseControls.MessageBox;
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Data;
 using System.Linq;
 using System.Threading.Tasks;
@@ -112,12 +114,20 @@ public partial class WarningFrequences : UserControl
             return false;
         }
 
-        var result = await MessageBoxWindow.ShowPanel(new LimitWarningFrequences(), "Список частот", ParnasBaseControls.MessageBox.TypeButtonsMessageBox.Ok);
+        var panel = new LimitWarningFrequences();
+        var result = await MessageBoxWindow.ShowPanel(panel, "Список частот", ParnasBaseControls.MessageBox.TypeButtonsMessageBox.Ok);
 
         if (!result)
         {
             return false;
         }
+
+        // The list gets the file's frequencies (Hz): all of them, or those whose SNR reaches the
+        // panel's threshold. In both layouts the frequency (MHz) is the first column and the SNR
+        // the sixth.
+        var freqs = ResearchFSTEKViewModel.LoadDataDetection(dataTable, panel.IsAll ? double.NegativeInfinity : panel.Limit,
+            dataTable.Columns[0].ColumnName, dataTable.Columns[5].ColumnName);
+        panelFrequencyList.SetCurrentValue(FrequencyList.ListFrequenciesProperty, new ObservableCollection<double>(freqs));
 
         return true;
     }

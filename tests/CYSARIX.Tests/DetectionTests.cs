@@ -9,6 +9,7 @@ using ParnasBaseControls;
 using ParnasData;
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -119,6 +120,23 @@ namespace CYSARIX.Tests
       await RunAsync(d, 1);
       Assert.Equal(new[] { 100.0 }, Column(d, d.Column_F_HF));
       await TestApp.MainViewModel.HideAllTabs();
+    }
+
+    [AvaloniaFact]
+    public async Task WarningFrequencesOpensAnFsbDetectionFileIntoItsList()
+    {
+      await TestApp.StartSimulatorAsync();
+      var table = new DataTable("VHOTab");
+      foreach (var name in new[] { "f", "Un", "UL", "UR", "Ud", "С/Ш" }) table.Columns.Add(name);
+      table.Rows.Add("100", "-30", "-40", "-41", "-50", "3");
+      table.Rows.Add("200", "-31", "-42", "-43", "-52", "10");
+      var path = Path.Combine(MainConfig.ConfigsDirectory, "run.dfsb");
+      table.WriteXml(path);
+      var control = new WarningFrequences();
+
+      // The limit panel is confirmed with all frequencies chosen.
+      Assert.True(await control.LoadListFromDataTable(path));
+      Assert.Equal([100e6, 200e6], control.FindControl<FrequencyList>("panelFrequencyList").ListFrequencies);
     }
 
     [AvaloniaFact]
