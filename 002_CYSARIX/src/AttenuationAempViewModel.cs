@@ -210,9 +210,10 @@ public partial class AttenuationAempViewModel : DetectionFSTEKViewModel
         {
             return null;
         }
+        // The sides are read where the side markers stand; one outside the trace reads as 0.
+        measure.ValueCarrierLeft = Spectrum.ElementAtOrDefault(Tools.GetIndexByFrequency(frequencyHF - CurrentFrequencyLF, TraceStartFrequency, TraceBinSize));
+        measure.ValueCarrierRight = Spectrum.ElementAtOrDefault(Tools.GetIndexByFrequency(frequencyHF + CurrentFrequencyLF, TraceStartFrequency, TraceBinSize));
 
-        // ValueCarrierLeft and ValueCarrierRight are never assigned in this method, so the side
-        // markers always show the default value of the measurement.
         if (isUpdateMarkers)
         {
             MarkerCentral.Position = frequencyHF;

@@ -490,6 +490,9 @@ public partial class AttenuationEtherPeminViewModel : DetectionFSTEKViewModel
         {
             return null;
         }
+        // A side outside the trace (a span narrower than the LF offset) reads as 0.
+        measure.ValueCarrierLeft = Spectrum.ElementAtOrDefault(indexLeftHF);
+        measure.ValueCarrierRight = Spectrum.ElementAtOrDefault(indexRightHF);
 
         if (isUpdateMarkers)
         {

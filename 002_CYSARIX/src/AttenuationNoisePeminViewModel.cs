@@ -1,6 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using Avalonia.Media;
 using CommunityToolkit.Mvvm.ComponentModel;
@@ -175,7 +176,9 @@ public partial class AttenuationNoisePeminViewModel : DetectionFSTEKViewModel
 		{
 			return null;
 		}
-		
+		// A side outside the trace (a span narrower than the LF offset) reads as 0.
+		measure.ValueCarrierLeft = Spectrum.ElementAtOrDefault(leftIndex);
+		measure.ValueCarrierRight = Spectrum.ElementAtOrDefault(rightIndex);
 
 		if (isUpdateMarkers)
 		{
