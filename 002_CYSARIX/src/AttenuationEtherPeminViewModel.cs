@@ -50,7 +50,7 @@ public partial class AttenuationEtherPeminViewModel : DetectionFSTEKViewModel
     SettingsStepsPeminViewModel settingsStepsElectric;
     public void LoadSettingsStepsElectric()
     {
-        var fileStream = FileTools.OpenFileStream(GetPathToSettingsSteps(true), FileMode.Open);
+        using var fileStream = FileTools.OpenFileStream(GetPathToSettingsSteps(true), FileMode.Open);
         if (fileStream != null)
         {
             settingsStepsElectric.Table.LoadXmlData(fileStream);
@@ -78,7 +78,7 @@ public partial class AttenuationEtherPeminViewModel : DetectionFSTEKViewModel
     SettingsStepsPeminViewModel settingsStepsMagnetic;
     public void LoadSettingsStepsMagnetic()
     {
-        var fileStream = FileTools.OpenFileStream(GetPathToSettingsSteps(false), FileMode.Open);
+        using var fileStream = FileTools.OpenFileStream(GetPathToSettingsSteps(false), FileMode.Open);
         if (fileStream != null)
         {
             settingsStepsMagnetic.Table.LoadXmlData(fileStream);

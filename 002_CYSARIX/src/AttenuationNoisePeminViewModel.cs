@@ -50,7 +50,7 @@ public partial class AttenuationNoisePeminViewModel : DetectionFSTEKViewModel
 
 	public void LoadSettingsSteps()
 	{
-		FileStream? fileStream = FileTools.OpenFileStream(GetPathToSettingsSteps(), FileMode.Open);
+		using FileStream? fileStream = FileTools.OpenFileStream(GetPathToSettingsSteps(), FileMode.Open);
 		if (fileStream != null) settingsSteps.Table.LoadXmlData(fileStream);
 		// Rows without a start frequency are dropped; the index steps back after each removal so
 		// the row that slides into slot i is checked too.
