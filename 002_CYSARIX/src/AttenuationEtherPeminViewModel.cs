@@ -566,7 +566,7 @@ public partial class AttenuationEtherPeminViewModel : DetectionFSTEKViewModel
 
         // Counting walks the same step sequence as the sweep, so the total matches the number of
         // measured points.
-        for (double i = StartFrequencyDetection; i < StopFrequencyDetection; i += step)
+        for (double i = StartFrequencyDetection; i <= StopFrequencyDetection; i += step)
         {
             if (IsAutoStep)
             {

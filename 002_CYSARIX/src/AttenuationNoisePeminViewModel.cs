@@ -330,7 +330,7 @@ public partial class AttenuationNoisePeminViewModel : DetectionFSTEKViewModel
 		// The loop counts steps the same way the run advances them, so the total matches the
 		// number of measured frequencies; a zero auto step stops counting and leaves FullProgress
 		// at the partial count.
-		for (double f = StartFrequencyDetection; f < StopFrequencyDetection; f += step)
+		for (double f = StartFrequencyDetection; f <= StopFrequencyDetection; f += step)
 		{
 			if (IsAutoStep)
 			{

@@ -74,6 +74,7 @@ namespace CYSARIX.Tests
       Assert.True(await TestApp.WaitAsync(() => !vm.IsAutoSet, 30000));
       var table = vm.Table;
       Assert.Equal([32.0, 32.1, 32.2, 32.3, 32.4, 32.5], Column(table, AttenuationEtherPeminViewModel.TagColumnFrequency));
+      Assert.Equal(6, vm.FullProgress);
       Assert.All(Column(table, AttenuationEtherPeminViewModel.TagColumnRBW), rbw => Assert.Equal(9, rbw));
       Assert.Equal(6, Column(table, AttenuationEtherPeminViewModel.TagColumnReferencePoint).Length);
       Assert.Empty(Column(table, AttenuationEtherPeminViewModel.TagColumnControlPoint));
