@@ -41,6 +41,8 @@ public partial class AnalyserViewModel : ObservableObject
                 waitHandler.WaitOne();
             });
         }
+        // The IQ progress timer stops with the loop; the next IQ update makes a new one.
+        timer?.Stop();
         // Fresh instances are needed because a CancellationTokenSource cannot be reset once
         // cancelled, and a signal left on the old AutoResetEvent must not release a later wait
         // early.

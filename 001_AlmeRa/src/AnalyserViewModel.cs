@@ -101,11 +101,10 @@ namespace AlmeRa
         double spectrumRightRange;
 
         /// <summary>
-        /// The backing field is static, so every instance shares one run flag. The generated
-        /// property still raises change notification only on the instance whose setter is called.
+        /// Each analyser instance has its own run flag.
         /// </summary>
         [ObservableProperty]
-        private static bool isRun = false;
+        private bool isRun = false;
 
         [ObservableProperty]
         private bool isEnableAveraging = false;

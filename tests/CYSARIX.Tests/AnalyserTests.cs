@@ -190,6 +190,21 @@ namespace CYSARIX.Tests
     }
 
     [AvaloniaFact]
+    public async Task StoppingAnAnalyserThatIsNotReadingLeavesTheSelectedOneReading()
+    {
+      var analyser = await TestApp.StartSimulatorAsync();
+      await TestApp.MainViewModel.TabAnalyserSelected();
+      bool running = await TestApp.WaitAsync(() => analyser.IsRun);
+      var other = new AnalyserViewModel(TypeAnalyser.Simulator, "Симулятор", "00000001");
+      var stop = other.StopAsync();
+      bool stopped = await TestApp.WaitAsync(() => stop.IsCompleted, 5000);
+      running &= analyser.IsRun;
+      await analyser.StopAsync();
+      Assert.True(stopped);
+      Assert.True(running);
+    }
+
+    [AvaloniaFact]
     public async Task AutoRefLevelKeepsTheErrorOfAReadRefusedBySimulator()
     {
       var analyser = await TestApp.StartSimulatorAsync();
@@ -217,6 +232,8 @@ namespace CYSARIX.Tests
       analyser.PropertyChanged += handler;
       await Task.Delay(1500);
       analyser.PropertyChanged -= handler;
+      // An error already set before the handler is not raised again.
+      error |= analyser.LastError == Errors.ErrorAnalyserInit;
 
       var stop = analyser.StopAsync();
       bool stopped = await TestApp.WaitAsync(() => stop.IsCompleted, 5000);
