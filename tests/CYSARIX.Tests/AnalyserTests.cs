@@ -164,23 +164,20 @@ namespace CYSARIX.Tests
     [AvaloniaFact]
     public async Task IqSpectrumShowsTheSimulatorToneAndDcInTheMiddleAtAnOddPointCount()
     {
-      var analyser = await TestApp.StartSimulatorAsync();
-      await TestApp.MainViewModel.TabAnalyserSelected();
+      // An analyser of its own, read directly: no method of the program retunes it.
       // 1 MHz span: 3.125 MHz sample rate, at 1 kHz resolution 3125 points.
-      bool next = await NextTraceAsync(analyser, () =>
+      var analyser = new AnalyserViewModel(TypeAnalyser.Simulator, "Симулятор", "00000001")
       {
-        analyser.CentralFrequency = 100e6;
-        analyser.Span = 1e6;
-        analyser.RefLevel = 0;
-        analyser.Resolution = 1000;
-        analyser.Mode = TupleModeAnalyser.IQStream;
-      }, () => analyser.Spectrum_dBm?.Count > 0);
-      var trace = analyser.Spectrum_dBm?.ToArray();
-      await analyser.StopAsync();
-      analyser.Mode = TupleModeAnalyser.Sweeping;
-      analyser.Resolution = 1;
+        FrequencyAssignment = TypeFrequencyAssignment.CenterSpan,
+        CentralFrequency = 100e6,
+        Span = 1e6,
+        RefLevel = 0,
+        Resolution = 1000,
+        Mode = TupleModeAnalyser.IQStream,
+      };
+      Assert.True(await analyser.GetDataAsync());
+      var trace = analyser.Spectrum_dBm.ToArray();
 
-      Assert.True(next);
       Assert.Equal(3125, trace.Length);
       // The simulator's tone turns by -0.1 cycle a sample: 312.5 kHz under the centre.
       int peak = Enumerable.Range(0, trace.Length).MaxBy(i => trace[i]);
@@ -207,44 +204,26 @@ namespace CYSARIX.Tests
     [AvaloniaFact]
     public async Task AutoRefLevelKeepsTheErrorOfAReadRefusedBySimulator()
     {
-      var analyser = await TestApp.StartSimulatorAsync();
-      await TestApp.MainViewModel.TabAnalyserSelected();
-      bool iq = await NextTraceAsync(analyser, () =>
+      // An analyser of its own, read directly: no method of the program retunes it.
+      var analyser = new AnalyserViewModel(TypeAnalyser.Simulator, "Симулятор", "00000001")
       {
-        analyser.Resolution = 100;
-        analyser.Mode = TupleModeAnalyser.IQStream;
-      }, () => analyser.Spectrum_dBm?.Count > 0);
-      // The sweep band at the lower edge is refused and the simulator stays in IQ mode, so each
+        FrequencyAssignment = TypeFrequencyAssignment.CenterSpan,
+        Resolution = 100,
+        Mode = TupleModeAnalyser.IQStream,
+      };
+      Assert.True(await analyser.GetDataAsync());
+      // The sweep band at the lower edge is refused and the simulator stays in IQ mode, so the
       // sweep read ends with an error.
       analyser.CentralFrequency = 9000;
       analyser.Span = 1000;
-      await Task.Delay(200);
       analyser.Mode = TupleModeAnalyser.Sweeping;
       analyser.IsAutoRefLevel = true;
-      // An IQ read under way when the mode changed is let through.
-      await Task.Delay(300);
-      bool published = false, error = false;
-      System.ComponentModel.PropertyChangedEventHandler handler = (_, e) =>
-      {
-        if (e.PropertyName == nameof(analyser.Spectrum_dBm)) published = true;
-        if (e.PropertyName == nameof(analyser.LastError) && analyser.LastError == Errors.ErrorAnalyserInit) error = true;
-      };
-      analyser.PropertyChanged += handler;
-      await Task.Delay(1500);
-      analyser.PropertyChanged -= handler;
-      // An error already set before the handler is not raised again.
-      error |= analyser.LastError == Errors.ErrorAnalyserInit;
-
-      var stop = analyser.StopAsync();
-      bool stopped = await TestApp.WaitAsync(() => stop.IsCompleted, 5000);
-      if (!stopped) analyser.IsRun = false;
-      analyser.IsAutoRefLevel = false;
+      // The trace shown sits 5 dB under the reference level, which auto reference level keeps.
       analyser.RefLevel = 0;
-      analyser.Resolution = 1;
-      Assert.True(iq);
-      Assert.True(error);
-      Assert.False(published);
-      Assert.True(stopped);
+      analyser.Spectrum_dBm = [-5.0];
+      await analyser.GetDataAsync();
+      Assert.Equal(Errors.ErrorAnalyserInit, analyser.LastError);
+      Assert.Equal([-5.0], analyser.Spectrum_dBm);
     }
 
     [Fact]

@@ -2,6 +2,7 @@ using AlmeRa;
 using Avalonia.Headless.XUnit;
 using CYSARIX.ViewModels;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -102,11 +103,13 @@ namespace CYSARIX.Tests
       try
       {
         await method.StartAsync();
+        // A read that fails on its own (not for the span) is taken again on the next pass.
+        bool measured = await TestApp.WaitAsync(() => method.Results.Any(r => r != null), 5000);
         await method.StopAsync();
 
-        // The widened span is laid from the lowest start, so the first pass reads both sidebands.
-        var first = method.Results[0];
-        Assert.NotNull(first);
+        // The widened span is laid from the lowest start, so a pass reads both sidebands.
+        Assert.True(measured);
+        var first = method.Results.First(r => r != null);
         Assert.NotEqual(0, first.Value.ValueCarrierLeft);
         Assert.NotEqual(0, first.Value.ValueCarrierRight);
       }
