@@ -2,7 +2,6 @@ using AlmeRa;
 using Avalonia.Headless.XUnit;
 using CYSARIX.ViewModels;
 using System.Collections.Generic;
-using System.Linq;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -92,31 +91,32 @@ namespace CYSARIX.Tests
     [AvaloniaFact]
     public async Task CarrierJustAboveTheLowestStartIsMeasuredWithBothSidebands()
     {
-      var analyser = await TestApp.StartSimulatorAsync();
-      // An analyser whose lowest start lies above its lowest frequency (100 kHz, as an SA44B has),
-      // with a span too narrow for both 1025 Hz sidebands.
-      double startMinimum = analyser.StartFrequencyMinimum;
-      analyser.StartFrequencyMinimum = 100e3;
-      analyser.Mode = TupleModeAnalyser.Sweeping;
-      analyser.Span = 1000;
+      var selected = await TestApp.StartSimulatorAsync();
+      // A fresh analyser whose lowest start lies above its lowest frequency (100 kHz, as an SA44B
+      // has), with a span too narrow for both 1025 Hz sidebands.
+      var analyser = new AnalyserViewModel(TypeAnalyser.Simulator, "Симулятор", "00000001")
+      {
+        FrequencyAssignment = TypeFrequencyAssignment.CenterSpan,
+        StartFrequencyMinimum = 100e3,
+        Span = 1000,
+      };
+      Analysers.ViewModel.SelectedAnalyser = analyser;
       var method = new MeasuringMethod { IsAutoSet = true, CurrentFrequencyHF = 101.3e3, CurrentFrequencyLF = 1025 };
       try
       {
         await method.StartAsync();
-        // A read that fails on its own (not for the span) is taken again on the next pass.
-        bool measured = await TestApp.WaitAsync(() => method.Results.Any(r => r != null), 5000);
         await method.StopAsync();
-
-        // The widened span is laid from the lowest start, so a pass reads both sidebands.
-        Assert.True(measured);
-        var first = method.Results.First(r => r != null);
-        Assert.NotEqual(0, first.Value.ValueCarrierLeft);
-        Assert.NotEqual(0, first.Value.ValueCarrierRight);
       }
       finally
       {
-        analyser.StartFrequencyMinimum = startMinimum;
+        Analysers.ViewModel.SelectedAnalyser = selected;
       }
+
+      // The widened span is laid from the lowest start, so the first pass reads both sidebands.
+      var first = method.Results[0];
+      Assert.NotNull(first);
+      Assert.NotEqual(0, first.Value.ValueCarrierLeft);
+      Assert.NotEqual(0, first.Value.ValueCarrierRight);
     }
   }
 }
