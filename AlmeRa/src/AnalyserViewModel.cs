@@ -11,11 +11,14 @@ namespace AlmeRa
     using AlmeRa.SpectrumAnalyzerSimulator;
     using static AlmeRa.AnalyserViewModel;
 
+    /// <summary>
+    /// Модель представления формы "Спектроанализатор".
+    /// </summary>
     public partial class AnalyserViewModel
     : ObservableObject
     {
         /// <summary>
-        /// This is readonly and is not assigned in the constructor shown, so it keeps its default
+        /// Set only by the device constructor; the parameterless constructor leaves the default
         /// value.
         /// </summary>
         public readonly TypeAnalyser Type;

@@ -1,5 +1,5 @@
 // Stand-in for the bb_api analyser vendor library (BB60C), written from its callers in
-// AlmeRa (BB.cs, BB60C.cs, AnalyserViewModel.2/.3/.4.cs). No device is attached: the
+// AlmeRa (BB.cs, BB60C.cs, AnalyserViewModel.Device/.UpdateParameters/.GetData.cs). No device is attached: the
 // serial-number list is empty, opening fails with bbDeviceNotFound and every other call
 // returns that status without touching its ref arguments. The limits are the values the
 // callers imply; nothing reads them while no device is listed.
@@ -15,7 +15,7 @@ public static class bb_api
 {
     public const double BB_MIN_FREQ = 9.0e3;
     public const double BB_MAX_FREQ = 6.0e9;
-    /// <summary>20 Hz (AnalyserViewModel.2.cs: "a minimum span of 20 Hz").</summary>
+    /// <summary>20 Hz (AnalyserViewModel.Device.cs: "a minimum span of 20 Hz").</summary>
     public const double BB_MIN_SPAN = 20.0;
     public const double BB_MAX_SPAN = BB_MAX_FREQ - BB_MIN_FREQ;
     public const double BB_MIN_RBW = 0.1;

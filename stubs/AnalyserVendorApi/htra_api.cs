@@ -1,5 +1,5 @@
 // Stand-in for the htra_api analyser vendor library (the ASRV-20 driver), written from its
-// callers in AlmeRa (ASRV.cs, AnalyserViewModel.3.cs, Asrv20.cs). No device is attached:
+// callers in AlmeRa (ASRV.cs, AnalyserViewModel.UpdateParameters.cs, Asrv20.cs). No device is attached:
 // Device_Open fails with a plain error status (-1, never -3, which AlmeRa reads as
 // "calibration files missing") and every other call returns the same error status.
 // Global namespace: AlmeRa imports it with `using static htra_api;`.

@@ -1,5 +1,5 @@
 // Stand-in for the sa_api analyser vendor library (SA44B, SA124B), written from its callers
-// in AlmeRa (SA.cs, SA124B.cs, SA44B.cs, AnalyserViewModel.2/.3/.4.cs). No device is
+// in AlmeRa (SA.cs, SA124B.cs, SA44B.cs, AnalyserViewModel.Device/.UpdateParameters/.GetData.cs). No device is
 // attached: the serial-number list is empty, opening fails with saDeviceNotFound and every
 // other call returns that status without touching its ref arguments. The limits are the
 // values the callers imply; nothing reads them while no device is listed.
@@ -28,9 +28,9 @@ public static class sa_api
     public const double SA_MIN_SPAN = 1.0;
     public const double SA_MAX_REF = 23.0;
     public const double SA_MIN_RBW = 0.1;
-    /// <summary>AnalyserViewModel.3.cs snaps RBW above 100 kHz to 100 kHz or 250 kHz.</summary>
+    /// <summary>AnalyserViewModel.UpdateParameters.cs snaps RBW above 100 kHz to 100 kHz or 250 kHz.</summary>
     public const double SA_MAX_RBW = 250.0e3;
-    /// <summary>AnalyserViewModel.3.cs: "486 111 Hz" for the undecimated IQ rate.</summary>
+    /// <summary>AnalyserViewModel.UpdateParameters.cs: "486 111 Hz" for the undecimated IQ rate.</summary>
     public const double SA_IQ_SAMPLE_RATE = 486111.111;
 
     public const int SA_AUTO_ATTEN = -1;

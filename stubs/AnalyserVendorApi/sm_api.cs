@@ -1,5 +1,5 @@
 // Stand-in for the sm_api analyser vendor library (SM200B), written from its callers in
-// AlmeRa (SM.cs, AnalyserViewModel.2/.3/.4.cs). No device is attached: the device list is
+// AlmeRa (SM.cs, AnalyserViewModel.Device/.UpdateParameters/.GetData.cs). No device is attached: the device list is
 // empty, opening fails and every other call returns the same error status (-1) without
 // touching its ref arguments. AlmeRa compares the open result with saStatus.saNoError (0),
 // so the calls return a plain int status. The limits are the values the callers imply;
@@ -54,7 +54,7 @@ public static class sm_api
     private const int NoDevice = -1;
 
     public const double SM200_MIN_FREQ = 100.0e3;
-    /// <summary>AnalyserViewModel.2.cs starts the SM200B with a 15 GHz stop frequency.</summary>
+    /// <summary>AnalyserViewModel.Device.cs starts the SM200B with a 15 GHz stop frequency.</summary>
     public const double SM200_MAX_FREQ = 20.0e9;
     public const double SM_MAX_REF_LEVEL = 20.0;
 
