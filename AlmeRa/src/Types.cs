@@ -1,5 +1,4 @@
-// Enums missing from the first commit, written from their uses in AlmeRa and CYSARIX
-// (only the members the code names).
+// Enums of the analyser library (analyser families, units, modes and errors).
 namespace AlmeRa;
 
 /// <summary>

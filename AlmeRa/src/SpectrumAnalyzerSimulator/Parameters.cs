@@ -1,5 +1,4 @@
-// Simulator types missing from the first commit, written from their uses in
-// SpectrumAnalyzer.cs and AnalyserViewModel.3.cs. Mutable structs: they are built with
+// Sweep and IQ parameters of the simulator. Mutable structs: they are built with
 // object initialisers and clamped in place (passed by ref) by SpectrumAnalyzer.
 namespace AlmeRa.SpectrumAnalyzerSimulator
 {
