@@ -212,7 +212,7 @@ public static class ASRV
 	/// <returns></returns>
 	public static int IQ_GetIQSpectrum(out float[] I, out float[] Q, out float[] spectrum, out double[] frequency)
 	{
-		float[] ccc = new float[StreamInfo.StreamSamples * 2];
+		float[] scaledIQ = new float[StreamInfo.StreamSamples * 2];
 
 		// Инициализация выходных массивов
 		I = new float[StreamInfo.StreamSamples];
@@ -221,89 +221,89 @@ public static class ASRV
 		frequency = new double[TracePoints];
 		List<int> AlternIQStream = new();
 		// Each Release by the reading loop lets the copy task take one packet from IQStream; the
-		// copy task releases _copied once that packet is copied and counted.
-		SemaphoreSlim _cv = new SemaphoreSlim(0);
-		SemaphoreSlim _copied = new SemaphoreSlim(0);
+		// copy task releases packetCopied once that packet is copied and counted.
+		SemaphoreSlim packetRead = new SemaphoreSlim(0);
+		SemaphoreSlim packetCopied = new SemaphoreSlim(0);
 
-		int _countr = 0;
+		int copiedPackets = 0;
 
 		// Начало захвата IQ потока
-		int Status = htra_api.IQS_BusTriggerStart(ref Device);
-		if (Status < 0)
-			return Status;
+		int status = htra_api.IQS_BusTriggerStart(ref Device);
+		if (status < 0)
+			return status;
 
 		bool isRunCopyThread = true;
-		Task readThread = Task.Run(async () =>
+		Task copyTask = Task.Run(async () =>
 		{
 			AlternIQStream.Clear();
 
-			// The copy task counts copied packets in _countr, which the read loop also checks;
-			// both loops stop once PacketCount packets are copied.
-			while (_countr < StreamInfo.PacketCount && Status >= 0)
+			// The copy task counts copied packets in copiedPackets, which the read loop also
+			// checks; both loops stop once PacketCount packets are copied.
+			while (copiedPackets < StreamInfo.PacketCount && status >= 0)
 			{
-				await _cv.WaitAsync();
+				await packetRead.WaitAsync();
 
 				// Each packet is copied out of native memory right after its signal; the read loop
-				// waits for _copied before the next read overwrites the same buffer.
-				int[] Stream = new int[StreamInfo.PacketSamples * 2];
-				Marshal.Copy(IQStream.AlternIQStream, Stream, 0, Stream.Length);
+				// waits for packetCopied before the next read overwrites the same buffer.
+				int[] packet = new int[StreamInfo.PacketSamples * 2];
+				Marshal.Copy(IQStream.AlternIQStream, packet, 0, packet.Length);
 
 				// Добавляем в выходной буфер
 				for (int i = 0; i < StreamInfo.PacketSamples * 2; i++)
-					AlternIQStream.Add(Stream[i]);
-				_countr++;
-				_copied.Release();
+					AlternIQStream.Add(packet[i]);
+				copiedPackets++;
+				packetCopied.Release();
 			}
 			isRunCopyThread = false;
 		});
 
 		// Чтение пакетов IQ-данных
-		while (_countr < StreamInfo.PacketCount && Status >= 0)
+		while (copiedPackets < StreamInfo.PacketCount && status >= 0)
 		{
-			Status = htra_api.IQS_GetIQStream_PM1(ref Device, ref IQStream);
-			if (Status < 0)
+			status = htra_api.IQS_GetIQStream_PM1(ref Device, ref IQStream);
+			if (status < 0)
 				break;
-			_cv.Release();
-			_copied.Wait();
+			packetRead.Release();
+			packetCopied.Wait();
 		}
-		// A failed read leaves the copy task awaiting _cv (it holds no thread); the bus trigger is
-		// stopped before returning.
-		if (Status < 0)
+		// A failed read leaves the copy task awaiting packetRead (it holds no thread); the bus
+		// trigger is stopped before returning.
+		if (status < 0)
 		{
 			htra_api.IQS_BusTriggerStop(ref Device);
-			return Status;
+			return status;
 		}
 
-		// After reading, the main thread keeps releasing the semaphore and forces _countr to
-		// PacketCount until the copy task exits, so a pending WaitAsync cannot hang forever.
+		// After reading, the main thread keeps releasing the semaphore and forces copiedPackets
+		// to PacketCount until the copy task exits, so a pending WaitAsync cannot hang forever.
 		Thread.Sleep(10);
 
 		while (isRunCopyThread)
 		{
 			Thread.Sleep(10);
-			_countr = (int)StreamInfo.PacketCount;
-			_cv.Release();
+			copiedPackets = (int)StreamInfo.PacketCount;
+			packetRead.Release();
 		}
 		// Trigger stop and scaling run only after the copy task has finished filling
 		// AlternIQStream.
-		readThread.Wait();
+		copyTask.Wait();
 
-		if (Status < 0)
-			return Status;
+		if (status < 0)
+			return status;
 
 		// Остановка вычисления
-		Status = htra_api.IQS_BusTriggerStop(ref Device);
+		status = htra_api.IQS_BusTriggerStop(ref Device);
 
 		// маштабирование и разделение
 		for (int i = 0; i < StreamInfo.StreamSamples * 2; i++)
-			ccc[i] = AlternIQStream[i] * IQStream.IQS_ScaleToV;
+			scaledIQ[i] = AlternIQStream[i] * IQStream.IQS_ScaleToV;
 
 		for (int i = 0; i < StreamInfo.StreamSamples; i++)
 		{
-			I[i] = ccc[i * 2];
-			Q[i] = ccc[i * 2 + 1];
+			I[i] = scaledIQ[i * 2];
+			Q[i] = scaledIQ[i * 2 + 1];
 		}
 
-		return Status;
+		return status;
 	}
 }
