@@ -91,7 +91,7 @@ public class Asrv20 : AnalyserBase
     /// <summary>
     /// Maps device status codes to Errors. Any code not listed here is reported as OtherError.
     /// </summary>
-    private Errors DecryptionErrors(int status) => status switch
+    private Errors ErrorFromStatus(int status) => status switch
     {
         0 => Errors.NoError,
         -12 => Errors.ErrorAnalyserOverflow,
@@ -116,22 +116,22 @@ public class Asrv20 : AnalyserBase
     protected async override Task SetParametersAsync()
     {
         htra_api.ReferenceClockSource_TypeDef source = htra_api.ReferenceClockSource_TypeDef.ReferenceClockSource_Internal;
-        byte state = 0;
+        byte referenceClockOut = 0;
         switch (RefClock.Item1)
         {
             case TypeRefClockAnalyser.In:
                 source = htra_api.ReferenceClockSource_TypeDef.ReferenceClockSource_External;
-                state = 0;
+                referenceClockOut = 0;
                 break;
 
             case TypeRefClockAnalyser.Out:
                 source = htra_api.ReferenceClockSource_TypeDef.ReferenceClockSource_Internal;
-                state = 1;
+                referenceClockOut = 1;
                 break;
 
             case TypeRefClockAnalyser.Disable:
                 source = htra_api.ReferenceClockSource_TypeDef.ReferenceClockSource_Internal;
-                state = 0;
+                referenceClockOut = 0;
                 break;
         }
         bool isClockSource_Internal = true;
@@ -141,14 +141,14 @@ public class Asrv20 : AnalyserBase
         ASRV.SweepProfileIn.ReferenceClockFrequency = 1e7;
         ASRV.IQProfileIn.ReferenceClockFrequency = 1e7;
         int decimation; double sampleRate;
-        int rate; double res;
+        int rate; double captureLength;
 
         switch (Mode.Item1)
         {
             case TypeModeAnalyser.Sweeping:
 
                 ASRV.SweepProfileIn.ReferenceClockSource = source;
-                ASRV.SweepProfileIn.EnableReferenceClockOut = state;
+                ASRV.SweepProfileIn.EnableReferenceClockOut = referenceClockOut;
                 ASRV.SweepProfileIn.ReferenceClockFrequency = 10_000_000.0d;
                 ASRV.SweepProfileIn.FreqAssignment = FrequencyAssignment == TypeFrequencyAssignment.CenterSpan
                                                     ? htra_api.SWP_FreqAssignment_TypeDef.CenterSpan
@@ -284,7 +284,7 @@ public class Asrv20 : AnalyserBase
 
                 IsAvailableSpurRejection = false;
                 ASRV.IQProfileIn.ReferenceClockSource = source;
-                ASRV.IQProfileIn.EnableReferenceClockOut = state;
+                ASRV.IQProfileIn.EnableReferenceClockOut = referenceClockOut;
                 
                 // IQ mode always uses center and span, so the check on the next lines always
                 // passes.
@@ -319,12 +319,12 @@ public class Asrv20 : AnalyserBase
                 decimation = GetDecimation(122_880_000, 128, 4096, Span, out sampleRate);
 
                 rate = (int)(122_880_000 / decimation);
-                res = (double)rate / (double)Resolution;
-                while (res > 300_000 && decimation < ASRV.MAX_DECIMATION)
+                captureLength = (double)rate / (double)Resolution;
+                while (captureLength > 300_000 && decimation < ASRV.MAX_DECIMATION)
                 {
                     decimation *= 2;
                     rate = (int)(122_880_000 / decimation);
-                    res = (double)rate / (double)Resolution;
+                    captureLength = (double)rate / (double)Resolution;
                 }
 
                 ASRV.IQProfileIn.DecimateFactor = (uint)decimation;
@@ -399,21 +399,21 @@ public class Asrv20 : AnalyserBase
         for (int i = 0; i < FullProgress; i++)
         {
             // Starts empty, so a hop skipped by cancellation adds nothing before the return.
-            float[] tempValue = new float[0];
+            float[] hopSpectrum = new float[0];
             if (!cancelReadToken.IsCancellationRequested)
             {
                 isGettingData = true;
-                int status = ASRV.Sweep_GetPartialSpectrum(out tempValue, out var tempFrequency, out int samplesToBeAdded);
+                int status = ASRV.Sweep_GetPartialSpectrum(out hopSpectrum, out var tempFrequency, out int hopIndex);
                 // The first hop sets LastError; a later hop changes it only with an error.
                 if (i == 0 || status != 0)
-                    LastError = DecryptionErrors(status);
+                    LastError = ErrorFromStatus(status);
             }
             else
             {
                 stopped();
                 return null;
             }
-            foreach (var value in tempValue)
+            foreach (var value in hopSpectrum)
             {
                 valueSpectrum.Add(value);
             }
@@ -451,13 +451,13 @@ public class Asrv20 : AnalyserBase
 
         iQData.Spectrum_dBm = new double[size];
 
-        var temp = new double[size];
+        var levels_dBm = new double[size];
         for (int i = 0; i < iQData.Spectrum_dBm.Length; i++) 
         {
             // Magnitude divided by N undoes the unscaled transform. Example: a constant of
             // amplitude 1 over 1024 samples gives bin 0 = 1024, which becomes 1 V.
-            temp[i] = Math.Sqrt(Ic[i] * Ic[i] + Qc[i] * Qc[i])/size;
-            temp[i] = ConverterUnitsMeasure.Convert(temp[i], TypeUnitMeasure.V, TypeUnitMeasure.dBm, 50);
+            levels_dBm[i] = Math.Sqrt(Ic[i] * Ic[i] + Qc[i] * Qc[i])/size;
+            levels_dBm[i] = ConverterUnitsMeasure.Convert(levels_dBm[i], TypeUnitMeasure.V, TypeUnitMeasure.dBm, 50);
         }
 
         
@@ -465,8 +465,8 @@ public class Asrv20 : AnalyserBase
         // bin is never written and stays 0.
         for(int i = 0; i < iQData.Spectrum_dBm.Length/2; i++) 
         {
-            iQData.Spectrum_dBm[i] = temp[temp.Length / 2 + i];
-            iQData.Spectrum_dBm[temp.Length / 2 + i] = temp[i];
+            iQData.Spectrum_dBm[i] = levels_dBm[levels_dBm.Length / 2 + i];
+            iQData.Spectrum_dBm[levels_dBm.Length / 2 + i] = levels_dBm[i];
         }
 
         return iQData;
