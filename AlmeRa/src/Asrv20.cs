@@ -316,21 +316,21 @@ public class Asrv20 : AnalyserBase
                 // 4096, until the rate divided by Resolution is at most 300000 samples. Example: rate
                 // 122880000 with Resolution 1 gives 122880000, and doubling continues until the
                 // rate is 300000 or less.
-                decimation = GetDecimation(122_880_000, 128, 4096, Span, out sampleRate);
+                decimation = GetDecimation(ASRV.NATIVE_SAMPLE_RATE, 128, ASRV.MAX_DECIMATION, Span, out sampleRate);
 
-                rate = (int)(122_880_000 / decimation);
-                captureLength = (double)rate / (double)Resolution;
+                rate = ASRV.NATIVE_SAMPLE_RATE / decimation;
+                captureLength = rate / Resolution;
                 while (captureLength > 300_000 && decimation < ASRV.MAX_DECIMATION)
                 {
                     decimation *= 2;
-                    rate = (int)(122_880_000 / decimation);
-                    captureLength = (double)rate / (double)Resolution;
+                    rate = ASRV.NATIVE_SAMPLE_RATE / decimation;
+                    captureLength = rate / Resolution;
                 }
 
                 ASRV.IQProfileIn.DecimateFactor = (uint)decimation;
                 // TriggerLength is rate divided by Resolution, so one capture spans 1/Resolution
                 // seconds and its FFT bins are Resolution Hz apart, matching TraceBinSize.
-                ASRV.IQProfileIn.TriggerLength = (ulong)((double)rate / (double)Resolution);
+                ASRV.IQProfileIn.TriggerLength = (ulong)(rate / Resolution);
 
                 // RealSpan is the decimated sample rate, which is the widest span one complex
                 // capture can cover.
