@@ -313,9 +313,9 @@ public class Asrv20 : AnalyserBase
                 ASRV.IQProfileIn.GainStrategy = htra_api.GainStrategy_TypeDef.HighLinearityPreferred;
 
                 // Starts from a 122.88 MHz base clock. The loop then doubles the decimation, up to
-                // 4096, until the rate divided by Resolution is at most 300000 samples. Example: rate
-                // 122880000 with Resolution 1 gives 122880000, and doubling continues until the
-                // rate is 300000 or less.
+                // 4096, until the rate divided by Resolution is at most 300000 samples. Example:
+                // 122880000 / 128 = 960000 with Resolution 1 gives 960000 samples, so the
+                // decimation is doubled twice to 512 and the rate becomes 240000.
                 decimation = GetDecimation(ASRV.NATIVE_SAMPLE_RATE, 128, ASRV.MAX_DECIMATION, Span, out sampleRate);
 
                 rate = ASRV.NATIVE_SAMPLE_RATE / decimation;
@@ -438,7 +438,7 @@ public class Asrv20 : AnalyserBase
             Im = Array.ConvertAll(Q, x => (double)x),
         };
 
-        // The FFT works in place, so copies are made to keep iQData.I and Q as raw samples.
+        // The FFT works in place, so copies are made to keep iQData.Re and Im as raw samples.
         var Ic = new double[size];
         var Qc = new double[size];
 
