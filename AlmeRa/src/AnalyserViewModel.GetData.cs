@@ -12,30 +12,30 @@ namespace AlmeRa
   {
     public int GetDecimation(double nativeSampleRate, int minDecimation, int maxDecimation, double span, out double samplingRate)
     {
-      int tempDec = 0;
+      int decimation = 0;
       // Counts how many times the native rate can be halved while staying at or above the span.
       // Example: native 80e6, span 5e6 gives rates 80, 40, 20, 10 and 5 MHz, so five passes.
       for (double dOut = nativeSampleRate; dOut >= span; dOut/=2)
-        tempDec++;
+        decimation++;
       // One pass is dropped and the exponent is then reduced by one more below. In the example, 5
       // becomes 4 and the decimation is 2^3 = 8, so the output rate is 10 MHz, twice the span.
-      tempDec--;
+      decimation--;
       // When the span is at or above the native rate, or at most twice below it, the result falls
       // back to decimation 1 before clamping.
-      if (tempDec > 0)
-        tempDec = (int)Math.Pow(2, tempDec-1);
+      if (decimation > 0)
+        decimation = (int)Math.Pow(2, decimation-1);
       else
-        tempDec = 1;
+        decimation = 1;
       // Clamping happens after the power-of-two step. A min or max that is not a power of two is
       // returned as it stands.
-      if (tempDec < minDecimation)
-        tempDec = minDecimation;
-      if (tempDec > maxDecimation)
-        tempDec = maxDecimation;
+      if (decimation < minDecimation)
+        decimation = minDecimation;
+      if (decimation > maxDecimation)
+        decimation = maxDecimation;
       // samplingRate always matches the returned, clamped decimation, so callers must read both
       // together.
-      samplingRate = (double)(nativeSampleRate / tempDec);
-      return (tempDec);
+      samplingRate = nativeSampleRate / decimation;
+      return (decimation);
     }
 
     /// <summary>
@@ -143,7 +143,7 @@ namespace AlmeRa
                           // switch; a later chunk that succeeds does not clear it.
                           status = ASRV.Sweep_GetPartialSpectrum(out spectrum_asrv, out double[] frequencies, out int len);
                           if (LastError == Errors.NoError)
-                            LastError = DecryptionErrors(status);
+                            LastError = ErrorFromStatus(status);
                         }
                       });
                     }
@@ -159,7 +159,7 @@ namespace AlmeRa
                     {
                       for (int j = 0; j < spectrum_asrv.Length; j++)
                       {
-                        full_spectrum_dBm.Add((double)spectrum_asrv[j]);
+                        full_spectrum_dBm.Add(spectrum_asrv[j]);
                       }
                     }
                     CurrentProgress = i;
@@ -378,11 +378,11 @@ namespace AlmeRa
         {
           // The check uses the new spectrum; a read that ended with an error keeps its error. When
           // AutoRefLevel rejects it, the suggested level is applied and this read is thrown away.
-          if (AutoRefLevel(new_spectrum_dBm, RefLevel, RefLevelMinimum, RefLevelMaximum, out double refLevel))
+          if (AutoRefLevel(new_spectrum_dBm, RefLevel, RefLevelMinimum, RefLevelMaximum, out double newRefLevel))
             LastError = Errors.NoError;
           else
           {
-            RefLevel = refLevel;
+            RefLevel = newRefLevel;
             return false;
           }
         }
@@ -487,7 +487,7 @@ namespace AlmeRa
                 spectrum[i] = ConverterUnitsMeasure.Convert((double)spectrum_asrv[i], TypeUnitMeasure.dBm, unitMeasure, 50);
               }
 
-              return DecryptionErrors(status);
+              return ErrorFromStatus(status);
             }
           case TypeAnalyser.SM200B: // Анализатор-СМ200В
           case TypeAnalyser.SA124B: // Анализатор-SA124B
@@ -576,7 +576,7 @@ namespace AlmeRa
     /// Maps device status codes to Errors. Only -15, -12 and 0 are recognised, and every other
     /// status becomes OtherError.
     /// </summary>
-    private Errors DecryptionErrors(int status)
+    private Errors ErrorFromStatus(int status)
     {
       if (status == -15)
         return Errors.ErrorAnalyserRefClock;
@@ -636,7 +636,7 @@ namespace AlmeRa
               {
                 spectrum[i] = ConverterUnitsMeasure.Convert(spectrum_dBm[i], TypeUnitMeasure.dBm, unitMeasure, 50);
               }
-                return DecryptionErrors(status);
+                return ErrorFromStatus(status);
             }
           case TypeAnalyser.Simulator: // анализатор-симулятор
             {
