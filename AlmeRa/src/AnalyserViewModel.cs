@@ -412,19 +412,19 @@ namespace AlmeRa
                                         double refLevel, double refLevelMinimum, double refLevelMaximum,
                                         out double newRefLevel)
         {
-            double m, max;
+            double headroom, max;
             max = spectrum_dBm.Max();
             // Rounds the strongest bin up to the next multiple of 5 dB with at least 5 dB of
             // headroom. Example: a peak of -23.4 gives 5 * ceil(-18.4 / 5) = 5 * -3 = -15; a peak
             // of -20 gives 5 * ceil(-15 / 5) = -15.
             newRefLevel = 5.0 * Math.Ceiling((max + 5) / 5.0);
             // Equals refLevel - max; the +1000 terms cancel algebraically. Example: refLevel -10
-            // with a peak of -17 gives m = 7.
-            m = refLevel + 1000 - (max + 1000);
+            // with a peak of -17 gives headroom = 7.
+            headroom = refLevel + 1000 - (max + 1000);
             // When the current level sits above the peak by more than 0 and at most 10 dB, it is
             // kept and true is returned, but newRefLevel still holds the rounded proposal and not
             // refLevel.
-            if (m <= 10 && m > 0)
+            if (headroom <= 10 && headroom > 0)
                 return true;
             // A proposal below the range is clamped to the minimum. The result is true only when
             // the level is already at that minimum, so a caller looping on false stops instead of

@@ -22,10 +22,10 @@ public static class AnalysersTools
         double currentMaxLevel = spectrum_dBm.Max();
         newRefLevel = 5 *  Math.Ceiling((currentMaxLevel + attenuatorLevelMargin) / 5);
         // The maxGainLevel terms cancel, so this is refLevel minus peak, the headroom.
-        double plaint = refLevel + maxGainLevel - (currentMaxLevel + maxGainLevel);
+        double headroom = refLevel + maxGainLevel - (currentMaxLevel + maxGainLevel);
 
         // Уровень максимального сигнала в допустимых пределах
-        if (plaint <= thresholdLevel && plaint > 0)
+        if (headroom <= thresholdLevel && headroom > 0)
             return true;
         // Нижний предел диапазона уровней
         if (newRefLevel < refLevelMinimum)
