@@ -382,12 +382,12 @@ namespace AlmeRa
                             // to 512, giving 240 kHz.
                             int decimation = GetDecimation(122_880_000, 128, 4096, Span, out var rawSampleRate);
                             int sampleRate = (int)(122_880_000 / decimation);
-                            double RBW_TEMP = sampleRate / Resolution;
-                            while (RBW_TEMP > 300_000.0 && decimation < ASRV.MAX_DECIMATION)
+                            double captureLength = sampleRate / Resolution;
+                            while (captureLength > 300_000.0 && decimation < ASRV.MAX_DECIMATION)
                             {
                                 decimation *= 2;
                                 sampleRate = (int)(122_880_000 / decimation);
-                                RBW_TEMP = sampleRate / Resolution;
+                                captureLength = sampleRate / Resolution;
                             }
                             ASRV.IQProfileIn.DecimateFactor = (uint)decimation;
                             // The trigger length is the number of samples that makes bins exactly
@@ -515,15 +515,15 @@ namespace AlmeRa
                             }
                             // If the current attenuation is not in the new list, it falls back to
                             // the first entry (0 dB) so the selector always holds a valid item.
-                            bool isINList = false;
+                            bool isInList = false;
                             foreach(var att in AttenuatorList)
                             {
                                 if(att.Item1 == AttenuatorFromList.Item1)
                                 {
-                                    isINList = true; break;
+                                    isInList = true; break;
                                 }
                             }
-                            if (!isINList) AttenuatorFromList = AttenuatorList[0];
+                            if (!isInList) AttenuatorFromList = AttenuatorList[0];
                         }
 
                         // The EHO shares one code path for both outputs; switching the handle
@@ -722,9 +722,9 @@ namespace AlmeRa
                                 // Sweep info is valid only after initiate, so TraceBinSize and
                                 // TraceStartFrequency are read afterwards.
                                 sa_api.saInitiate(id_sh, sa_api.SA_SWEEPING, 0);
-                                int driveId = 0;
+                                int sweepLength = 0;
                                 double traceStart = 0, traceBin = 0;
-                                sa_api.saQuerySweepInfo(id_sh, ref driveId, ref traceStart, ref traceBin);
+                                sa_api.saQuerySweepInfo(id_sh, ref sweepLength, ref traceStart, ref traceBin);
                                 TraceBinSize = traceBin;
                                 TraceStartFrequency = traceStart;
 
@@ -732,7 +732,7 @@ namespace AlmeRa
                                 StopFrequency = CentralFrequency + Span / 2;
                                 // The first value returned by the sweep-info query is used as the
                                 // progress total.
-                                FullProgress = driveId;
+                                FullProgress = sweepLength;
 
                                 break;
                             case TypeModeAnalyser.IQStream:
@@ -746,13 +746,13 @@ namespace AlmeRa
                                 if(RealSpan < Span) Span = RealSpan;
                                 if ((Type == TypeAnalyser.PARNAS_EHO_12E && OutParnasEHO.Item1 == TypeAnalyser.SA124B) || Type == TypeAnalyser.SA124B)
                                 {
-                                    double value = SignalHound.GetMaximumBandwidth(decimation, TypeAnalyser.SA124B);
-                                    if (Span > value) Span = value;
+                                    double maximumBandwidth = SignalHound.GetMaximumBandwidth(decimation, TypeAnalyser.SA124B);
+                                    if (Span > maximumBandwidth) Span = maximumBandwidth;
                                 }
                                 else if ((Type == TypeAnalyser.PARNAS_EHO_12E && OutParnasEHO.Item1 == TypeAnalyser.SA44B) || Type == TypeAnalyser.SA44B)
                                 {
-                                    double value = SignalHound.GetMaximumBandwidth(decimation, TypeAnalyser.SA44B);
-                                    if (Span > value) Span = value;
+                                    double maximumBandwidth = SignalHound.GetMaximumBandwidth(decimation, TypeAnalyser.SA44B);
+                                    if (Span > maximumBandwidth) Span = maximumBandwidth;
                                 }
                                 // RealSpan is rounded to a whole multiple of Resolution so the
                                 // trace bins divide it exactly. Example: 486 111 Hz at 10 Hz
@@ -911,8 +911,8 @@ namespace AlmeRa
                                 SamplingRate = rawSampleRate;
                                 RealSpan =SamplingRate;
                                 if (RealSpan < Span) Span = RealSpan;
-                                double value = SignalHound.GetMaximumBandwidth(decimation, Type);
-                                if (Span > value) Span = value;
+                                double maximumBandwidth = SignalHound.GetMaximumBandwidth(decimation, Type);
+                                if (Span > maximumBandwidth) Span = maximumBandwidth;
                                 bb_api.bbConfigureCenterSpan(id_sh, CentralFrequency, Span);
                                 bb_api.bbConfigureRefLevel(id_sh, RefLevel);
                                 bb_api.bbConfigureGainAtten(id_sh, gain, attenuator);
@@ -1047,12 +1047,12 @@ namespace AlmeRa
                                 RealSpan = SamplingRate;
                                 if (RealSpan < Span)  Span = RealSpan;
                                 if (RealSpan < Span) Span = RealSpan;
-                                double  value = SignalHound.GetMaximumBandwidth(decimation, Type);
-                                if (Span > value) Span = value;
+                                double  maximumBandwidth = SignalHound.GetMaximumBandwidth(decimation, Type);
+                                if (Span > maximumBandwidth) Span = maximumBandwidth;
                                 sm_api.smSetIQSampleRate(id_sh, decimation);
                                 // The IQ filter is set to the model maximum for this decimation,
                                 // which may be wider than the clipped Span.
-                                sm_api.smSetIQBandwidth(id_sh, SmBool.smFalse, value);
+                                sm_api.smSetIQBandwidth(id_sh, SmBool.smFalse, maximumBandwidth);
                                 sm_api.smConfigure(id_sh, SmMode.smModeIQStreaming);
 
                                 StartFrequency = CentralFrequency - Span / 2;
