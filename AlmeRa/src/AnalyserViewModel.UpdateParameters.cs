@@ -167,7 +167,7 @@ namespace AlmeRa
                             // between 1 and 1000. RealSpan is the rate that decimation produces;
                             // the visible Span is only clipped down to it, never widened. As for
                             // BB, the IQ bandwidth is the clipped Span, which lies in the range.
-                            int decimationSweep = GetDecimation(100_000_000, 1, 1000, Span, out var samplingRateSweep);
+                            int decimationSweep = GetDecimation(SpectrumAnalyzer.SampleRate, SpectrumAnalyzer.MinDecimation, SpectrumAnalyzer.MaxDecimation, Span, out var samplingRateSweep);
                             SamplingRate = samplingRateSweep;
                             RealSpan = SamplingRate;
                             if (RealSpan < Span) Span = RealSpan;
@@ -380,13 +380,13 @@ namespace AlmeRa
                             // by Resolution is at most 300 kHz. Example: at 122.88 MHz / 128 = 960
                             // kHz and 1 Hz resolution the ratio is 960 000, so it is doubled twice
                             // to 512, giving 240 kHz.
-                            int decimation = GetDecimation(122_880_000, 128, 4096, Span, out var rawSampleRate);
-                            int sampleRate = (int)(122_880_000 / decimation);
+                            int decimation = GetDecimation(ASRV.NATIVE_SAMPLE_RATE, 128, ASRV.MAX_DECIMATION, Span, out var rawSampleRate);
+                            int sampleRate = ASRV.NATIVE_SAMPLE_RATE / decimation;
                             double captureLength = sampleRate / Resolution;
                             while (captureLength > 300_000.0 && decimation < ASRV.MAX_DECIMATION)
                             {
                                 decimation *= 2;
-                                sampleRate = (int)(122_880_000 / decimation);
+                                sampleRate = ASRV.NATIVE_SAMPLE_RATE / decimation;
                                 captureLength = sampleRate / Resolution;
                             }
                             ASRV.IQProfileIn.DecimateFactor = (uint)decimation;
@@ -782,11 +782,11 @@ namespace AlmeRa
                         switch (RefClock.Item1)
                         {
                             case TypeRefClockAnalyser.In:
-                                bb_api.bbSetTgReference(id_sh, (uint)bb_api.TG_REF_EXTERNAL_IN); break;
+                                bb_api.bbSetTgReference(id_sh, bb_api.TG_REF_EXTERNAL_IN); break;
                             case TypeRefClockAnalyser.Out:
-                                bb_api.bbSetTgReference(id_sh, (uint)bb_api.TG_REF_INTERNAL_OUT); break;
+                                bb_api.bbSetTgReference(id_sh, bb_api.TG_REF_INTERNAL_OUT); break;
                             case TypeRefClockAnalyser.Disable:
-                                bb_api.bbSetTgReference(id_sh, (uint)bb_api.TG_REF_UNUSED); break;
+                                bb_api.bbSetTgReference(id_sh, bb_api.TG_REF_UNUSED); break;
                         }
                         // BB60C uses the same 0–30 dB index table as the SA124B path.
                         int attenuator = bb_api.BB_AUTO_ATTEN;
@@ -1037,7 +1037,7 @@ namespace AlmeRa
                             case TypeModeAnalyser.Demodulation:
                                 IsAvailableSpurRejection = false;
                                 // The SM200B IQ path uses a 50 MHz base rate.
-                                int decimation = GetDecimation(50_000_000, 1, sm_api.SM_MAX_IQ_DECIMATION, Span, out var rawSampleRate);
+                                int decimation = GetDecimation(SM.SM_SAMPLE_RATE_NATIVE, 1, sm_api.SM_MAX_IQ_DECIMATION, Span, out var rawSampleRate);
                                 sm_api.smSetIQCenterFreq(id_sh, CentralFrequency);
 
 
