@@ -89,14 +89,14 @@ public partial class AnalyserViewModel : ObservableObject
     /// as given and may be null. A type with no case here keeps only the mode list and the field
     /// defaults.
     /// </summary>
-    public AnalyserViewModel(TypeAnalyser type, string name = "",string serilaNumber = "", int? sh_handle = null, int? sh_handle_124 = null,int? sh_handle_44 = null)
+    public AnalyserViewModel(TypeAnalyser type, string name = "",string serialNumber = "", int? sh_handle = null, int? sh_handle_124 = null,int? sh_handle_44 = null)
     {
         this.sh_handle = sh_handle;
         this.sh_handle_124 = sh_handle_124;
         this.sh_handle_44 = sh_handle_44;
         Type = type;
         Name = name;
-        SerialNumber = serilaNumber;
+        SerialNumber = serialNumber;
         // Every model offers the same two modes; only the per-model settings below differ.
         ModeList = new List<Tuple<TypeModeAnalyser, string>>() { TupleModeAnalyser.Sweeping, TupleModeAnalyser.IQStream };
         switch (type)
