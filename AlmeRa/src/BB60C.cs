@@ -123,43 +123,44 @@ namespace AlmeRa
 
 			// Without a manual choice the device picks the attenuation. In manual mode each 10 dB
 			// step maps to the index 0 to 3.
-			int changingAttonust = bb_api.BB_AUTO_ATTEN;
+			int attenuator = bb_api.BB_AUTO_ATTEN;
 			if (!IsAutoAttenuator)
 			{
 				switch (AttenuatorFromList.Item1)
 				{
 					case TypeAttenuatorAnalyser._0dB:
-						changingAttonust = 0;
+						attenuator = 0;
 						break;
 					case TypeAttenuatorAnalyser._10dB:
-						changingAttonust = 1;
+						attenuator = 1;
 						break;
 					case TypeAttenuatorAnalyser._20dB:
-						changingAttonust = 2;
+						attenuator = 2;
 						break;
 					case TypeAttenuatorAnalyser._30dB:
-						changingAttonust = 3;
+						attenuator = 3;
 						break;
 				}
 			}
 
-			// The gain index caps at 2, so 30 dB and 35 dB both send the same index.
-			int changingGainust = bb_api.BB_AUTO_GAIN;
+			// Without a manual choice the device picks the gain. In manual mode the 0, 5, 30 and 35 dB
+			// steps map to the index 0 to 3.
+			int gain = bb_api.BB_AUTO_GAIN;
 			if (!IsAutoGain)
 			{
 				switch (Gain.Item1)
 				{
 					case TypeGainAnalyser._0dB:
-						changingGainust = 0;
+						gain = 0;
 						break;
 					case TypeGainAnalyser._5dB:
-						changingGainust = 1;
+						gain = 1;
 						break;
 					case TypeGainAnalyser._30dB:
-						changingGainust = 2;
+						gain = 2;
 						break;
 					case TypeGainAnalyser._35dB:
-						changingGainust = 3;
+						gain = 3;
 						break;
 				}
 			}
@@ -178,19 +179,19 @@ namespace AlmeRa
 
 					bb_api.bbConfigureCenterSpan(bb_handle, CentralFrequency, Span);
 					bb_api.bbConfigureRefLevel(bb_handle, RefLevel);
-					bb_api.bbConfigureGainAtten(bb_handle, changingGainust, changingAttonust);
+					bb_api.bbConfigureGainAtten(bb_handle, gain, attenuator);
 
-					uint windowsFunct = bb_api.BB_RBW_SHAPE_NUTTALL;
+					uint rbwShape = bb_api.BB_RBW_SHAPE_NUTTALL;
 					switch (Window.Item1)
 					{
 						case TypeWindowAnalyser.Nuttall:
-							windowsFunct = bb_api.BB_RBW_SHAPE_NUTTALL;
+							rbwShape = bb_api.BB_RBW_SHAPE_NUTTALL;
 							break;
 						case TypeWindowAnalyser.FlatTop:
-							windowsFunct = bb_api.BB_RBW_SHAPE_FLATTOP;
+							rbwShape = bb_api.BB_RBW_SHAPE_FLATTOP;
 							break;
 						case TypeWindowAnalyser.Gaussian_CISPR:
-							windowsFunct = bb_api.BB_RBW_SHAPE_CISPR;
+							rbwShape = bb_api.BB_RBW_SHAPE_CISPR;
 							break;
 					}
 
@@ -219,7 +220,7 @@ namespace AlmeRa
 					}
 
 					IsAvailableSpurRejection = true;
-					bb_api.bbConfigureSweepCoupling(bb_handle, RBW, VBW, 1e-3, windowsFunct, spurRej);
+					bb_api.bbConfigureSweepCoupling(bb_handle, RBW, VBW, 1e-3, rbwShape, spurRej);
 
 
 					// RMS always uses log scale. Linear units ask the device for a linear scale so
@@ -303,7 +304,7 @@ namespace AlmeRa
 
 					bb_api.bbConfigureCenterSpan(bb_handle, CentralFrequency, Span);
 					bb_api.bbConfigureRefLevel(bb_handle, RefLevel);
-					bb_api.bbConfigureGainAtten(bb_handle, changingGainust, changingAttonust);
+					bb_api.bbConfigureGainAtten(bb_handle, gain, attenuator);
 					bb_api.bbConfigureIQ(bb_handle, decimation, Span);
 					bb_api.bbInitiate(bb_handle, bb_api.BB_STREAMING, bb_api.BB_STREAM_IQ);
 
