@@ -156,15 +156,15 @@ namespace AlmeRa
 			float[] min = new float[sweepLength];
 			double[] data = new double[sweepLength];
 
-			int outsweepstart = 0, outnSweepsSet = 0;
+			int sweepStart = 0, sweepStop = 0;
 
 
-			// The progress fraction uses outnSweepsSet out of sweepLength. The loop exits only
+			// The progress fraction uses sweepStop out of sweepLength. The loop exits only
 			// when the device reports every point as set.
 			FullProgress = sweepLength;
 
 
-			while (outnSweepsSet != sweepLength)
+			while (sweepStop != sweepLength)
 			{
 				// Cancelling mid-sweep returns null, which leaves the partial min and max buffers
 				// unused.
@@ -175,8 +175,8 @@ namespace AlmeRa
 				}
 				isGettingData = true;
 
-				sa_api.saGetPartialSweep_32f(sa_handle, max, min, ref outsweepstart, ref outnSweepsSet);
-				CurrentProgress = outnSweepsSet;
+				sa_api.saGetPartialSweep_32f(sa_handle, max, min, ref sweepStart, ref sweepStop);
+				CurrentProgress = sweepStop;
 
 				if (!IsVisibleProgress && CurrentProgress / FullProgress <= 0.3)
 					IsVisibleProgress = true;
