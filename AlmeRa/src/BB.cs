@@ -34,7 +34,7 @@ public class BB
 		// silently.
 		for (int i = 0; i < _deviceCount; i++)
 			if ((int)bb_api.bbOpenDeviceBySerialNumber(ref _handle, _serials[i]) >= (int)bbStatus.bbNoError)
-				Devices.Add(new BB((int)_handle));
+				Devices.Add(new BB(_handle));
 	}
 	public BB(int handle)
 	{
