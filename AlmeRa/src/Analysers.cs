@@ -102,8 +102,8 @@ public partial class Analysers : ObservableObject
 
         if (types.Contains(TypeAnalyser.ASRV20))
         {
-            int initDevice = ASRV.InitDevice();
-            if (initDevice == 0)
+            int initStatus = ASRV.InitDevice();
+            if (initStatus == 0)
             {
                 // The profiles are loaded only after a successful init, before the device is
                 // listed.
@@ -112,7 +112,7 @@ public partial class Analysers : ObservableObject
                 ASRV.IQToSpectrumProfileIn = ASRV.IQToSpectrum_GetProfileInit();
                 ViewModel.ListAnalysers.Add(new AnalyserViewModel(TypeAnalyser.ASRV20, "АСРВ-20", ASRV.DeviceInfo.DeviceUID.ToString()));
             }
-            else if (initDevice == -3)
+            else if (initStatus == -3)
             {
                 await ShowMessageNotFoundFilesCalibration();
                 return false;
@@ -144,23 +144,23 @@ public partial class Analysers : ObservableObject
             SA.InitDevices();
             int? device_124b_handle = null;
             int? device_44b_handle = null;
-            string _serialNumber = "";
+            string serialNumber = "";
             foreach (var item in SA.Devices)
             {
                 if (item.deviceType == saDeviceType.saDeviceTypeSA124B && device_124b_handle == null)
                 {
-                    _serialNumber += item.serialNumber;
+                    serialNumber += item.serialNumber;
                     device_124b_handle = item.handle;
                 }
                 else if (item.deviceType == saDeviceType.saDeviceTypeSA44B && device_44b_handle == null)
                 {
-                    _serialNumber += item.serialNumber;
+                    serialNumber += item.serialNumber;
                     device_44b_handle = item.handle;
                 }
             }
             if (device_124b_handle != null && device_44b_handle != null)
             {
-                ViewModel.ListAnalysers.Add(new AnalyserViewModel(TypeAnalyser.PARNAS_EHO_12E, "ПАРНАС-ЭХО12Е", _serialNumber, null, device_124b_handle, device_44b_handle));
+                ViewModel.ListAnalysers.Add(new AnalyserViewModel(TypeAnalyser.PARNAS_EHO_12E, "ПАРНАС-ЭХО12Е", serialNumber, null, device_124b_handle, device_44b_handle));
             }
         }
 
