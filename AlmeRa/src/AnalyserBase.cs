@@ -561,8 +561,8 @@ namespace AlmeRa
             // The unit is captured once, so a change made during the read cannot mix units within
             // one spectrum.
             ParnasBaseControls.TypeUnitMeasure unitMeasure = UnitMeasure.Item1;
-            double[] values = Array.Empty<double>();
-            double[] spectrum_dBm_ = Array.Empty<double>();
+            double[] newSpectrum = Array.Empty<double>();
+            double[] newSpectrum_dBm = Array.Empty<double>();
             // The error is reset on every pass. It reflects only the latest spectrum.
             LastError = Errors.NoError;
             // This check runs before isGettingData is set, so stopped() sees a pass that has not
@@ -585,12 +585,11 @@ namespace AlmeRa
                     {
                         // Device data always arrives in dBm. Every point is converted from dB_mW
                         // to the chosen display unit.
-                        SweepData _sweep = sweep.GetValueOrDefault();
-                        spectrum_dBm_ = _sweep.Spectrum_dBm;
-                        values = new double[spectrum_dBm_.Length];
-                        for (int i = 0; i < spectrum_dBm_.Length; i++)
+                        newSpectrum_dBm = sweep.GetValueOrDefault().Spectrum_dBm;
+                        newSpectrum = new double[newSpectrum_dBm.Length];
+                        for (int i = 0; i < newSpectrum_dBm.Length; i++)
                         {
-                            values[i] = ParnasBaseControls.ConverterUnitsMeasure.Convert(spectrum_dBm_[i], ParnasBaseControls.TypeUnitMeasure.dB_mW, unitMeasure);
+                            newSpectrum[i] = ParnasBaseControls.ConverterUnitsMeasure.Convert(newSpectrum_dBm[i], ParnasBaseControls.TypeUnitMeasure.dB_mW, unitMeasure);
                         }
                     }
                     else
@@ -605,17 +604,16 @@ namespace AlmeRa
                     await Task.Run(() => { iq = GetIQData(); });
                     if (iq != null)
                     {
-                        IQData _iq = iq.GetValueOrDefault();
-                        spectrum_dBm_ = _iq.Spectrum_dBm;
-                        values = new double[spectrum_dBm_.Length];
-                        for (int i = 0; i < spectrum_dBm_.Length; i++)
+                        newSpectrum_dBm = iq.GetValueOrDefault().Spectrum_dBm;
+                        newSpectrum = new double[newSpectrum_dBm.Length];
+                        for (int i = 0; i < newSpectrum_dBm.Length; i++)
                         {
-                            values[i] = ParnasBaseControls.ConverterUnitsMeasure.Convert(spectrum_dBm_[i], ParnasBaseControls.TypeUnitMeasure.dB_mW, unitMeasure);
+                            newSpectrum[i] = ParnasBaseControls.ConverterUnitsMeasure.Convert(newSpectrum_dBm[i], ParnasBaseControls.TypeUnitMeasure.dB_mW, unitMeasure);
                         }
 
                         // Negative infinity in the dBm spectrum is taken as overflow. This check
                         // is made only in IQ mode.
-                        if (spectrum_dBm_.Contains(Double.NegativeInfinity))
+                        if (newSpectrum_dBm.Contains(Double.NegativeInfinity))
                         {
                             LastError = Errors.ErrorAnalyserOverflow;
                         }
@@ -623,10 +621,10 @@ namespace AlmeRa
                     break;
             }
             // Only a pass that read data replaces the trace; a missing IQ block keeps the last one.
-            if (spectrum_dBm_.Length != 0)
+            if (newSpectrum_dBm.Length != 0)
             {
-                Spectrum = values.ToList();
-                Spectrum_dBm = spectrum_dBm_.ToList();
+                Spectrum = newSpectrum.ToList();
+                Spectrum_dBm = newSpectrum_dBm.ToList();
             }
             isGettingData = false;
             return true;
