@@ -240,7 +240,7 @@ namespace AlmeRa.SpectrumAnalyzerSimulator
             parameters.CenterFrequency = Math.Max(MinFrequency, Math.Min(MaxFrequency, parameters.CenterFrequency));
             parameters.Bandwidth = Math.Max(MinBandwidth, Math.Min(MaxBandwidth, parameters.Bandwidth));
             parameters.ReferenceLevel = Math.Max(MinRefLevel, Math.Min(MaxRefLevel, parameters.ReferenceLevel));
-            parameters.Decimation = Math.Max(1, Math.Min(MaxDecimation, parameters.Decimation));
+            parameters.Decimation = Math.Max(MinDecimation, Math.Min(MaxDecimation, parameters.Decimation));
             parameters.SamplesCount = Math.Max(MinSamplesCount, Math.Min(MaxSamplesCount, parameters.SamplesCount));
 
             if (parameters.CenterFrequency - parameters.Bandwidth / 2 < MinFrequency ||
