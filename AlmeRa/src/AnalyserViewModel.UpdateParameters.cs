@@ -377,9 +377,9 @@ namespace AlmeRa
                             ASRV.IQProfileIn.GainStrategy = htra_api.GainStrategy_TypeDef.HighLinearityPreferred;
                             // Decimation is taken from a 122.88 MHz base rate, within the range
                             // 128 to 4096, and then doubled, up to 4096, until sample rate divided
-                            // by Resolution is at most 300 kHz. Example: at 122.88 MHz / 128 = 960
-                            // kHz and 1 Hz resolution the ratio is 960 000, so it is doubled twice
-                            // to 512, giving 240 kHz.
+                            // by Resolution is at most 300 000 samples. Example: at 122.88 MHz / 128
+                            // = 960 kHz and 1 Hz resolution the ratio is 960 000, so it is doubled
+                            // twice to 512, giving 240 kHz.
                             int decimation = GetDecimation(ASRV.NATIVE_SAMPLE_RATE, 128, ASRV.MAX_DECIMATION, Span, out var rawSampleRate);
                             int sampleRate = ASRV.NATIVE_SAMPLE_RATE / decimation;
                             double captureLength = sampleRate / Resolution;
