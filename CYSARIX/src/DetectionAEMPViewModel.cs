@@ -324,7 +324,7 @@ namespace CYSARIX
             DataToResearchAemp = GetFrequenciesToResearch();
             if (DataToResearchAemp.Count == 0)
             {
-                await ShowMassegeNoFoundFrequenciesToResearch();
+                await ShowMessageNoFoundFrequenciesToResearch();
                 return false;
             }
             if (!await ShowMessageToResearch())

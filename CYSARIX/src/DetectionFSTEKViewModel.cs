@@ -375,7 +375,7 @@ public partial class DetectionFSTEKViewModel : MethodHFViewModel
 
         if (DataToResearch.Count == 0)
         {
-            await ShowMassegeNoFoundFrequenciesToResearch();
+            await ShowMessageNoFoundFrequenciesToResearch();
             return false;
         }
 
@@ -391,7 +391,7 @@ public partial class DetectionFSTEKViewModel : MethodHFViewModel
     /// Показать сообщения о том что не найдены опасные частоты
     /// </summary>
     /// <returns></returns>
-    public async Task ShowMassegeNoFoundFrequenciesToResearch()
+    public async Task ShowMessageNoFoundFrequenciesToResearch()
     {
         await MessageBoxWindow.ShowInfo("Опасных частот не обнаружено!");
     }

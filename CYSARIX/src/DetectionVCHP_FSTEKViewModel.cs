@@ -93,7 +93,7 @@ namespace CYSARIX
             if (DataToResearchVCHP.Count == 0)
             {
                 // действие при отсутствии опасных частот
-                await ShowMassegeNoFoundFrequenciesToResearch();
+                await ShowMessageNoFoundFrequenciesToResearch();
                 return false;
             }
 

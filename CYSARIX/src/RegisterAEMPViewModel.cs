@@ -304,7 +304,7 @@ namespace CYSARIX
             DataToResearchAEMP = GetDataToDetection();
             if (DataToResearchAEMP.Count == 0)
             {
-                await ShowMassegeNoFoundFrequenciesToResearch();
+                await ShowMessageNoFoundFrequenciesToResearch();
                 return false;
             }
             if (!await ShowMessageToResearch())
