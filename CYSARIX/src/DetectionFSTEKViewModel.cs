@@ -1072,19 +1072,19 @@ public partial class DetectionFSTEKViewModel : MethodHFViewModel
     /// </summary>
     /// <param name="signalAndNoise"></param>
     /// <param name="noise"></param>
-    /// <param name="LogScale"></param>
+    /// <param name="logScale"></param>
     /// <param name="isCalculateSignal">Вычислить мощность сигнала? True(по умолчанию) False-входящий параметр это мощность сигнала</param>
     /// <returns></returns>
     public static (double signalAndNoise, double noise, double ecNo) funcECHOGetSNR(
-        double signalAndNoise, double noise, bool LogScale, bool isCalculateSignal = true)
+        double signalAndNoise, double noise, bool logScale, bool isCalculateSignal = true)
     {
         // When isCalculateSignal is false the input is treated as the signal itself; either way
         // the signal is clamped so it is never below noise, and the signal+noise returned is this
         // clamped signal.
-        var signal = isCalculateSignal ? ToolsMethodHF.Psignal(signalAndNoise, noise, LogScale) : signalAndNoise;
+        var signal = isCalculateSignal ? ToolsMethodHF.Psignal(signalAndNoise, noise, logScale) : signalAndNoise;
         signal = signalAndNoise < noise ? noise : signal;
         signal = signal < noise ? noise : signal;
         signalAndNoise = signal;
-        return (signalAndNoise, noise, GetSNR(signalAndNoise, noise, LogScale));
+        return (signalAndNoise, noise, GetSNR(signalAndNoise, noise, logScale));
     }
 }
