@@ -120,14 +120,14 @@ namespace CYSARIX
             List<(double, double)> data = new List<(double, double)>();
             for (int indexRow = 0; indexRow < TableResult.DataTable.Rows.Count; indexRow++)
             {
-                if (TableResult.GetValueCellDouble(Column_F_HF, indexRow, out var F)
-                 && TableResult.GetValueCellDouble(Column_Carrier, indexRow, out var Carrier)
-                 && TableResult.GetValueCellDouble(Column_SNR, indexRow, out var Snr)
-                 && Snr >= Limit)
+                if (TableResult.GetValueCellDouble(Column_F_HF, indexRow, out var frequency)
+                 && TableResult.GetValueCellDouble(Column_Carrier, indexRow, out var carrier)
+                 && TableResult.GetValueCellDouble(Column_SNR, indexRow, out var snr)
+                 && snr >= Limit)
                 {
                     // The table stores MHz, so 150.5 becomes 150 500 000 Hz here.
-                    F = F * ExtensionsAnalyzer.MHzToHz;
-                    data.Add((F, Carrier));
+                    frequency = frequency * ExtensionsAnalyzer.MHzToHz;
+                    data.Add((frequency, carrier));
                 }
             }
 
@@ -150,8 +150,8 @@ namespace CYSARIX
         {
             // проверка электрической антенны
             TypeAntennaAnalyser = TypeToolMeasure.Electric;
-            // Both sensors have to pass the base check. The loop leaves TypeAntennaAnalyser set to
-            // CurrentCollector, which is the sensor used first in the sweep.
+            // Both sensors have to pass the base check. The second check leaves TypeAntennaAnalyser
+            // set to CurrentCollector, which is the sensor used first in the sweep.
             if (!base.CheckCorrectSwitch())
                 return false;
 
@@ -289,7 +289,7 @@ namespace CYSARIX
             int rowIndex = -1;
             for (int indexRow = 0; indexRow < TableResult.Rows.Count; indexRow++)
             {
-                if (TableResult.GetValueCellDouble(Column_F_HF, indexRow, out var F) && F == CurrentFrequencyHF / ExtensionsAnalyzer.MHzToHz)
+                if (TableResult.GetValueCellDouble(Column_F_HF, indexRow, out var frequency) && frequency == CurrentFrequencyHF / ExtensionsAnalyzer.MHzToHz)
                 {
                     rowIndex = indexRow;
                     break;
