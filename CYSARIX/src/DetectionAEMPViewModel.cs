@@ -158,10 +158,10 @@ namespace CYSARIX
         /// stays empty. A row is dropped if any of its three values fails to parse. An unreadable
         /// file, or one without a table, returns null.
         /// </summary>
-        public static DataTable LoadDataRegister(FileStream path)
+        public static DataTable LoadDataRegister(FileStream stream)
         {
             var ds = new DataSet();
-            try { ds.ReadXml(path); }
+            try { ds.ReadXml(stream); }
             catch { return null; }
             if (ds.Tables.Count == 0) return null;
             var table = new DataTable();
@@ -235,11 +235,11 @@ namespace CYSARIX
         /// value, the user is asked first. A refusal returns false and the table stays as it is. A
         /// yes clears the data once and returns true.
         /// </summary>
-        public static async Task<bool> CheckIsRunAutoSet(TableDataViewModel TableResult, ColumnTableDataViewModel Column_S_N, Action clear)
+        public static async Task<bool> CheckIsRunAutoSet(TableDataViewModel tableResult, ColumnTableDataViewModel column_S_N, Action clear)
         {
-            for (int i = 0; i < TableResult.Rows.Count; i++)
+            for (int i = 0; i < tableResult.Rows.Count; i++)
             {
-                if (TableResult.GetValueCellDouble(Column_S_N, i, out var snf))
+                if (tableResult.GetValueCellDouble(column_S_N, i, out _))
                 {
                     if (!await MethodHFViewModel.ShowMessageClearData()) { return false; }
                     clear();
