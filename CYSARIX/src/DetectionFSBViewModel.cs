@@ -198,10 +198,10 @@ namespace CYSARIX
             base.UpdateNamesColumns();
             // Without a selected analyser only the base columns are renamed.
             if (Analysers.Selected == null) return;
-            var un = Analysers.Selected.UnitMeasure.Item1;
-            // For logarithmic units the sideband columns are labelled as power, otherwise as
-            // voltage; the suffix always follows the analyser's unit.
-            if (un == TypeUnitMeasure.DbmkV || un == TypeUnitMeasure.DBMkVm)
+            var unitMeasure = Analysers.Selected.UnitMeasure.Item1;
+            // For dBµV and dBµV/m the sideband columns get the prefix "P", for every other unit
+            // "U"; the suffix always follows the analyser's unit.
+            if (unitMeasure == TypeUnitMeasure.DbmkV || unitMeasure == TypeUnitMeasure.DBMkVm)
             {
                 Column_CarrierLeft.SetPrefixName("P");
                 Column_CarrierRight.SetPrefixName("P");
@@ -239,10 +239,9 @@ namespace CYSARIX
             {
                 await EnableGeneratorHF();
                 EnableGeneratorLF();
-                Measurement? f = await GetMeasurement(CurrentFrequencyHF, CurrentFrequencyLF, true);
                 // Success means only that a measurement came back; the values themselves are not
                 // checked.
-                return f != null;
+                return await GetMeasurement(CurrentFrequencyHF, CurrentFrequencyLF, true) != null;
             }
             return false;
         }
@@ -299,8 +298,8 @@ namespace CYSARIX
             Measurement measure = new();
             Analysers.Selected.CentralFrequency = frequencyHF;
             // The analyser window must hold the carrier and both sidebands at ±frequencyLF plus 20
-            // Hz of margin on each side; for a 1000 Hz tone that is 2040 Hz. A narrower current
-            // span is kept as it is.
+            // Hz of margin on each side; for a 1000 Hz tone that is 2040 Hz. A current span at least
+            // that wide is kept as it is.
             double span = frequencyLF * 2 + 20 * 2;
             if (span > Analysers.Selected.Span)
             {
