@@ -402,8 +402,7 @@ namespace CYSARIX
                             // The chosen file must have the expected extension, which keeps, for
                             // example, a noise file from being loaded as signal. Contains also
                             // accepts extensions that merely include the text.
-                            bool contain = Path.GetExtension(file.Path.AbsolutePath).Contains(extension);
-                            if (contain)
+                            if (Path.GetExtension(file.Path.AbsolutePath).Contains(extension))
                             {
                                 // Load reads by local file path, so a picked file that is not on
                                 // the local disk cannot be opened this way.
@@ -441,8 +440,7 @@ namespace CYSARIX
                 {
                     // The save picker may return a name without the filter's extension. In that
                     // case nothing is written.
-                    bool contain = Path.GetExtension(result.Path.LocalPath).Contains(extension);
-                    if (contain)
+                    if (Path.GetExtension(result.Path.LocalPath).Contains(extension))
                     {
                         Save(result.Path.LocalPath, data);
                     }
@@ -465,15 +463,15 @@ namespace CYSARIX
             foreach (string line in lines)
             {
                 // Each line is "frequency value" separated by a single space, as Save writes it.
-                // Lines that do not parse are skipped, but a line without a space throws on l[1].
-                string[] l = line.Split(' ');
-                string ts = l[0];
-                string tu = l[1];
+                // Lines that do not parse are skipped, but a line without a space throws on parts[1].
+                string[] parts = line.Split(' ');
+                string textFrequency = parts[0];
+                string textValue = parts[1];
                 // Parsing uses the current culture, the same as ToString in Save. A file is
                 // therefore read correctly only under a culture with the same decimal separator.
-                if (double.TryParse(ts, out double s) && double.TryParse(tu, out double u))
+                if (double.TryParse(textFrequency, out double frequency) && double.TryParse(textValue, out double value))
                 {
-                    data.Add((s, u));
+                    data.Add((frequency, value));
                 }
             }
             // The result is true even when no lines parsed, so an empty data list still counts as
@@ -487,14 +485,14 @@ namespace CYSARIX
         /// <param name="path">Путь к файлу</param>
         public void Save(string path, List<(double FreqHz, double SignalMkV)> data)
         {
-            string[] a = new string[data.Count];
+            string[] lines = new string[data.Count];
             for (int i = 0; i < data.Count; i++)
             {
                 // ToString uses the current culture and default formatting. This must stay in step
                 // with the TryParse calls in Load.
-                a[i] = data[i].FreqHz.ToString() + " " + data[i].SignalMkV.ToString();
+                lines[i] = data[i].FreqHz.ToString() + " " + data[i].SignalMkV.ToString();
             }
-            File.WriteAllLines(path, a);
+            File.WriteAllLines(path, lines);
         }
         /// <summary>
         /// Сохранение данных
@@ -516,11 +514,11 @@ namespace CYSARIX
         /// </summary>
         public async Task OpenDataSignal()
         {
-            (bool Success, List<(double FreqHz, double SignalMkV)> Data) a = await OpenData(ExtensionSignalXML, "Данные");
-            if (a.Success)
+            (bool Success, List<(double FreqHz, double SignalMkV)> Data) opened = await OpenData(ExtensionSignalXML, "Данные");
+            if (opened.Success)
             {
                 DataSignal.Clear();
-                DataSignal.AddRange(a.Data);
+                DataSignal.AddRange(opened.Data);
                 ChartResultValueSignalNoise.Clear();
                 ChartResultValueSignalNoise.SetData(DataSignal.ToArray());
                 ButtonsStartStopSignal.TextStart = TextUpdateSignal;
@@ -531,11 +529,11 @@ namespace CYSARIX
         /// </summary>
         public async Task OpenDataNoise()
         {
-            (bool Success, List<(double FreqHz, double SignalMkV)> Data) a = await OpenData(ExtensionNoiseXML, "Данные");
-            if (a.Success)
+            (bool Success, List<(double FreqHz, double SignalMkV)> Data) opened = await OpenData(ExtensionNoiseXML, "Данные");
+            if (opened.Success)
             {
                 DataNoise.Clear();
-                DataNoise.AddRange(a.Data);
+                DataNoise.AddRange(opened.Data);
                 ChartResultValueNoise.Clear();
                 ChartResultValueNoise.SetData(DataNoise.ToArray());
                 ButtonsStartStopNoise.TextStart = TextUpdateNoise;
