@@ -635,36 +635,36 @@ namespace CYSARIX
                         // Progress is pushed to the UI thread about once per 1% of points;
                         // Math.Max keeps the step at least 1 so fewer than 100 points do not
                         // divide by zero.
-                        for (int i1 = 0; i1 < DataSignal.Count; i1++)
+                        for (int i = 0; i < DataSignal.Count; i++)
                         {
-                            if (i1 % progressStep == 0)
+                            if (i % progressStep == 0)
                             {
                                 Avalonia.Threading.Dispatcher.UIThread.Invoke(() =>
                                 {
-                                    CurrentProgress = i1;
+                                    CurrentProgress = i;
                                     UpdateTimeProgress();
                                 });
                             }
                             // Signal and noise are paired by index, not by frequency, so both
                             // lists must come from the same ranges and step. The equal-count check
                             // above is the only guard on this.
-                            delta = DataSignal[i1].Item2 - DataNoise[i1].Item2;
+                            delta = DataSignal[i].Item2 - DataNoise[i].Item2;
                             // Negative differences are clamped to 0, so noise above signal never
                             // counts as a detected level. For example, signal 12 and noise 15 give
                             // 0, not -3.
                             delta = delta > 0 ? delta : 0.0d;
-                            freq = DataSignal[i1].Freq;
+                            freq = DataSignal[i].Freq;
                             // Only points inside the detection window go into DataRegister and the
                             // delta chart. Points outside it still count in CountAllFrequencies.
                             if (freq >= StartFrequencyDetection && freq <= StopFrequencyDetection)
                             {
-                                int ir = DataRegister.Count;
-                                DataRegister.Add((freq, DataSignal[i1].Usig, DataNoise[i1].Unois, delta));
+                                int registerIndex = DataRegister.Count;
+                                DataRegister.Add((freq, DataSignal[i].Usig, DataNoise[i].Unois, delta));
                                 dataDelta.Add((freq, delta));
                                 // A point counts as dangerous when its difference is strictly
                                 // above Limit. With Limit = 3, a difference of exactly 3 is not
                                 // counted.
-                                if (DataRegister[ir].dU > Limit)
+                                if (DataRegister[registerIndex].dU > Limit)
                                 {
                                     CountDangerousFrequencies++;
                                 }
@@ -696,14 +696,14 @@ namespace CYSARIX
                     {
                         if (DataRegister[i].dU > Limit)
                         {
-                            int rowCount = TableResult.Rows.Count;
+                            int row = TableResult.Rows.Count;
                             TableResult.Rows.Add();
                             // The table stores frequency in MHz. GetDataToDetection multiplies by
                             // 1E+6 to get Hz back, so both places must change together.
-                            TableResult.SetValueCell(Column_F_HF, rowCount, DataRegister[i].Freq / 1000000);
-                            TableResult.SetValueCell(Column_S_N, rowCount, DataRegister[i].Usig);
-                            TableResult.SetValueCell(Column_N, rowCount, DataRegister[i].Unois);
-                            TableResult.SetValueCell(Column_SNR, rowCount, DataRegister[i].dU);
+                            TableResult.SetValueCell(Column_F_HF, row, DataRegister[i].Freq / 1000000);
+                            TableResult.SetValueCell(Column_S_N, row, DataRegister[i].Usig);
+                            TableResult.SetValueCell(Column_N, row, DataRegister[i].Unois);
+                            TableResult.SetValueCell(Column_SNR, row, DataRegister[i].dU);
                         }
                     }
                     // The raw spectra are cleared once the table is filled. The next run therefore
@@ -796,17 +796,17 @@ namespace CYSARIX
                             }
                         }
                     }
-                    List<(double FreqStart, double FreqStop)> freqs = new();
+                    List<(double FreqStart, double FreqStop)> rangesInWindow = new();
                     for (int i = 0; i < Ranges.Count; i++)
                     {
                         // Only ranges that overlap the window are kept. After that, the first
                         // start and last stop are pulled to the window edges.
                         if (Ranges[i].FreqStart < StopFrequencyDetection && Ranges[i].FreqStop > StartFrequencyDetection)
                         {
-                            freqs.Add(Ranges[i]);
+                            rangesInWindow.Add(Ranges[i]);
                         }
                     }
-                    Ranges = freqs;
+                    Ranges = rangesInWindow;
                     Ranges[0] = (StartFrequencyDetection, Ranges[0].FreqStop);
                     Ranges[Ranges.Count - 1] = (Ranges[Ranges.Count - 1].FreqStart, StopFrequencyDetection);
                 }
@@ -932,10 +932,10 @@ namespace CYSARIX
             List<(double FreqHz, double Usig, double Unois)> dataToDetection = new();
             for (int i = 0; i < TableResult.DataTable.Rows.Count; i++)
             {
-                if (TableResult.GetValueCellDouble(Column_F_HF, i, out double f) && TableResult.GetValueCellDouble(Column_S_N, i, out double s) && TableResult.GetValueCellDouble(Column_N, i, out double n))
+                if (TableResult.GetValueCellDouble(Column_F_HF, i, out double frequency) && TableResult.GetValueCellDouble(Column_S_N, i, out double signal) && TableResult.GetValueCellDouble(Column_N, i, out double noise))
                 {
-                    f = f * 1E+6d;
-                    dataToDetection.Add((f, s, n));
+                    frequency = frequency * 1E+6d;
+                    dataToDetection.Add((frequency, signal, noise));
                 }
             }
             return dataToDetection;
@@ -955,31 +955,31 @@ namespace CYSARIX
         }
         public override void UpdateCurrentProgress()
         {
-            int cp = 0;
+            int progress = 0;
             // Progress is the packages of all finished ranges plus the device's progress in the
             // current range.
             for (int i = 0; i < currentRange; i++)
             {
-                cp += countsPackagesInRanges[i];
+                progress += countsPackagesInRanges[i];
             }
             if (Analysers.Selected is not null && Analysers.Selected.Type == TypeAnalyser.Standard)
             {
-                cp += (int)Analysers.Selected.CurrentProgress;
+                progress += (int)Analysers.Selected.CurrentProgress;
                 if (Analysers.Selected.IsEnableAveraging)
                 {
                     if (Analysers.Selected.Type == TypeAnalyser.Standard)
                     {
-                        cp = cp * (int)Analysers.Selected.MaximumCountAveraging;
-                        cp += (int)Analysers.Selected.FullProgress * (int)Analysers.Selected.CountAveraging;
+                        progress = progress * (int)Analysers.Selected.MaximumCountAveraging;
+                        progress += (int)Analysers.Selected.FullProgress * (int)Analysers.Selected.CountAveraging;
                     }
                     else
                     {
-                        cp = cp * (int)Analysers.Selected.MaximumCountAveraging;
-                        cp += countsPackagesInRanges[currentRange] * (int)Analysers.Selected.CountAveraging;
+                        progress = progress * (int)Analysers.Selected.MaximumCountAveraging;
+                        progress += countsPackagesInRanges[currentRange] * (int)Analysers.Selected.CountAveraging;
                     }
                 }
             }
-            CurrentProgress = cp;
+            CurrentProgress = progress;
         }
 
         /// <summary>
@@ -991,13 +991,13 @@ namespace CYSARIX
             {
                 UpdateFullProgress();
                 StartTimeProgress = DateTime.Now;
-                int cp = 0;
+                int lastProgress = 0;
                 while (isGettingData)
                 {
                     UpdateCurrentProgress();
-                    if (cp != CurrentProgress)
+                    if (lastProgress != CurrentProgress)
                     {
-                        cp = CurrentProgress;
+                        lastProgress = CurrentProgress;
                         UpdateTimeProgress();
                     }
                     // Polls every 100 ms on a pool thread until GetData clears isGettingData. A
