@@ -1080,7 +1080,7 @@ namespace CYSARIX
         }
 
         int[] countsPackagesInRanges = new int[0];
-        (double FreqStart, double FreqStop)[] fullRangeValues = new (double, double)[0];
+        (double Freq, double Value)[] fullRangeValues = new (double, double)[0];
 
         #endregion
     }
