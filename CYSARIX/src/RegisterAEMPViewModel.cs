@@ -91,7 +91,7 @@ namespace CYSARIX
         /// <summary>
         /// Расширение файла по умолчанию для записи/чтения данных шума
         /// </summary>
-        public const string FileTypeNoiselXMLDefault = "Данные";
+        public const string FileTypeNoiseXMLDefault = "Данные";
         /// <summary>
         /// Extension для записи/чтения данных файлов -> электрическая составляющая ВЧ
         /// </summary>
