@@ -206,7 +206,7 @@ public partial class ResearchFSTEKViewModel: DetectionFSTEKViewModel
     /// <param name="dataTable"></param>
     /// <param name="limit"></param>
     /// <returns></returns>
-    public static List<double> LoadDataDetection(DataTable dataTable, double limit, string tabFreq, string tagSNR) /// возвращает частоты для исследования
+    public static List<double> LoadDataDetection(DataTable dataTable, double limit, string tagFreq, string tagSNR) /// возвращает частоты для исследования
     {
         List<double> freqs = new();
         for (int row = 0; row < dataTable.Rows.Count; row++)
@@ -215,7 +215,7 @@ public partial class ResearchFSTEKViewModel: DetectionFSTEKViewModel
             double? valSNR = null;
             for (int col = 0; col < dataTable.Columns.Count; col++)
             {
-                if (dataTable.Columns[col].ColumnName == tabFreq)
+                if (dataTable.Columns[col].ColumnName == tagFreq)
                 {
                     // A value written as "12.5" or "12,5" reads as 12.5 under any culture.
                     if (dataTable.Rows[row].ItemArray[col].ToString().ValueToDouble(out var v))
@@ -297,14 +297,14 @@ public partial class ResearchFSTEKViewModel: DetectionFSTEKViewModel
 
     public async Task<(bool, double)> ShowPanelSetLimitDetection()
     {
-        var panelSetName = new MessageLimitDetection();
-        var isRun = await MessageBoxWindow.ShowPanel(panelSetName, "Порог обнаружения", TypeButtonsMessageBox.Ok);
+        var panelLimit = new MessageLimitDetection();
+        var isRun = await MessageBoxWindow.ShowPanel(panelLimit, "Порог обнаружения", TypeButtonsMessageBox.Ok);
         if (!isRun)
         {
             // On cancel the limit is 0 and must not be used.
             return (isRun, 0);
         }
-        return (isRun, panelSetName.Limit);
+        return (isRun, panelLimit.Limit);
     }
 
     public override async Task<bool> CheckIsRunAutoSet()
@@ -322,7 +322,7 @@ public partial class ResearchFSTEKViewModel: DetectionFSTEKViewModel
                 {
                     // The clear-data question is asked at most once, on the first row that already
                     // has a signal-plus-noise value. Declining it cancels the automatic run.
-                    if (!isFoundData && TableResult.GetValueCellDouble(Column_S_N, row, out var val3))
+                    if (!isFoundData && TableResult.GetValueCellDouble(Column_S_N, row, out _))
                     {
                         isFoundData = true;
                         if (!await MethodHFViewModel.ShowMessageClearData())
@@ -480,7 +480,7 @@ public partial class ResearchFSTEKViewModel: DetectionFSTEKViewModel
                 if (val * 1000000 == CurrentFrequencyHF)
                 {
                     isEqual = true;
-                    if (!TableResult.GetValueCellDouble(Column_F_LF, i, out double val2))
+                    if (!TableResult.GetValueCellDouble(Column_F_LF, i, out _))
                     {
                         ind = i;
                         break;
@@ -531,7 +531,7 @@ public partial class ResearchFSTEKViewModel: DetectionFSTEKViewModel
 
     public override async Task UpdateAsync()
     {
-        var isrun = IsRun;
+        var wasRunning = IsRun;
         // The list is rebuilt while stopped, and the run restarts only if it was already running.
         await StopAsync();
 
@@ -559,7 +559,7 @@ public partial class ResearchFSTEKViewModel: DetectionFSTEKViewModel
                 // OpenCustomListLF, so it is left as it is here.
                 break;
         }
-        if (isrun)
+        if (wasRunning)
         {
             await StartAsync();
         }
@@ -662,10 +662,10 @@ public partial class ResearchFSTEKViewModel: DetectionFSTEKViewModel
     {
         // This requires an analyser to be selected.
         var isLog = Analysers.Selected!.IsLog;
-        CalculateValuesResearch(measureSignalAndNoise, measureNoise, isLog, out var val1, out var val2, out var val3);
-        ValueSignalAndNoise = val1;
-        ValueNoise = val2;
-        ValueSNR = val3;
+        CalculateValuesResearch(measureSignalAndNoise, measureNoise, isLog, out var signalAndNoise, out var noise, out var snr);
+        ValueSignalAndNoise = signalAndNoise;
+        ValueNoise = noise;
+        ValueSNR = snr;
     }
 
     public override bool CheckStop()
