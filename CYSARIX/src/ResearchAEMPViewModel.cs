@@ -228,12 +228,12 @@ namespace CYSARIX
         /// </summary>
         public void ClearWithoutDataRegister()
         {
-            List<double> namesRows = new List<double>();
+            List<double> frequencies = new List<double>();
             for (int i = 0; i < TableResult.Rows.Count; i++)
             {
-                if (TableResult.GetValueCellDouble(Column_F_HF, i, out double df))
+                if (TableResult.GetValueCellDouble(Column_F_HF, i, out double freqHF))
                 {
-                    if (namesRows.Contains(df))
+                    if (frequencies.Contains(freqHF))
                     {
                         TableResult.Rows.RemoveAt(i);
                         // Stepping back after a removal keeps the row that shifted into index i
@@ -241,7 +241,7 @@ namespace CYSARIX
                         i--;
                         continue;
                     }
-                    namesRows.Add(df);
+                    frequencies.Add(freqHF);
                     TableResult.SetValueCell(Column_S_N, i, null);
                     TableResult.SetValueCell(Column_N, i, null);
                     TableResult.SetValueCell(Column_SNR, i, null);
@@ -382,8 +382,8 @@ namespace CYSARIX
                 // The table holds MHz while CurrentFrequencyHF holds Hz, so the cell is scaled
                 // before comparing, and the comparison is exact. For example, a cell of 433.92
                 // must scale to exactly 433920000.
-                if(TableResult.GetValueCellDouble(Column_F_HF, i, out double df) && 
-                    df * 1e6 == CurrentFrequencyHF)
+                if(TableResult.GetValueCellDouble(Column_F_HF, i, out double freqHF) && 
+                    freqHF * 1e6 == CurrentFrequencyHF)
                 {
                     isFindHF = true;
                     //Заполняем уровни несущей.
@@ -397,7 +397,7 @@ namespace CYSARIX
                     }
                     // A filled LF cell means this row already holds a tone result, so the search
                     // moves on through the carrier's block.
-                    if (TableResult.GetValueCellDouble(Column_F_LF, i, out double f))
+                    if (TableResult.GetValueCellDouble(Column_F_LF, i, out _))
                     {
                         continue;
                     }
@@ -408,9 +408,9 @@ namespace CYSARIX
                 {
                     // A new row is taken from the table, then moved to position i, which is the
                     // first row after this carrier's block.
-                    DataRow dRow = TableResult.Rows.Add();
+                    DataRow newRow = TableResult.Rows.Add();
                     TableResult.Rows.RemoveAt(TableResult.Rows.Count - 1);
-                    TableResult.Rows.InsertAt(dRow, i);
+                    TableResult.Rows.InsertAt(newRow, i);
                     indexInsert = i;
                     break;
                 }
@@ -434,7 +434,7 @@ namespace CYSARIX
             TableResult.SetValueCell(Column_Carrier_Noise, indexInsert, ValueCarrierNoise);
             TableResult.SetValueCell(Column_S_N, indexInsert, ValueSignalAndNoise);
             TableResult.SetValueCell(Column_N, indexInsert, ValueNoise);
-            TableResult.SetValueCell(Column_SNR, indexInsert, (ValueSNR ));
+            TableResult.SetValueCell(Column_SNR, indexInsert, ValueSNR);
             // Generator level is written as 0.0 when no HF generator is selected.
             TableResult.SetValueCell(Column_GEN, indexInsert, GeneratorHFInfo.IsSelected? 
                 App.ManagerGenerators.Selected?.Level ?? 0.0: 
@@ -474,19 +474,19 @@ namespace CYSARIX
         public override void ClearDataWithoutDetection()
         {
             TableResult.IsEditing = true;
-            List<double> namesRows = new List<double>();
+            List<double> frequencies = new List<double>();
             for (int i = 0; i < TableResult.Rows.Count; i++)
             {
-                if (TableResult.GetValueCellDouble(Column_F_HF, i, out double df))
+                if (TableResult.GetValueCellDouble(Column_F_HF, i, out double freqHF))
                 {
-                    df *= 1e6;
-                    if (namesRows.Contains(df))
+                    freqHF *= 1e6;
+                    if (frequencies.Contains(freqHF))
                     {
                         TableResult.Rows.RemoveAt(i);
                         i--;
                         continue;
                     }
-                    namesRows.Add(df);
+                    frequencies.Add(freqHF);
                     TableResult.SetValueCell(Column_S_N, i, null);
                     TableResult.SetValueCell(Column_N, i, null);
                     TableResult.SetValueCell(Column_F_LF, i, null);
@@ -521,18 +521,18 @@ namespace CYSARIX
             MethodHFViewModel.Measurement measureNoise, bool isLog,
             out double signal, out double noise, out double snr)
         {  
-            double snr1 = MethodHFViewModel.GetSNR(
+            double snrLeft = MethodHFViewModel.GetSNR(
                 measureSignalAndNoise.ValueCarrierLeft, 
                 measureNoise.ValueCarrierLeft, 
                 isLog);
-            double snr2 = MethodHFViewModel.GetSNR(
+            double snrRight = MethodHFViewModel.GetSNR(
                 measureSignalAndNoise.ValueCarrierRight, 
                 measureNoise.ValueCarrierRight, 
                 isLog);
             double[] snrs = new double[2] 
             { 
-                snr1, 
-                snr2
+                snrLeft, 
+                snrRight
             };
             // Left and right carrier sidebands are scored separately, and the side with the larger
             // SNR supplies signal, noise and SNR together, so the three values always come from
@@ -540,12 +540,12 @@ namespace CYSARIX
             switch (snrs.IndexOf(snrs.Max()))
             {
                 case 0:
-                    snr = snr1;
+                    snr = snrLeft;
                     signal = measureSignalAndNoise.ValueCarrierLeft;
                     noise = measureNoise.ValueCarrierLeft;
                     break;
                 case 1:
-                    snr = snr2;
+                    snr = snrRight;
                     signal = measureSignalAndNoise.ValueCarrierRight;
                     noise = measureNoise.ValueCarrierRight;
                     break;
