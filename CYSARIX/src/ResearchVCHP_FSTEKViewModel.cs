@@ -58,7 +58,7 @@ namespace CYSARIX
 
         public override void ClearDataWithoutDetection()
         {
-            List<double> FrequencyHFAdded = new List<double>();
+            List<double> frequenciesHFAdded = new List<double>();
 
             for (int indexRow = 0; indexRow < TableResult.Rows.Count; indexRow++)
             {
@@ -66,15 +66,15 @@ namespace CYSARIX
                 // carrier, and clears its measured columns. Duplicate rows and rows missing a
                 // frequency or carrier are removed; indexRow-- makes the next row get checked at
                 // the same index after a removal.
-                if (TableResult.GetValueCellDouble(Column_F_HF, indexRow, out var F)
-                    && TableResult.GetValueCellDouble(Column_Carrier, indexRow, out var Carrier))
+                if (TableResult.GetValueCellDouble(Column_F_HF, indexRow, out var freqHF)
+                    && TableResult.GetValueCellDouble(Column_Carrier, indexRow, out _))
                 {
-                    F = F * ExtensionsAnalyzer.MHzToHz;
-                    if (FrequencyHFAdded.Contains(F))
+                    freqHF = freqHF * ExtensionsAnalyzer.MHzToHz;
+                    if (frequenciesHFAdded.Contains(freqHF))
                         TableResult.Rows.RemoveAt(indexRow--);
                     else
                     {
-                        FrequencyHFAdded.Add(F);
+                        frequenciesHFAdded.Add(freqHF);
                         TableResult.SetValueCell(Column_S_N, indexRow, null);
                         TableResult.SetValueCell(Column_N, indexRow, null);
                         TableResult.SetValueCell(Column_F_LF, indexRow, null);
@@ -113,8 +113,8 @@ namespace CYSARIX
             if (ds.Tables.Count == 0)
                 return null;
 
-            var (dangerAchieved, limit) = await ShowPanelSetLimitDetection();
-            if (!dangerAchieved)
+            var (isRun, limit) = await ShowPanelSetLimitDetection();
+            if (!isRun)
                 return null;
 
 
@@ -132,19 +132,19 @@ namespace CYSARIX
                     if (ds.Tables[0].Columns[i].ColumnName == "f")
                     {
                         // A decimal point or comma reads the same under any culture.
-                        if (ds.Tables[0].Rows[indexRow].ItemArray[i].ToString().ValueToDouble(out var F))
-                            frequencyHF = F;
+                        if (ds.Tables[0].Rows[indexRow].ItemArray[i].ToString().ValueToDouble(out var valueF))
+                            frequencyHF = valueF;
                     }
 
                     else if (ds.Tables[0].Columns[i].ColumnName == TagColumn_SNR)
                     {
-                        if (ds.Tables[0].Rows[indexRow].ItemArray[i].ToString().ValueToDouble(out var S))
-                            snr = S;
+                        if (ds.Tables[0].Rows[indexRow].ItemArray[i].ToString().ValueToDouble(out var valueSNR))
+                            snr = valueSNR;
                     }
                     else if (ds.Tables[0].Columns[i].ColumnName == TagColumn_Carrier)
                     {
-                        if (ds.Tables[0].Rows[indexRow].ItemArray[i].ToString().ValueToDouble(out var C))
-                            carrier = C;
+                        if (ds.Tables[0].Rows[indexRow].ItemArray[i].ToString().ValueToDouble(out var valueCarrier))
+                            carrier = valueCarrier;
                     }
                 }
 
@@ -153,7 +153,7 @@ namespace CYSARIX
                 // 500 000 Hz.
                 if (frequencyHF != null && snr != null && carrier != null)
                     if (snr >= limit)
-                        listCarriersFromFile.Add((frequencyHF.Value * 1_000_000, carrier.Value));
+                        listCarriersFromFile.Add((frequencyHF.Value * ExtensionsAnalyzer.MHzToHz, carrier.Value));
             }
 
             DataTable dataTable = new DataTable();
@@ -204,32 +204,32 @@ namespace CYSARIX
         public override void UpdateChartsAndTable(bool isAddDataCarrier = true)
         {
             int rowIndex = -1;
-            bool BisectionIsFinish = false;
+            bool isFoundHF = false;
             for (int indexRow = 0; indexRow < TableResult.Rows.Count; indexRow++)
             {
                 // Rows for one HF frequency sit next to each other. Rows that already have an
                 // audio frequency are skipped, the first empty row for that frequency is reused,
                 // and otherwise a new row is inserted directly after the group. The carrier value
                 // is copied from the group.
-                if (TableResult.GetValueCellDouble(Column_F_HF, indexRow, out double F) && F * ExtensionsAnalyzer.MHzToHz == CurrentFrequencyHF)
+                if (TableResult.GetValueCellDouble(Column_F_HF, indexRow, out double freqHF) && freqHF * ExtensionsAnalyzer.MHzToHz == CurrentFrequencyHF)
                 {
-                    BisectionIsFinish = true;
-                    if (TableResult.GetValueCellDouble(Column_Carrier, indexRow, out double Carrier))
-                        ValueCarrrier = Carrier;
+                    isFoundHF = true;
+                    if (TableResult.GetValueCellDouble(Column_Carrier, indexRow, out double carrier))
+                        ValueCarrrier = carrier;
 
-                    if (TableResult.GetValueCellDouble(Column_F_LF, indexRow, out double freqA))
+                    if (TableResult.GetValueCellDouble(Column_F_LF, indexRow, out _))
                         continue;
 
                     rowIndex = indexRow;
                     break;
                 }
-                else if (BisectionIsFinish)
+                else if (isFoundHF)
                 {
                     // Adding a row and then removing it yields a detached row that can be inserted
                     // at indexRow.
-                    var row = TableResult.Rows.Add();
+                    var newRow = TableResult.Rows.Add();
                     TableResult.Rows.RemoveAt(TableResult.Rows.Count - 1);
-                    TableResult.Rows.InsertAt(row, indexRow);
+                    TableResult.Rows.InsertAt(newRow, indexRow);
                     rowIndex = indexRow;
                     break;
                 }
