@@ -187,14 +187,11 @@ namespace CYSARIX;
     {
         FullProgress = 0;
         var step     = StepFrequencyDetection;
-        var limitValCurrentFrequencyMin
-            = StartFrequencyDetection;
-        var limitValCurrentFrequencyMax = StopFrequencyDetection;
         // Counts HF points with the same step rule SetNextFrequencies uses. With a start of 100, a
         // stop of 110 and a fixed step of 5, that gives 3 points, and with 4 test tones, 12 steps.
         // A zero step (a frequency no band of the step table covers, such as the upper edge of the
         // last band) ends the count after that point, which is measured before the run stops.
-        for(var i = limitValCurrentFrequencyMin; i <= limitValCurrentFrequencyMax;)
+        for(var i = StartFrequencyDetection; i <= StopFrequencyDetection;)
         {
             if (IsAutoStep) step = GetStep(i);
 
@@ -225,11 +222,11 @@ namespace CYSARIX;
     {
         var isLog = Analysers.Selected.IsLog;
 
-        double sn, n, snr;
-        if(IsResearch == false) DetectionFSTEKViewModel.CalculateValuesDetection(measureSignalAndNoise, measureNoise, isLog, out sn, out n, out snr);
-        else                    DetectionFSTEKViewModel.CalculateValuesResearch(measureSignalAndNoise, measureNoise, isLog, out sn, out n, out snr);
-        ValueSignalAndNoise = sn;
-        ValueNoise = n;
+        double signalAndNoise, noise, snr;
+        if(IsResearch == false) DetectionFSTEKViewModel.CalculateValuesDetection(measureSignalAndNoise, measureNoise, isLog, out signalAndNoise, out noise, out snr);
+        else                    DetectionFSTEKViewModel.CalculateValuesResearch(measureSignalAndNoise, measureNoise, isLog, out signalAndNoise, out noise, out snr);
+        ValueSignalAndNoise = signalAndNoise;
+        ValueNoise = noise;
         ValueSNR = snr;
     }
 
