@@ -159,18 +159,18 @@ public partial class AutoResearchVCHP_FSTEKViewModel : AutoResearchFSTEKViewMode
     {
         base.UpdateFullProgress();
         // Step
-        double StepFrequencyDetectionTemp = StepFrequencyDetection;
+        double step = StepFrequencyDetection;
         // The loop stops before the stop frequency, and with auto step the step size is recomputed
         // at each point.
         for (double i = StartFrequencyDetection; i < StopFrequencyDetection;)
         {
             if (IsAutoStep)
             {
-                StepFrequencyDetectionTemp = GetStep(i);
+                step = GetStep(i);
             }
 
             FullProgress++;
-            i += StepFrequencyDetectionTemp;
+            i += step;
         }
     }
 
@@ -220,7 +220,6 @@ public partial class AutoResearchVCHP_FSTEKViewModel : AutoResearchFSTEKViewMode
                     MethodHFViewModel.Measurement? measurementNoise = await GetMeasurement(CurrentFrequencyHF, CurrentFrequencyLF, true);
                     if (measurementNoise != null)
                     {
-                        bool isLog = AlmeRa.Analysers.Selected.IsLog;
                         CalculateValues(measurementSignalAndNoise.Value, measurementNoise.Value);
                     }
                     else
