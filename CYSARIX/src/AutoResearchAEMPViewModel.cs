@@ -201,23 +201,23 @@ public partial class AutoResearchAEMPViewModel : AutoResearchFSTEKViewModel
     }
     public void ClearWithoutDataRegister()
     {
-        // The list holds carrier frequencies in MHz, not row indexes. The first row per carrier
+        // The list holds carrier frequencies in MHz. The first row per carrier
         // keeps its register data with its measured cells cleared, and later duplicate rows for
         // that carrier are removed. The index steps back after each RemoveAt so that no row is
         // skipped.
-        List<double> indexes = new();
+        List<double> frequencies = new();
         for (int index = 0; index < TableResult.Rows.Count; index++)
         {
             if (TableResult.GetValueCellDouble(Column_F_HF, index, out var value))
             {                
-                if (indexes.Contains(value))
+                if (frequencies.Contains(value))
                 {
                     TableResult.Rows.RemoveAt(index);
                     index--;
                 }
                 else
                 {
-                    indexes.Add(value);                    
+                    frequencies.Add(value);                    
                     TableResult.SetValueCell(Column_S_N, index, null);
                     TableResult.SetValueCell(Column_N, index, null);
                     TableResult.SetValueCell(Column_SNR, index, null);
@@ -333,8 +333,8 @@ public partial class AutoResearchAEMPViewModel : AutoResearchFSTEKViewModel
     public override void UpdateChartsAndTable(bool isAddDataCarrier = true)
     {
         // Update and add data in Charts
-        var indexF = -1;
-        bool isChange = false;        
+        var indexRow = -1;
+        bool isFoundHF = false;        
         
         TableResult.IsEditing = true;
         for (int i = 0; i<TableResult.Rows.Count; i++)
@@ -345,18 +345,18 @@ public partial class AutoResearchAEMPViewModel : AutoResearchFSTEKViewModel
             // placed right after the carrier's block of rows.
             if(TableResult.GetValueCellDouble(Column_F_HF, i, out var valueF) && valueF * 1e6 == CurrentFrequencyHF)
             {
-                isChange = true;
+                isFoundHF = true;
                 // The carrier level and carrier noise are taken from the matched row, so the new
                 // row repeats the values that were loaded for this carrier.
                 if (TableResult.GetValueCellDouble(Column_Carrier, i, out var valueCarrier)) ValueCarrrier = valueCarrier;
                 if (TableResult.GetValueCellDouble(Column_Carrier_Noise, i, out var valueCarrierNoise)) this.ValueCarrierNoise = valueCarrierNoise;
                 if (!TableResult.GetValueCellDouble(Column_F_LF, i, out _))
                 {
-                    indexF = i;
+                    indexRow = i;
                     break;
                 }
             }
-            else if (isChange)
+            else if (isFoundHF)
             {
                 // Rows are only appended by Add, so a fresh row is added, taken off the end and
                 // reinserted at i. This keeps all rows of one carrier together, directly after its
@@ -364,15 +364,15 @@ public partial class AutoResearchAEMPViewModel : AutoResearchFSTEKViewModel
                 var row = TableResult.Rows.Add();
                 TableResult.Rows.RemoveAt(TableResult.Rows.Count-1);
                 TableResult.Rows.InsertAt(row, i);
-                indexF = i;
+                indexRow = i;
                 break;
             }
         }
         // The carrier was never found, or its block runs to the end of the table, so the new row
         // is appended.
-        if(indexF == -1)
+        if(indexRow == -1)
         {
-            indexF = TableResult.Rows.Count; 
+            indexRow = TableResult.Rows.Count; 
             TableResult.Rows.Add();
         }
 
@@ -389,16 +389,16 @@ public partial class AutoResearchAEMPViewModel : AutoResearchFSTEKViewModel
             ChartResultValueNoise.Add(CurrentFrequencyHF, ValueNoise);
             ChartResultValueSNR.Add(CurrentFrequencyHF, ValueSNR);
         }             
-        TableResult.SetValueCell(Column_F_HF, indexF, CurrentFrequencyHF / 1e6);
-        TableResult.SetValueCell(Column_F_LF, indexF, CurrentFrequencyLF);
-        TableResult.SetValueCell(Column_Carrier, indexF, ValueCarrrier);
-        TableResult.SetValueCell(Column_Carrier_Noise, indexF, ValueCarrierNoise);
-        TableResult.SetValueCell(Column_S_N, indexF, ValueSignalAndNoise);
-        TableResult.SetValueCell(Column_N, indexF, ValueNoise);
-        TableResult.SetValueCell(Column_SNR, indexF, ValueSNR);
+        TableResult.SetValueCell(Column_F_HF, indexRow, CurrentFrequencyHF / 1e6);
+        TableResult.SetValueCell(Column_F_LF, indexRow, CurrentFrequencyLF);
+        TableResult.SetValueCell(Column_Carrier, indexRow, ValueCarrrier);
+        TableResult.SetValueCell(Column_Carrier_Noise, indexRow, ValueCarrierNoise);
+        TableResult.SetValueCell(Column_S_N, indexRow, ValueSignalAndNoise);
+        TableResult.SetValueCell(Column_N, indexRow, ValueNoise);
+        TableResult.SetValueCell(Column_SNR, indexRow, ValueSNR);
         // The generator level is written only when the HF generator is selected; otherwise the
         // cell holds 0.
-        TableResult.SetValueCell(Column_GEN, indexF, GeneratorHFInfo.IsSelected ? App.ManagerGenerators.Selected?.Level??0:0);
+        TableResult.SetValueCell(Column_GEN, indexRow, GeneratorHFInfo.IsSelected ? App.ManagerGenerators.Selected?.Level??0:0);
         TableResult.IsEditing = false;
         TableResult.Update();
     }
