@@ -232,28 +232,28 @@ public partial class AttenuationAempViewModel : DetectionFSTEKViewModel
     /// </summary>
     public override async Task<bool> CheckIsRunAutoSet()
     {
-        bool Is = true;
-        bool IsF = false;
+        bool isNotMeasured = true;
+        bool isFoundFrequency = false;
         for (int i = 0; i < Table.Count; i++)
         {
             if (Table.GetValueCellDouble(ColumnFrequency, i) != null)
             {
-                IsF = true;
+                isFoundFrequency = true;
                 if (Table.GetValueCellDouble(ColumnSignal, i) != null || Table.GetValueCellDouble(ColumnSignalLeft, i) != null
                 || Table.GetValueCellDouble(ColumnSignalRight, i) != null)
                 {
-                    Is = false;
+                    isNotMeasured = false;
                     break;
                 }
             }
         }
 
-        if (!Is)
+        if (!isNotMeasured)
         {
             if (!await ShowMessageClearData())
                 return false;
         }
-        else if (!IsF)
+        else if (!isFoundFrequency)
         {
             await MessageBoxWindow.ShowError("В таблице нет частот для измерения!");
             return false;
@@ -418,21 +418,21 @@ public partial class AttenuationAempViewModel : DetectionFSTEKViewModel
         if (IsAutoSet)
         {
             var freq = CurrentFrequencyHF;
-            Measurement? tmpCarrier = null;
-            Measurement? tmpCarrierLeft = null;
+            Measurement? carrier = null;
+            Measurement? carrierLeft = null;
             Measurement? carrierRight = null;
             if (freq == 10000)
             {
                 CurrentDelta = 1000;
                 CurrentFrequencyHF = freq;
                 await EnableGeneratorHF();
-                tmpCarrier = await GetMeasurement(freq, 0);
-                if (tmpCarrier == null)
+                carrier = await GetMeasurement(freq, 0);
+                if (carrier == null)
                     return false;
                 CurrentFrequencyHF = freq + CurrentDelta;
                 await EnableGeneratorHF();
-                tmpCarrierLeft = await GetMeasurement(freq + CurrentDelta, 0);
-                if (tmpCarrierLeft == null)
+                carrierLeft = await GetMeasurement(freq + CurrentDelta, 0);
+                if (carrierLeft == null)
                     return false;
                 CurrentFrequencyHF = freq + CurrentDelta * 2;
                 await EnableGeneratorHF();
@@ -447,13 +447,13 @@ public partial class AttenuationAempViewModel : DetectionFSTEKViewModel
                 CurrentDelta = 100000;
                 CurrentFrequencyHF = freq;
                 await EnableGeneratorHF();
-                tmpCarrier = await GetMeasurement(freq, 0);
-                if (tmpCarrier == null)
+                carrier = await GetMeasurement(freq, 0);
+                if (carrier == null)
                     return false;
                 CurrentFrequencyHF = freq - CurrentDelta * 2;
                 await EnableGeneratorHF();
-                tmpCarrierLeft = await GetMeasurement(freq - CurrentDelta * 2, 0);
-                if (tmpCarrierLeft == null)
+                carrierLeft = await GetMeasurement(freq - CurrentDelta * 2, 0);
+                if (carrierLeft == null)
                     return false;
                 CurrentFrequencyHF = freq - CurrentDelta;
                 await EnableGeneratorHF();
@@ -465,13 +465,13 @@ public partial class AttenuationAempViewModel : DetectionFSTEKViewModel
             {
                 CurrentFrequencyHF = freq;
                 await EnableGeneratorHF();
-                tmpCarrier = await GetMeasurement(freq, 0);
-                if (tmpCarrier == null)
+                carrier = await GetMeasurement(freq, 0);
+                if (carrier == null)
                     return false;
                 CurrentFrequencyHF = freq - CurrentDelta;
                 await EnableGeneratorHF();
-                tmpCarrierLeft = await GetMeasurement(freq - CurrentDelta, 0);
-                if (tmpCarrierLeft == null)
+                carrierLeft = await GetMeasurement(freq - CurrentDelta, 0);
+                if (carrierLeft == null)
                     return false;
                 CurrentFrequencyHF = freq + CurrentDelta;
                 await EnableGeneratorHF();
@@ -483,7 +483,7 @@ public partial class AttenuationAempViewModel : DetectionFSTEKViewModel
             // CurrentFrequencyHF is moved to each neighbour during the sweep; restoring it here
             // matters because UpdateChartsAndTable finds the table row by this value.
             CurrentFrequencyHF = freq;
-            if (tmpCarrier != null && tmpCarrierLeft != null && carrierRight != null)
+            if (carrier != null && carrierLeft != null && carrierRight != null)
             {
                 bool isLog = false;
                 if (Analysers.Selected != null)
@@ -495,8 +495,8 @@ public partial class AttenuationAempViewModel : DetectionFSTEKViewModel
                     }
                     // Levels are rounded to two decimals only in logarithmic units, so dB values
                     // in the table stay short while linear values keep their full precision.
-                    SignalCarrier = isLog ? Math.Round(tmpCarrier.Value.ValueCarrier, 2) : tmpCarrier.Value.ValueCarrier;
-                    SignalCarrierLeft = isLog ? Math.Round(tmpCarrierLeft.Value.ValueCarrier, 2) : tmpCarrierLeft.Value.ValueCarrier;
+                    SignalCarrier = isLog ? Math.Round(carrier.Value.ValueCarrier, 2) : carrier.Value.ValueCarrier;
+                    SignalCarrierLeft = isLog ? Math.Round(carrierLeft.Value.ValueCarrier, 2) : carrierLeft.Value.ValueCarrier;
                     SignalCarrierRight = isLog ? Math.Round(carrierRight.Value.ValueCarrier, 2) : carrierRight.Value.ValueCarrier;
 
                     return true;
