@@ -45,7 +45,7 @@ public partial class AttenuationEtherPeminViewModel : DetectionFSTEKViewModel
     /// Each field mode keeps its own step file, so the electric and magnetic lists never overwrite
     /// each other.
     /// </summary>
-    protected virtual string GetPathToSettingsSteps(bool isElectical) { return Path.Combine(ConfigFile.PathMainFolderConfigs, "PEMIN", "configEther" + (isElectical ? "Electric" : "Magnetic")); }
+    protected virtual string GetPathToSettingsSteps(bool isElectric) { return Path.Combine(ConfigFile.PathMainFolderConfigs, "PEMIN", "configEther" + (isElectric ? "Electric" : "Magnetic")); }
 
     SettingsStepsPeminViewModel settingsStepsElectric;
     public void LoadSettingsStepsElectric()
@@ -255,19 +255,19 @@ public partial class AttenuationEtherPeminViewModel : DetectionFSTEKViewModel
         //
         // Проверяем, что бы частоты с паека ЧЭ соответствовали списку частот, которые нужно опрашивать
         //
-        double s1, s2;
+        double startFrequencySteps, stopFrequencySteps;
         // GetRange returning false means the list has no complete row, and the run is then refused.
-        bool isNotRangesList = (TypeEtherMeasure.Type == TypeEtherMeasureAttenuation.Types.Electric ? settingsStepsElectric : settingsStepsMagnetic).GetRange(out s1, out s2);
-        if (isNotRangesList)
+        bool isRangeFound = (TypeEtherMeasure.Type == TypeEtherMeasureAttenuation.Types.Electric ? settingsStepsElectric : settingsStepsMagnetic).GetRange(out startFrequencySteps, out stopFrequencySteps);
+        if (isRangeFound)
         {
-            // The detection range must lie inside the list's span s1..s2, otherwise some
+            // The detection range must lie inside the list's span, otherwise some
             // frequencies would have no step. The list is in MHz, the detection range in Hz.
-            if (StartFrequencyDetection < s1 * 1e6)
+            if (StartFrequencyDetection < startFrequencySteps * 1e6)
             {
                 await ShowMessageErrorStep();
                 return false;
             }
-            if (StopFrequencyDetection > s2 * 1e6)
+            if (StopFrequencyDetection > stopFrequencySteps * 1e6)
             {
                 await ShowMessageErrorStep();
                 return false;
@@ -408,14 +408,12 @@ public partial class AttenuationEtherPeminViewModel : DetectionFSTEKViewModel
         // within 10 kHz of the expected carrier; otherwise the nominal carrier is used.
         if (IsEnableAPCH && Analysers.Selected.CentralFrequency >= 20e+3)
         {
-            double hz = ToolsMethodHF.Automatic_Frequency_Adjustment(
+            CurrentFrequencyAPCH = ToolsMethodHF.Automatic_Frequency_Adjustment(
                 Analysers.Selected.Spectrum.ToArray(),
                 CurrentFrequencyHF,
                 Analysers.Selected.TraceStartFrequency,
                 Analysers.Selected.TraceBinSize,
                 10e3);
-
-            CurrentFrequencyAPCH = hz;
         }
         else
         {
@@ -453,14 +451,12 @@ public partial class AttenuationEtherPeminViewModel : DetectionFSTEKViewModel
         //
         if (IsEnableAPCH && Analysers.Selected.CentralFrequency >= 20e+3) 
         {
-            double hz = ToolsMethodHF.Automatic_Frequency_Adjustment(
+            CurrentFrequencyAPCH = ToolsMethodHF.Automatic_Frequency_Adjustment(
                 Spectrum.ToArray(),
                 frequencyHF,
                 TraceStartFrequency,
                 TraceBinSize,
                 10e3);
-
-            CurrentFrequencyAPCH = hz;
         }
         else
         {
@@ -474,8 +470,6 @@ public partial class AttenuationEtherPeminViewModel : DetectionFSTEKViewModel
         var indexHF = Tools.GetIndexByFrequency(frequencyHF, TraceStartFrequency, TraceBinSize);
         var indexLeftHF = Tools.GetIndexByFrequency(frequencyHF - frequencyLF, TraceStartFrequency, TraceBinSize);
         var indexRightHF = Tools.GetIndexByFrequency(frequencyHF + frequencyLF, TraceStartFrequency, TraceBinSize);
-        var df = (int)Math.Round(CurrentFrequencyLF / Analysers.Selected.Resolution);
-        bool isLog = Analysers.Selected.IsLog;
 
         measure.FrequencyHF = frequencyHF;
         measure.FrequencyLF = frequencyLF;
@@ -597,12 +591,12 @@ public partial class AttenuationEtherPeminViewModel : DetectionFSTEKViewModel
         {
             // Called for its side effect: it sets RBW and span for the current frequency before
             // measuring.
-            var step = GetStep(CurrentFrequencyHF);
+            GetStep(CurrentFrequencyHF);
             await EnableGeneratorHF();
-            Measurement? ms = await GetMeasurement(CurrentFrequencyHF, CurrentFrequencyLF);
-            if (ms.HasValue)
+            Measurement? measurement = await GetMeasurement(CurrentFrequencyHF, CurrentFrequencyLF);
+            if (measurement.HasValue)
             {
-                Measurement measureCarrier = ms.Value;
+                Measurement measureCarrier = measurement.Value;
                 // The LF generator is switched off so only the carrier is present for the next
                 // step.
                 DisableGeneratorLF();
