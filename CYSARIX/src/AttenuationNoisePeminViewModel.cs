@@ -45,7 +45,7 @@ public partial class AttenuationNoisePeminViewModel : DetectionFSTEKViewModel
 
 	protected string GetPathToSettingsSteps()
 	{
-		return System.IO.Path.Combine(ConfigFile.PathMainFolderConfigs, @"PEMIN", "configNoise"); ;
+		return System.IO.Path.Combine(ConfigFile.PathMainFolderConfigs, @"PEMIN", "configNoise");
 	}
 
 	public void LoadSettingsSteps()
@@ -56,8 +56,8 @@ public partial class AttenuationNoisePeminViewModel : DetectionFSTEKViewModel
 		// the row that slides into slot i is checked too.
 		for (int i = 0; i < settingsSteps.Table.Rows.Count; i++)
 		{
-			double? val = settingsSteps.Table.GetValueCellDouble(settingsSteps.ColumnStartFrequency, i);
-			if (val == null)
+			double? startFrequency = settingsSteps.Table.GetValueCellDouble(settingsSteps.ColumnStartFrequency, i);
+			if (startFrequency == null)
 			{
 				settingsSteps.Table.Rows.RemoveAt(i);
 				i--;
@@ -160,10 +160,6 @@ public partial class AttenuationNoisePeminViewModel : DetectionFSTEKViewModel
 		int leftIndex = Tools.GetIndexByFrequency(frequencyHF - frequencyLF, TraceStartFrequency, TraceBinSize);
 		int rightIndex = Tools.GetIndexByFrequency(frequencyHF + frequencyLF, TraceStartFrequency, TraceBinSize);
 
-		double range = Math.Round(CurrentFrequencyLF / Analysers.Selected.Resolution);
-
-		var isLog = Analysers.Selected.IsLog;
-
 		measure.FrequencyHF = frequencyHF;
 		measure.FrequencyLF = frequencyLF;
 		// An index outside the trace throws here; the step is then reported as failed by returning
@@ -251,15 +247,15 @@ public partial class AttenuationNoisePeminViewModel : DetectionFSTEKViewModel
 
 		// The detection limits (Hz) must lie inside the span of the stored steps (MHz); a list
 		// without a complete row refuses the run.
-		if (settingsSteps.GetRange(out double startSType, out double stopSType))
+		if (settingsSteps.GetRange(out double startFrequencySteps, out double stopFrequencySteps))
 		{
-			if (StartFrequencyDetection < startSType * 1e6)
+			if (StartFrequencyDetection < startFrequencySteps * 1e6)
 			{
 				await AttenuationEtherPeminViewModel.ShowMessageErrorStep();
 				return false;
 			}
 
-			if (StopFrequencyDetection > stopSType * 1e6)
+			if (StopFrequencyDetection > stopFrequencySteps * 1e6)
 			{
 				await AttenuationEtherPeminViewModel.ShowMessageErrorStep();
 				return false;
@@ -289,17 +285,17 @@ public partial class AttenuationNoisePeminViewModel : DetectionFSTEKViewModel
 			double? freq = Table.GetValueCellDouble(ColumnFrequency, k);
 			if (freq == null) continue;
 			double f = (double)freq;
-			double? r1 = Table.GetValueCellDouble(ColumnReferencePoint, k);
-			if (r1 == null) continue;
-			double val1 = (double)r1;
-			double? r2 = Table.GetValueCellDouble(ColumnControlPoint, k);
-			if (r2 == null) continue;
-			double val2 = (double)r2;
+			double? referencePointCell = Table.GetValueCellDouble(ColumnReferencePoint, k);
+			if (referencePointCell == null) continue;
+			double referencePointValue = (double)referencePointCell;
+			double? controlPointCell = Table.GetValueCellDouble(ColumnControlPoint, k);
+			if (controlPointCell == null) continue;
+			double controlPointValue = (double)controlPointCell;
 			// The table stores MHz while the charts use Hz; 150 MHz in the table becomes 150e6 on
 			// the chart.
 			f *= 1e6;
-			ChartResultReferencePoint.Add(f, val1);
-			ChartResultControlPoint.Add(f, val2);
+			ChartResultReferencePoint.Add(f, referencePointValue);
+			ChartResultControlPoint.Add(f, controlPointValue);
 		}
 	}
 
@@ -393,7 +389,7 @@ public partial class AttenuationNoisePeminViewModel : DetectionFSTEKViewModel
 		// Editing is flagged for the duration of the writes and cleared after all cells of the row
 		// are set.
 		Table.IsEditing = true;
-		int sample = -1;
+		int indexRow = -1;
 		for (int i = 0; i < Table.DataTable.Rows.Count; i++)
 		{
 			double? f = Table.GetValueCellDouble(ColumnFrequency, i);
@@ -403,30 +399,30 @@ public partial class AttenuationNoisePeminViewModel : DetectionFSTEKViewModel
 			// column in the same row rather than adding a new one.
 			if ((double)f == CurrentFrequencyHF / 1e6)
 			{
-				sample = i;
+				indexRow = i;
 				break;
 			}
 		}
 		// No matching row means a new frequency, so a row is appended at the end.
-		if (sample < 0)
+		if (indexRow < 0)
 		{
-			sample = Table.Rows.Count;
+			indexRow = Table.Rows.Count;
 			Table.Rows.Add();
 		}
 
 		// вносим в таблицу результаты измерений
-		Table.SetValueCell(ColumnFrequency, sample, (CurrentFrequencyHF / 1e6).ToString());
+		Table.SetValueCell(ColumnFrequency, indexRow, (CurrentFrequencyHF / 1e6).ToString());
 		// RBW is stored in kHz; a second pass at the same frequency overwrites it with the RBW
 		// used last.
-		Table.SetValueCell(ColumnRBW, sample, (Analysers.Selected.RBW / 1e3).ToString());
+		Table.SetValueCell(ColumnRBW, indexRow, (Analysers.Selected.RBW / 1e3).ToString());
 		if (TypeLocationMeasureAttenuation.Type == TypeLocationMeasureAttenuation.ReferencePoint.Type)
 		{
-			Table.SetValueCell(ColumnReferencePoint, sample, ValueCarrrier.ToString());
+			Table.SetValueCell(ColumnReferencePoint, indexRow, ValueCarrrier.ToString());
 			ChartResultReferencePoint.Add(CurrentFrequencyHF, ValueCarrrier);
 		}
 		else
 		{
-			Table.SetValueCell(ColumnControlPoint, sample, ValueCarrrier.ToString());
+			Table.SetValueCell(ColumnControlPoint, indexRow, ValueCarrrier.ToString());
 			ChartResultControlPoint.Add(CurrentFrequencyHF, ValueCarrrier);
 		}
 		Table.IsEditing = false;
