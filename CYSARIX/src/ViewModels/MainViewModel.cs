@@ -174,13 +174,13 @@ namespace CYSARIX.ViewModels
             }
             AnalyserViewModel.ParametersUpdatedHandler saveAutoRefClock = () =>
             {
-                sectionSettingsAnalyser.SetValue(AutoRefClockKey, Analysers.Selected.IsAutoInputRefClock ? "1" : "0"); ;
+                sectionSettingsAnalyser.SetValue(AutoRefClockKey, Analysers.Selected.IsAutoInputRefClock ? "1" : "0");
             };
-            Analysers.SelectedAnalyserChanged += (a, b) =>
+            Analysers.SelectedAnalyserChanged += (oldAnalyser, newAnalyser) =>
             {
-                if (a != null)
+                if (oldAnalyser != null)
                 {
-                    a.ParametersUpdated -= saveAutoRefClock;
+                    oldAnalyser.ParametersUpdated -= saveAutoRefClock;
                 }
                 if (Analysers.Selected != null)
                 {
