@@ -31,22 +31,22 @@ public static class ToolsMethodHF
     }
 
     /// <summary>
-    /// Both values are in the same units: dB when LogScale is set, linear otherwise. The result is
+    /// Both values are in the same units: dB when logScale is set, linear otherwise. The result is
     /// the signal power with the noise removed.
     /// </summary>
-    public static double Psignal(double P1, double P2, bool LogScale)
+    public static double Psignal(double signalAndNoise, double noise, bool logScale)
     {
         // Powers are converted to linear, subtracted, then converted back. For example, 20 dB and
-        // 10 dB give 100 - 10 = 90, which is about 19.54 dB. Equal inputs give -Infinity, and P1
-        // below P2 gives NaN.
-        if (LogScale)
+        // 10 dB give 100 - 10 = 90, which is about 19.54 dB. Equal inputs give -Infinity, and
+        // signalAndNoise below noise gives NaN.
+        if (logScale)
         {
             //Psn = 10*lg(10^(0.1*Pzn) – 10^(0.1*Pш));
-            return 10 * Math.Log10(Math.Pow(10, 0.1 * P1) - Math.Pow(10, 0.1 * P2));
+            return 10 * Math.Log10(Math.Pow(10, 0.1 * signalAndNoise) - Math.Pow(10, 0.1 * noise));
         }
 
         // In linear scale the noise is subtracted directly.
-        return P1 - P2;
+        return signalAndNoise - noise;
     }
 
     /// <summary>
@@ -163,16 +163,16 @@ public static class ToolsMethodHF
     /// Each tuple is (start, stop, step). The bands are contiguous, with each stop equal to the
     /// next start, and together they cover 9 000 to 10 000 000 000.
     /// </summary>
-    public static List<(double, double, double)> GetSteps(TypeMethod typeSearch, TypeNMD typeAuto)
+    public static List<(double, double, double)> GetSteps(TypeMethod typeMethod, TypeNMD typeNMD)
     {
         List<(double, double, double)> result = new List<(double, double, double)>();
 
         double start = 9_000;
         double stop = 10_000_000_000;
 
-        if (typeAuto == TypeNMD.FSB)
+        if (typeNMD == TypeNMD.FSB)
         {
-            if (typeSearch == TypeMethod.VCHO)
+            if (typeMethod == TypeMethod.VCHO)
             {
                 result.Add((start, 500_000_000, 1_000_000));
                 result.Add((500_000_000, 1_000_000_000, 2_000_000));
@@ -181,7 +181,7 @@ public static class ToolsMethodHF
                 return result;
             }
 
-            if (typeSearch == TypeMethod.VCHN)
+            if (typeMethod == TypeMethod.VCHN)
             {
                 result.Add((start, 100_000, 5_000));
                 result.Add((100_000, 10_000_000, 50_000));
@@ -193,16 +193,16 @@ public static class ToolsMethodHF
             }
         }
 
-        if (typeAuto == TypeNMD.FSTEK)
+        if (typeNMD == TypeNMD.FSTEK)
         {
-            if (typeSearch == TypeMethod.VCHO)
+            if (typeMethod == TypeMethod.VCHO)
             {
                 result.Add((start, 300_000_000, 10_000_000));
                 result.Add((300_000_000, stop, 20_000_000));
                 return result;
             }
 
-            if (typeSearch == TypeMethod.VCHP)
+            if (typeMethod == TypeMethod.VCHP)
             {
                 result.Add((start, 100_000_000, 5_000_000));
                 result.Add((100_000_000, 300_000_000, 10_000_000));
@@ -210,7 +210,7 @@ public static class ToolsMethodHF
                 return result;
             }
 
-            if (typeSearch == TypeMethod.VCHN)
+            if (typeMethod == TypeMethod.VCHN)
             {
                 result.Add((start, 100_000, 30_000));
                 result.Add((100_000, 1_000_000, 300_000));
@@ -230,11 +230,11 @@ public static class ToolsMethodHF
     /// Returns the step for the band containing freq. A boundary value falls into the upper band.
     /// For example, FSTEK with VCHN at 1 000 000 gives 3 000 000.
     /// </summary>
-    public static double GetStep(double freq, TypeMethod typeSearch, TypeNMD typeAuto)
+    public static double GetStep(double freq, TypeMethod typeMethod, TypeNMD typeNMD)
     {
-        if (typeAuto == TypeNMD.FSB)
+        if (typeNMD == TypeNMD.FSB)
         {
-            if (typeSearch == TypeMethod.VCHO)
+            if (typeMethod == TypeMethod.VCHO)
             {
                 if (freq < 500_000_000)
                     return 1_000_000;
@@ -246,7 +246,7 @@ public static class ToolsMethodHF
                     return 3_000_000;
             }
 
-            if (typeSearch == TypeMethod.VCHN)
+            if (typeMethod == TypeMethod.VCHN)
             {
                 if (freq < 100_000)
                     return 5_000;
@@ -265,9 +265,9 @@ public static class ToolsMethodHF
             }
         }
 
-        if (typeAuto == TypeNMD.FSTEK)
+        if (typeNMD == TypeNMD.FSTEK)
         {
-            if (typeSearch == TypeMethod.VCHO)
+            if (typeMethod == TypeMethod.VCHO)
             {
                 if (freq < 300_000_000)
                     return 10_000_000;
@@ -276,7 +276,7 @@ public static class ToolsMethodHF
                     return 20_000_000;
             }
 
-            if (typeSearch == TypeMethod.VCHP)
+            if (typeMethod == TypeMethod.VCHP)
             {
                 if (freq < 100_000_000)
                     return 5_000_000;
@@ -288,7 +288,7 @@ public static class ToolsMethodHF
                     return 20_000_000;
             }
 
-            if (typeSearch == TypeMethod.VCHN)
+            if (typeMethod == TypeMethod.VCHN)
             {
                 if (freq < 100_000)
                     return 30_000;

@@ -402,7 +402,7 @@ namespace CYSARIX.ViewModels
         /// <summary>
         /// Fills in default frequency steps for a method whose step settings have no range yet.
         /// </summary>
-        void CheckSettingStep(DetectionFSTEKViewModel method, ToolsMethodHF.TypeMethod typeMethod, TypeNMD typeAutoStep)
+        void CheckSettingStep(DetectionFSTEKViewModel method, ToolsMethodHF.TypeMethod typeMethod, TypeNMD typeNMD)
         {
             // If a range already exists, the saved steps are kept and no defaults are added.
             if (method.SettingsSteps.GetRange(out var min, out var max))
@@ -410,7 +410,7 @@ namespace CYSARIX.ViewModels
                 return;
             }
 
-            var steps = ToolsMethodHF.GetSteps(typeMethod, typeAutoStep);
+            var steps = ToolsMethodHF.GetSteps(typeMethod, typeNMD);
             foreach (var item in steps)
             {
                 // Every value from GetSteps is divided by 1 000 000 before it is stored. For
