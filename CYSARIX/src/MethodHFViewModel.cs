@@ -743,17 +743,17 @@ namespace CYSARIX
         /// </summary>
         public async Task StartAutoAsync()
         {
-            bool isCreate = await CheckIsRunAutoSet();
-            if (isCreate == true)
+            bool canStart = await CheckIsRunAutoSet();
+            if (canStart == true)
             {
-                isCreate = await ShowPanelGenerators();
+                canStart = await ShowPanelGenerators();
             }
-            if (isCreate == true)
+            if (canStart == true)
             {
-                isCreate = await CheckSwitch();
+                canStart = await CheckSwitch();
             }
 
-            if (isCreate == true)
+            if (canStart == true)
             {
                 // Any manual loop is stopped before the automatic run resets progress and restarts
                 // with IsAutoSet set.
@@ -882,7 +882,7 @@ namespace CYSARIX
                 waitStartHandler = new(false);
                 // This call is not awaited. The loop runs on its own, and only the first pass is
                 // waited for through waitStartHandler.
-                MainAlgoritmAsync();
+                MainAlgorithmAsync();
                 await Task.Run(() =>
                 {
                     waitStartHandler.WaitOne();
@@ -943,7 +943,7 @@ namespace CYSARIX
         /// <summary>
         /// Главный алгоритм.
         /// </summary>
-        public async Task MainAlgoritmAsync()
+        public async Task MainAlgorithmAsync()
         {
             // With no analyser selected, the loop never runs; both events are still set, so
             // StartAsync and a later StopAsync with IsRun true do not wait forever.
@@ -1031,10 +1031,10 @@ namespace CYSARIX
         {
             if (IsAutoSet == false)
             {
-                bool isrun = IsRun;
+                bool wasRunning = IsRun;
 
                 await StopAsync();
-                if (isrun == true)
+                if (wasRunning == true)
                 {
                     await StartAsync();
                 }
@@ -1051,7 +1051,7 @@ namespace CYSARIX
         /// </summary>
         /// <param name="isShowData">Отображать результаты.</param>
         /// <returns></returns>
-        private async Task<bool> _getData(bool isShowData = false)
+        private async Task<bool> GetDataOnce(bool isShowData = false)
         {
             if (AlmeRa.Analysers.Selected != null)
             {
@@ -1096,7 +1096,7 @@ namespace CYSARIX
             {
                 do
                 {
-                    if (!await _getData(isShowData))
+                    if (!await GetDataOnce(isShowData))
                     {
                         return false;
                     }
