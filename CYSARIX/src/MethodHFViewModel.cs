@@ -445,8 +445,8 @@ namespace CYSARIX
 
             ChartResultValueCarrier = new("Несущая", TypeVerticalAxis.Left, ColorCarrier);
             ChartResultValueSignalNoise = new("Сигнал", TypeVerticalAxis.Left, ColorSignalAndNoise);
-            ChartResultValueNoise = new("Шум", TypeVerticalAxis.Left, Colors.Green);
-            ChartResultValueSNR = new("С/Ш", TypeVerticalAxis.Right, Colors.DarkOrange);
+            ChartResultValueNoise = new("Шум", TypeVerticalAxis.Left, ColorNoise);
+            ChartResultValueSNR = new("С/Ш", TypeVerticalAxis.Right, ColorSNR);
 
             ChartsResults = [ChartResultValueCarrier, ChartResultValueSignalNoise, ChartResultValueNoise, ChartResultValueSNR];
             ChartResultValueCarrier.IsVisible = false;
@@ -458,7 +458,6 @@ namespace CYSARIX
             // Limit. Rows without a value are filtered out.
             FilterWarning = new FilterDataTable((indexRow) =>
             {
-                bool isProcess = false;
                 if (TableResult.GetValueCellDouble(Column_SNR, indexRow, out var value))
                 {
                     if (value >= Limit)
@@ -466,7 +465,7 @@ namespace CYSARIX
                         return true;
                     }
                 }
-                return isProcess;
+                return false;
             }, TableResult);
 
             TableResult.Filters.Add(FilterWarning);
