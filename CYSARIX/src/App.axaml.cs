@@ -206,36 +206,35 @@ namespace CYSARIX
             double rbw = Analysers.Selected.RBW;
             double period = args.Period;
             double span = args.Span;
-            double Freq = args.Frequency / 1e6;
+            double frequencyMHz = args.Frequency / 1e6;
             // The marker band is 2.5% of the span, in MHz: a 100 MHz span gives 2.5 MHz, so f1 and
             // f2 sit 1.25 MHz either side of the marker frequency.
-            double m_width = 25 * Math.Pow(10, -3) * span / 1e6;
-            double f1 = Freq - m_width / 2;
-            double f2 = Freq + m_width / 2;
-            double NB = rbw / period;
-            double PTOT = 0;
-            int num1 = (int)(((f1 * 1E6) - args.OffsetX) / args.Period);
+            double widthMHz = 25 * Math.Pow(10, -3) * span / 1e6;
+            double f1 = frequencyMHz - widthMHz / 2;
+            double f2 = frequencyMHz + widthMHz / 2;
+            double binsPerRbw = rbw / period;
+            double totalPower = 0;
+            int firstBin = (int)(((f1 * 1E6) - args.OffsetX) / args.Period);
             // The +1 makes the exclusive loop bound include the bin holding f2. With OffsetX 0,
             // Period 10 kHz, f1 = 98.75 MHz and f2 = 101.25 MHz, bins 9875 through 10125 are
             // summed.
-            int num2 = (int)(((f2 * 1E6) - args.OffsetX) / args.Period) + 1;
-            // если num1 и num2 находятся в диапазоне от 0 до размера массива, то идём дальше
-            // если num2 > размера массива, прерываемся. 
-            for (int i = num1; i < num2; i++)
+            int endBin = (int)(((f2 * 1E6) - args.OffsetX) / args.Period) + 1;
+            // если firstBin и endBin находятся в диапазоне от 0 до размера массива, то идём дальше
+            // если endBin > размера массива, прерываемся. 
+            for (int i = firstBin; i < endBin; i++)
             {
               // Band edges may fall outside the trace, so indices are clamped here instead of
-              // clamping num1 and num2.
+              // clamping firstBin and endBin.
               if (i < 0) continue;
               if (i >= Analysers.Selected.Spectrum_dBm.Count) break;
               // dBm values are turned into linear power so they can be summed.
-              PTOT = PTOT + Math.Pow(10, (Analysers.Selected.Spectrum_dBm[i] / 10));
+              totalPower = totalPower + Math.Pow(10, (Analysers.Selected.Spectrum_dBm[i] / 10));
             }
 
-            // Dividing by NB (rbw/period) scales the sum by the number of bins per RBW, and
-            // dividing by the width in Hz gives power per Hz. If no bin falls in the band, PTOT
+            // Dividing by binsPerRbw (rbw/period) scales the sum by the number of bins per RBW, and
+            // dividing by the width in Hz gives power per Hz. If no bin falls in the band, totalPower
             // stays 0 and the result is negative infinity.
-            var retval = 10 * Math.Log10((PTOT) / NB / m_width / 1e6);
-            return retval;
+            return 10 * Math.Log10(totalPower / binsPerRbw / widthMHz / 1e6);
           }
           // With no selected analyser the marker reads 0.
           return 0;
