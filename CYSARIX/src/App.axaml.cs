@@ -266,17 +266,17 @@ namespace CYSARIX
           AnalyserParametersUpdated();
         };
         PropertyChangedEventHandler GeneratorPropertyChanged = (sender, e) => { GeneratorParametersUpdated?.Invoke(e.PropertyName); };
-        ManagerGenerators.SelectedChanged += (s, a) =>
+        ManagerGenerators.SelectedChanged += (sender, args) =>
         {
-          if (a.OldDevice != null)
-            a.OldDevice.PropertyChanged -= GeneratorPropertyChanged;
-          if (a.NewDevice != null)
-            a.NewDevice.PropertyChanged += GeneratorPropertyChanged;
+          if (args.OldDevice != null)
+            args.OldDevice.PropertyChanged -= GeneratorPropertyChanged;
+          if (args.NewDevice != null)
+            args.NewDevice.PropertyChanged += GeneratorPropertyChanged;
         };
         ManagerSwitches.SetConfig(vm.MainConfig);
         ManagerSwitches.SetConfigRanges(Path.Combine(MainConfig.ConfigsDirectory, "ranges.ini"));
         ManagerGenerators.SetConfig(vm.MainConfig);
-        ManagerGenerators.GeneratorConnected += (s, a) =>
+        ManagerGenerators.GeneratorConnected += (_, _) =>
         {
           // On a generator connect, an analyser in auto reference mode is switched to the In
           // reference clock.
@@ -350,7 +350,7 @@ namespace CYSARIX
               }
               mainWindow.Show();
               // On exit, generators are disabled and switches released.
-              desktopLifetime.Exit += (s, a) =>
+              desktopLifetime.Exit += (_, _) =>
               {
                 ManagerGenerators.DisableAll();
                 ManagerSwitches.Release();
