@@ -36,14 +36,14 @@ public partial class WarningFrequences : UserControl
             await Load();
         };
 
-        btnClear.Click += (s, a) =>
+        btnClear.Click += (_, _) =>
         {
 
         };
 
-        panelFrequencyList.SelectionChanged += (s, a) =>
+        panelFrequencyList.SelectionChanged += (index, value) =>
         {
-            SelectionChanged?.Invoke(s, a);
+            SelectionChanged?.Invoke(index, value);
         };
     }
 
