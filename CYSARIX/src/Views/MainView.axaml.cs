@@ -27,16 +27,16 @@ namespace CYSARIX.Views
             // come before any use of them.
             InitializeComponent();
 
-            foreach (var i in Analysers.All)
+            foreach (var analyser in Analysers.All)
             {
                 // Span is in Hz, so every analyser starts with a 5 MHz window around that centre.
-                i.Span = 5_000_000;
+                analyser.Span = 5_000_000;
                 // Centre is the midpoint of the analyser range, rounded to whole MHz; a range of 9
                 // kHz to 3 GHz gives 1 500 004 500 Hz, which becomes 1.5 GHz. Math.Round rounds
                 // halves to even, so a 2.5 MHz midpoint becomes 2 MHz.
-                i.CentralFrequency = Math.Round(((i.FrequencyMinimum + i.FrequencyMaximum) / 2) / 1e+6) * 1e+6;
-                i.IsAvailableStartFrequency = true;
-                i.IsAvailableStopFrequency = true;
+                analyser.CentralFrequency = Math.Round(((analyser.FrequencyMinimum + analyser.FrequencyMaximum) / 2) / 1e+6) * 1e+6;
+                analyser.IsAvailableStartFrequency = true;
+                analyser.IsAvailableStopFrequency = true;
             }
 
             bottomInfoPanel.NameComplex = App.NameComplex;
