@@ -27,10 +27,10 @@ namespace CYSARIX.Tabs
         {
             // Builds the XAML tree; named controls exist only after this call.
             this.InitializeComponent();
-            DataContextChanged += TabDetectionLF_DataContextChanged;
+            DataContextChanged += TabDetectionFSB_DataContextChanged;
         }
 
-        private void TabDetectionLF_DataContextChanged(object? sender, EventArgs e)
+        private void TabDetectionFSB_DataContextChanged(object? sender, EventArgs e)
         {
         }
     }
