@@ -1,7 +1,7 @@
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Markup.Xaml;
-using eremex = ParnasBaseControls.Editors;
+using editors = ParnasBaseControls.Editors;
 
 namespace CYSARIX;
 
