@@ -609,7 +609,7 @@ public partial class AttenuationEtherPeminViewModel : DetectionFSTEKViewModel
 
                 // Logarithmic levels are rounded to two decimals for the table; linear values are
                 // stored as measured.
-                ValueCarrrier = isLog ?
+                ValueCarrier = isLog ?
                     Math.Round(measureCarrier.ValueCarrier, 2) :
                     measureCarrier.ValueCarrier;
 
@@ -676,13 +676,13 @@ public partial class AttenuationEtherPeminViewModel : DetectionFSTEKViewModel
         // frequency fill one row over two runs.
         if (TypeLocationMeasureAttenuation.Type == TypeLocationMeasureAttenuation.Types.ReferencePoint)
         {
-            Table.SetValueCell(ColumnReferencePoint, indexRow, ValueCarrrier.ToString());
-            ChartResultReferencePoint.Add(CurrentFrequencyHF, ValueCarrrier);
+            Table.SetValueCell(ColumnReferencePoint, indexRow, ValueCarrier.ToString());
+            ChartResultReferencePoint.Add(CurrentFrequencyHF, ValueCarrier);
         }
         else
         {
-            Table.SetValueCell(ColumnControlPoint, indexRow, ValueCarrrier.ToString());
-            ChartResultControlPoint.Add(CurrentFrequencyHF, ValueCarrrier);
+            Table.SetValueCell(ColumnControlPoint, indexRow, ValueCarrier.ToString());
+            ChartResultControlPoint.Add(CurrentFrequencyHF, ValueCarrier);
         }
 
         Table.IsEditing = false;

@@ -358,7 +358,7 @@ public partial class AttenuationNoisePeminViewModel : DetectionFSTEKViewModel
 
 				var isLog = (Analysers.Selected != null) ? Analysers.Selected.IsLog : false;
 				// Levels in log units are rounded to 0.01 dB; linear values are kept unrounded.
-				ValueCarrrier = isLog ? Math.Round(measure.ValueCarrier, 2) : measure.ValueCarrier;
+				ValueCarrier = isLog ? Math.Round(measure.ValueCarrier, 2) : measure.ValueCarrier;
 
 				return true;
 			}
@@ -417,13 +417,13 @@ public partial class AttenuationNoisePeminViewModel : DetectionFSTEKViewModel
 		Table.SetValueCell(ColumnRBW, indexRow, (Analysers.Selected.RBW / 1e3).ToString());
 		if (TypeLocationMeasureAttenuation.Type == TypeLocationMeasureAttenuation.ReferencePoint.Type)
 		{
-			Table.SetValueCell(ColumnReferencePoint, indexRow, ValueCarrrier.ToString());
-			ChartResultReferencePoint.Add(CurrentFrequencyHF, ValueCarrrier);
+			Table.SetValueCell(ColumnReferencePoint, indexRow, ValueCarrier.ToString());
+			ChartResultReferencePoint.Add(CurrentFrequencyHF, ValueCarrier);
 		}
 		else
 		{
-			Table.SetValueCell(ColumnControlPoint, indexRow, ValueCarrrier.ToString());
-			ChartResultControlPoint.Add(CurrentFrequencyHF, ValueCarrrier);
+			Table.SetValueCell(ColumnControlPoint, indexRow, ValueCarrier.ToString());
+			ChartResultControlPoint.Add(CurrentFrequencyHF, ValueCarrier);
 		}
 		Table.IsEditing = false;
 	}

@@ -348,7 +348,7 @@ public partial class AutoResearchAEMPViewModel : AutoResearchFSTEKViewModel
                 isFoundHF = true;
                 // The carrier level and carrier noise are taken from the matched row, so the new
                 // row repeats the values that were loaded for this carrier.
-                if (TableResult.GetValueCellDouble(Column_Carrier, i, out var valueCarrier)) ValueCarrrier = valueCarrier;
+                if (TableResult.GetValueCellDouble(Column_Carrier, i, out var valueCarrier)) ValueCarrier = valueCarrier;
                 if (TableResult.GetValueCellDouble(Column_Carrier_Noise, i, out var valueCarrierNoise)) this.ValueCarrierNoise = valueCarrierNoise;
                 if (!TableResult.GetValueCellDouble(Column_F_LF, i, out _))
                 {
@@ -391,7 +391,7 @@ public partial class AutoResearchAEMPViewModel : AutoResearchFSTEKViewModel
         }             
         TableResult.SetValueCell(Column_F_HF, indexRow, CurrentFrequencyHF / 1e6);
         TableResult.SetValueCell(Column_F_LF, indexRow, CurrentFrequencyLF);
-        TableResult.SetValueCell(Column_Carrier, indexRow, ValueCarrrier);
+        TableResult.SetValueCell(Column_Carrier, indexRow, ValueCarrier);
         TableResult.SetValueCell(Column_Carrier_Noise, indexRow, ValueCarrierNoise);
         TableResult.SetValueCell(Column_S_N, indexRow, ValueSignalAndNoise);
         TableResult.SetValueCell(Column_N, indexRow, ValueNoise);
@@ -459,9 +459,9 @@ public partial class AutoResearchAEMPViewModel : AutoResearchFSTEKViewModel
     /// <summary>
     /// A non-empty register enables the Start button.
     /// </summary>
-    public DataTable LoadDataRegister(FileStream path)
+    public DataTable LoadDataRegister(FileStream stream)
     {
-        var data = DetectionAEMPViewModel.LoadDataRegister(path);
+        var data = DetectionAEMPViewModel.LoadDataRegister(stream);
         if (data != null && data.Rows.Count > 0)
         {
             ButtonsStartStop.IsEnabled = true;

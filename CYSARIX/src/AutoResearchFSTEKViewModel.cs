@@ -106,14 +106,14 @@ namespace CYSARIX;
             }
             TableResult.SetValueCell(Column_F_HF, index, CurrentFrequencyHF / 1e6);
             TableResult.SetValueCell(Column_F_LF, index, CurrentFrequencyLF);
-            TableResult.SetValueCell(Column_Carrier, index, ValueCarrrier);
+            TableResult.SetValueCell(Column_Carrier, index, ValueCarrier);
             TableResult.SetValueCell(Column_S_N, index, ValueSignalAndNoise);
             TableResult.SetValueCell(Column_N, index, ValueNoise);
             TableResult.SetValueCell(Column_SNR, index, ValueSNR);
             TableResult.SetValueCell(Column_GEN, index,                                          GeneratorHFInfo.IsSelected
                                                        ? App.ManagerGenerators.Selected?.Level ?? 0
                                                        : 0);
-            if (isAddDataCarrier) ChartResultValueCarrier.Add(CurrentFrequencyHF, ValueCarrrier);
+            if (isAddDataCarrier) ChartResultValueCarrier.Add(CurrentFrequencyHF, ValueCarrier);
             ChartResultValueSignalNoise.Add(CurrentFrequencyHF, ValueSignalAndNoise);
             ChartResultValueNoise.Add(CurrentFrequencyHF, ValueNoise);
             ChartResultValueSNR.Add(CurrentFrequencyHF, ValueSNR);
@@ -206,7 +206,7 @@ namespace CYSARIX;
         StartTimeProgress = DateTime.Now;
     }
 
-    public override void UpdateSettingsAfretStopAuto()
+    public override void UpdateSettingsAfterStopAuto()
     {
         CurrentFrequencyLF = DetectionFrequencyLF;
 

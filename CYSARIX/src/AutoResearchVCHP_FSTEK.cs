@@ -195,8 +195,8 @@ public partial class AutoResearchVCHP_FSTEKViewModel : AutoResearchFSTEKViewMode
                     MethodHFViewModel.Measurement measurementValue = measurement.Value;
                     // The value is rounded to 2 decimals only in log units, so linear values keep
                     // their full precision.
-                    ValueCarrrier = AlmeRa.Analysers.Selected.IsLog ? Math.Round(measurementValue.ValueCarrier, 2) : measurementValue.ValueCarrier;
-                    ListMeasureCarrier.Add((CurrentFrequencyHF, ValueCarrrier));
+                    ValueCarrier = AlmeRa.Analysers.Selected.IsLog ? Math.Round(measurementValue.ValueCarrier, 2) : measurementValue.ValueCarrier;
+                    ListMeasureCarrier.Add((CurrentFrequencyHF, ValueCarrier));
                 }
                 else
                 {
@@ -249,7 +249,7 @@ public partial class AutoResearchVCHP_FSTEKViewModel : AutoResearchFSTEKViewMode
         {
             // Добавление данных на график и в таблицу
             TableResult.IsEditing = true;
-            ChartResultValueCarrier.Add(CurrentFrequencyHF, ValueCarrrier);
+            ChartResultValueCarrier.Add(CurrentFrequencyHF, ValueCarrier);
             int row = -1;
             for (int i = 0; i < TableResult.Rows.Count; i++)
             {
@@ -267,19 +267,19 @@ public partial class AutoResearchVCHP_FSTEKViewModel : AutoResearchFSTEKViewMode
             }
 
             TableResult.SetValueCell(Column_F_HF, row, CurrentFrequencyHF / 1e6);
-            TableResult.SetValueCell(Column_Carrier, row, ValueCarrrier);
+            TableResult.SetValueCell(Column_Carrier, row, ValueCarrier);
             TableResult.IsEditing = false;
             TableResult.Update();
         }
         else
         {
             // Получение ранее замеренной несущей
-            ValueCarrrier = double.NaN;
+            ValueCarrier = double.NaN;
             foreach ((double F, double Value) element in ListMeasureCarrier)
             {
                 if (element.F == CurrentFrequencyHF)
                 {
-                    ValueCarrrier = element.Value;
+                    ValueCarrier = element.Value;
                     break;
                 }
             }
@@ -312,7 +312,7 @@ public partial class AutoResearchVCHP_FSTEKViewModel : AutoResearchFSTEKViewMode
 
                 TableResult.SetValueCell(Column_F_HF, row, CurrentFrequencyHF / 1e6);
                 TableResult.SetValueCell(Column_F_LF, row, CurrentFrequencyLF);
-                TableResult.SetValueCell(Column_Carrier, row, ValueCarrrier);
+                TableResult.SetValueCell(Column_Carrier, row, ValueCarrier);
                 TableResult.SetValueCell(Column_S_N, row, ValueSignalAndNoise);
                 TableResult.SetValueCell(Column_N, row, ValueNoise);
                 TableResult.SetValueCell(Column_SNR, row, ValueSNR);

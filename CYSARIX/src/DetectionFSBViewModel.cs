@@ -248,7 +248,7 @@ namespace CYSARIX
 
         public override void UpdateChartsAndTable(bool isAddDataCarrier = true)
         {
-            ChartResultValueCarrier.Add(CurrentFrequencyHF, ValueCarrrier);
+            ChartResultValueCarrier.Add(CurrentFrequencyHF, ValueCarrier);
             ChartResultValueCarrierLeft.Add(CurrentFrequencyHF, ValueCarrierLeft);
             ChartResultValueCarrierRight.Add(CurrentFrequencyHF, ValueCarrierRight);
             ChartResultValueSNR.Add(CurrentFrequencyHF, ValueSNR);
@@ -260,7 +260,7 @@ namespace CYSARIX
             // Frequency is written in MHz to match the column suffix and the conversion back in
             // TableToCharts.
             TableResult.SetValueCell(Column_F_HF, row, CurrentFrequencyHF / 1000000);
-            TableResult.SetValueCell(Column_Carrier, row, ValueCarrrier);
+            TableResult.SetValueCell(Column_Carrier, row, ValueCarrier);
             TableResult.SetValueCell(Column_CarrierLeft, row, ValueCarrierLeft);
             TableResult.SetValueCell(Column_CarrierRight, row, ValueCarrierRight);
             TableResult.SetValueCell(Column_S_N, row, ValueSignalAndNoise);
@@ -378,7 +378,7 @@ namespace CYSARIX
                 ValueSNR = isLog ? Math.Round(signalToNoise, 2) : signalToNoise;
                 // A negative signal-to-noise ratio is stored as zero.
                 if (ValueSNR < 0) { ValueSNR = 0; }
-                ValueCarrrier = isLog ? Math.Round(carrier, 2) : carrier;
+                ValueCarrier = isLog ? Math.Round(carrier, 2) : carrier;
                 // This screen takes no separate noise reading, so the noise value is always zero.
                 ValueNoise = 0;
                 ValueCarrierLeft = isLog ? Math.Round(carrierL, 2) : carrierL;
@@ -393,7 +393,7 @@ namespace CYSARIX
             if (isUpdateMarkers)
             {
                 MarkerCentral.Position = CurrentFrequencyAPCH;
-                MarkerCentral.Value = Tools.ValueToString(ValueCarrrier);
+                MarkerCentral.Value = Tools.ValueToString(ValueCarrier);
                 MarkerLeft.Position = CurrentFrequencyAPCH - CurrentFrequencyLF;
                 MarkerLeft.Value = Tools.ValueToString(ValueCarrierLeft);
                 MarkerRight.Position = CurrentFrequencyAPCH + CurrentFrequencyLF;

@@ -926,7 +926,7 @@ public partial class DetectionFSTEKViewModel : MethodHFViewModel
                     }
                     // The carrier level is taken from the noise-only reading, with the LF
                     // generator off.
-                    ValueCarrrier = isLog ? Math.Round(measureNoise.Value.ValueCarrier, 2) : measureNoise.Value.ValueCarrier;
+                    ValueCarrier = isLog ? Math.Round(measureNoise.Value.ValueCarrier, 2) : measureNoise.Value.ValueCarrier;
                     CalculateValues(measureSignalAndNoise.Value, measureNoise.Value);
                     return true;
                 }
@@ -946,7 +946,7 @@ public partial class DetectionFSTEKViewModel : MethodHFViewModel
     {
         if (isAddDataCarrier)
         {
-            ChartResultValueCarrier.Add(CurrentFrequencyHF, ValueCarrrier);
+            ChartResultValueCarrier.Add(CurrentFrequencyHF, ValueCarrier);
         }
         ChartResultValueSignalNoise.Add(CurrentFrequencyHF, ValueSignalAndNoise);
         ChartResultValueNoise.Add(CurrentFrequencyHF, ValueNoise);
@@ -959,7 +959,7 @@ public partial class DetectionFSTEKViewModel : MethodHFViewModel
         // The frequency is stored in MHz, e.g. 150 000 000 Hz is written as 150.
         TableResult.SetValueCell(Column_F_HF, curRow, CurrentFrequencyHF / 1e6);
         TableResult.SetValueCell(Column_F_LF, curRow, CurrentFrequencyLF);
-        TableResult.SetValueCell(Column_Carrier, curRow, ValueCarrrier);
+        TableResult.SetValueCell(Column_Carrier, curRow, ValueCarrier);
         TableResult.SetValueCell(Column_S_N, curRow, ValueSignalAndNoise);
         TableResult.SetValueCell(Column_N, curRow, ValueNoise);
         TableResult.SetValueCell(Column_SNR, curRow, ValueSNR);

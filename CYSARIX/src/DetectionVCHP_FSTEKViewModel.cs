@@ -246,7 +246,7 @@ namespace CYSARIX
 
                     // The value is rounded to 2 decimals only in log units.
                     if (measureSignalAndNoise != null)
-                        ValueCarrrier = Analysers.Selected.IsLog ? Math.Round(measureSignalAndNoise.Value.ValueCarrier, 2) : measureSignalAndNoise.Value.ValueCarrier;
+                        ValueCarrier = Analysers.Selected.IsLog ? Math.Round(measureSignalAndNoise.Value.ValueCarrier, 2) : measureSignalAndNoise.Value.ValueCarrier;
                     else
                         return false;
                 }
@@ -307,8 +307,8 @@ namespace CYSARIX
             TableResult.SetValueCell(Column_F_HF, rowIndex, CurrentFrequencyHF / ExtensionsAnalyzer.MHzToHz);
             if (IsMeasureCarrier)
             {
-                ChartResultValueCarrier.Add(CurrentFrequencyHF, ValueCarrrier);
-                TableResult.SetValueCell(Column_Carrier, rowIndex, ValueCarrrier);
+                ChartResultValueCarrier.Add(CurrentFrequencyHF, ValueCarrier);
+                TableResult.SetValueCell(Column_Carrier, rowIndex, ValueCarrier);
             }
             else
             {

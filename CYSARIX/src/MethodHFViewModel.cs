@@ -277,7 +277,7 @@ namespace CYSARIX
         /// Значение несущей hf.
         /// </summary>
         [ObservableProperty]
-        private double valueCarrrier;
+        private double valueCarrier;
 
         /// <summary>
         /// Значение сигнала и шума hf.
@@ -853,11 +853,11 @@ namespace CYSARIX
 
             ButtonsStartStop.IsAuto = false;
             IsAutoSet = false;
-            UpdateSettingsAfretStopAuto();
+            UpdateSettingsAfterStopAuto();
             await StartAsync();
         }
 
-        public virtual void UpdateSettingsAfretStopAuto()
+        public virtual void UpdateSettingsAfterStopAuto()
         {
         }
 
@@ -1001,7 +1001,7 @@ namespace CYSARIX
 
                                 ButtonsStartStop.IsAuto = false;
                                 IsAutoSet = false;
-                                UpdateSettingsAfretStopAuto();
+                                UpdateSettingsAfterStopAuto();
                             }
                         }
                     }

@@ -893,7 +893,7 @@ namespace CYSARIX
         public async Task StartSignalAsync()
         {
             // The analyser's start and stop are remembered before the run changes them per range.
-            // UpdateSettingsAfretStopAuto puts them back.
+            // UpdateSettingsAfterStopAuto puts them back.
             lastStartFrequencyAnalyser = Analysers.Selected.StartFrequency;
             lastStopFrequencyAnalyser = Analysers.Selected.StopFrequency;
             ButtonsStartStopSignal.IsAuto = true;
@@ -911,7 +911,7 @@ namespace CYSARIX
             ButtonsStartStop = ButtonsStartStopNoise;
             await StartAutoAsync();
         }
-        public override void UpdateSettingsAfretStopAuto()
+        public override void UpdateSettingsAfterStopAuto()
         {
             Analysers.Selected.StartFrequency = lastStartFrequencyAnalyser;
             Analysers.Selected.StopFrequency = lastStopFrequencyAnalyser;

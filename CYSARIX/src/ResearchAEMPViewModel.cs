@@ -168,9 +168,9 @@ namespace CYSARIX
                 }
             }
         }
-        public DataTable LoadDataRegister(FileStream path)
+        public DataTable LoadDataRegister(FileStream stream)
         {
-            return DetectionAEMPViewModel.LoadDataRegister(path);
+            return DetectionAEMPViewModel.LoadDataRegister(stream);
         }
         /// <summary>
         /// Power units (dB_mW, dBm) give the carrier-noise column the prefix "P", and all other
@@ -389,7 +389,7 @@ namespace CYSARIX
                     //Заполняем уровни несущей.
                     if (TableResult.GetValueCellDouble(Column_Carrier, i, out double carr))
                     {
-                        ValueCarrrier = carr;
+                        ValueCarrier = carr;
                     }
                     if (TableResult.GetValueCellDouble(Column_Carrier_Noise, i, out double carrNoise))
                     {
@@ -430,7 +430,7 @@ namespace CYSARIX
             TableResult.SetValueCell(Column_F_LF, indexInsert, CurrentFrequencyLF);
             // The carrier levels read from the matching rows are repeated in every tone row of
             // that carrier.
-            TableResult.SetValueCell(Column_Carrier, indexInsert, ValueCarrrier);
+            TableResult.SetValueCell(Column_Carrier, indexInsert, ValueCarrier);
             TableResult.SetValueCell(Column_Carrier_Noise, indexInsert, ValueCarrierNoise);
             TableResult.SetValueCell(Column_S_N, indexInsert, ValueSignalAndNoise);
             TableResult.SetValueCell(Column_N, indexInsert, ValueNoise);

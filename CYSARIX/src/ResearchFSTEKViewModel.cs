@@ -512,7 +512,7 @@ public partial class ResearchFSTEKViewModel: DetectionFSTEKViewModel
         TableResult.SetValueCell(Column_F_LF, ind, CurrentFrequencyLF);
         if (isAddDataCarrier)
         {
-            TableResult.SetValueCell(Column_Carrier, ind, ValueCarrrier);
+            TableResult.SetValueCell(Column_Carrier, ind, ValueCarrier);
         }
         TableResult.SetValueCell(Column_S_N, ind, ValueSignalAndNoise);
         TableResult.SetValueCell(Column_N, ind, ValueNoise);
@@ -603,7 +603,7 @@ public partial class ResearchFSTEKViewModel: DetectionFSTEKViewModel
         }
     }
 
-    public override void UpdateSettingsAfretStopAuto()
+    public override void UpdateSettingsAfterStopAuto()
     {       
         // This restores the tone that was set by hand before the automatic run, saved in
         // DetectionFrequencyLF by UpdateStartSetting.

@@ -215,7 +215,7 @@ namespace CYSARIX
                 {
                     isFoundHF = true;
                     if (TableResult.GetValueCellDouble(Column_Carrier, indexRow, out double carrier))
-                        ValueCarrrier = carrier;
+                        ValueCarrier = carrier;
 
                     if (TableResult.GetValueCellDouble(Column_F_LF, indexRow, out _))
                         continue;
@@ -242,7 +242,7 @@ namespace CYSARIX
             }
             TableResult.SetValueCell(Column_F_HF, rowIndex, CurrentFrequencyHF / ExtensionsAnalyzer.MHzToHz);
             TableResult.SetValueCell(Column_F_LF, rowIndex, CurrentFrequencyLF);
-            TableResult.SetValueCell(Column_Carrier, rowIndex, ValueCarrrier);
+            TableResult.SetValueCell(Column_Carrier, rowIndex, ValueCarrier);
             TableResult.SetValueCell(Column_S_N, rowIndex, ValueSignalAndNoise);
             TableResult.SetValueCell(Column_N, rowIndex, ValueNoise);
             TableResult.SetValueCell(Column_SNR, rowIndex, ValueSNR);
