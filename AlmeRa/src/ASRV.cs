@@ -232,7 +232,6 @@ public static class ASRV
 		if (status < 0)
 			return status;
 
-		bool isRunCopyThread = true;
 		Task copyTask = Task.Run(async () =>
 		{
 			AlternIQStream.Clear();
@@ -254,7 +253,6 @@ public static class ASRV
 				copiedPackets++;
 				packetCopied.Release();
 			}
-			isRunCopyThread = false;
 		});
 
 		// Чтение пакетов IQ-данных
@@ -274,22 +272,9 @@ public static class ASRV
 			return status;
 		}
 
-		// After reading, the main thread keeps releasing the semaphore and forces copiedPackets
-		// to PacketCount until the copy task exits, so a pending WaitAsync cannot hang forever.
-		Thread.Sleep(10);
-
-		while (isRunCopyThread)
-		{
-			Thread.Sleep(10);
-			copiedPackets = (int)StreamInfo.PacketCount;
-			packetRead.Release();
-		}
-		// Trigger stop and scaling run only after the copy task has finished filling
-		// AlternIQStream.
+		// Every packet has been copied and counted by now, so the copy task leaves its loop on its
+		// own; trigger stop and scaling run only after it has finished filling AlternIQStream.
 		copyTask.Wait();
-
-		if (status < 0)
-			return status;
 
 		// Остановка вычисления
 		status = htra_api.IQS_BusTriggerStop(ref Device);
