@@ -842,7 +842,16 @@ namespace CYSARIX
         public async Task StopAutoAsync()
         {
             await StopAsync();
+            EndAutoSet();
+            await StartAsync();
+        }
 
+        /// <summary>
+        /// Выход из автоматических измерений: генераторы выключаются, синхронизация частоты
+        /// восстанавливается, если была включена, и возвращаются ручные настройки.
+        /// </summary>
+        private void EndAutoSet()
+        {
             DisableGeneratorHF();
             DisableGeneratorLF();
 
@@ -854,7 +863,6 @@ namespace CYSARIX
             ButtonsStartStop.IsAuto = false;
             IsAutoSet = false;
             UpdateSettingsAfterStopAuto();
-            await StartAsync();
         }
 
         public virtual void UpdateSettingsAfterStopAuto()
@@ -991,17 +999,7 @@ namespace CYSARIX
 
                             if (IsAutoSet == false)
                             {
-                                DisableGeneratorHF();
-                                DisableGeneratorLF();
-
-                                if (lastIsSynchronizationFrequency)
-                                {
-                                    App.ManagerGenerators.IsSynchronizationFrequency = lastIsSynchronizationFrequency;
-                                }
-
-                                ButtonsStartStop.IsAuto = false;
-                                IsAutoSet = false;
-                                UpdateSettingsAfterStopAuto();
+                                EndAutoSet();
                             }
                         }
                     }
