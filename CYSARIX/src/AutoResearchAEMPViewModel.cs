@@ -423,6 +423,7 @@ public partial class AutoResearchAEMPViewModel : AutoResearchFSTEKViewModel
     {
         if (IsAutoSet)
         {
+            IsResearch = false;
             InfoCarriers.Clear();
             for (int index = 0; index < TableResult.Rows.Count; index++)
             {                

@@ -228,6 +228,21 @@ namespace CYSARIX.Tests
           Assert.Equal(2, vm.CountDangerousFrequencies);
           Assert.Equal(vm.FullProgress, vm.CurrentProgress);
         }
+
+        // Стоп while a carrier's tones are swept, then a threshold no carrier reaches: each
+        // carrier gets its single detection row.
+        await vm.ButtonsStartStop.StartAuto();
+        Assert.True(await TestApp.WaitAsync(() =>
+          new TableDataViewModelRows(vm.TableResult.DataTable).Where("f", 100).Values("F").Count >= 3, 30000));
+        await vm.ButtonsStartStop.StopAuto();
+        vm.Limit = 1000;
+        await vm.ButtonsStartStop.StartAuto();
+        Assert.True(await TestApp.WaitAsync(() => !vm.IsAutoSet, 60000));
+        var last = new TableDataViewModelRows(vm.TableResult.DataTable);
+        foreach (var f in new[] { 100.0, 150.0 })
+        {
+          Assert.Equal([1025.0], last.Where("f", f).Values("F"));
+        }
       }
       await main.HideAllTabs();
     }
